@@ -1,0 +1,59 @@
+using Cargo.MELMENO.Model.Request;
+using Microsoft.AppCenter.Analytics;
+using System;
+using System.Collections.Generic;
+ 
+
+namespace go_nfc_bt
+{
+    public static class LogService
+    {
+        public static void Log<T>(string eventName, string activity, string deviceName, T data)
+        {
+            // Events are grouped by operation and device, e.g. "Scan - Reader1".
+            var key = $"{eventName} - {deviceName}";
+
+            if (typeof(T) == typeof(string))
+            {
+                // A string payload goes out as one event whose property is named by activity. When
+                // T is string but data is null, data.ToString() throws NullReferenceException.
+                Analytics.TrackEvent(key, new Dictionary<string, string> { { activity, data.ToString() } });
+            }
+            else if (data != null)
+            {
+
+                Console.WriteLine("eventName\u00A0" + " :- " + eventName);
+                // Only public properties are read, one event per non-null value, so an object with
+                // five set properties costs five events.
+                var properties = data.GetType().GetProperties(); 
+                foreach (var property in properties)
+                { 
+                    Object value = property.Name;
+                    Object i = property.GetValue(data, null);
+
+                    if (i != null)
+                    {
+                        // Reader and receiver objects are not sent whole. Each of their public
+                        // properties becomes its own event, "Name : value", and null fields are
+                        // still sent with an empty value.
+                        if (i is ReaderDic || i is RecieverDic)
+                        {
+                            foreach (var j in i.GetType().GetProperties())
+                            {
+                                var s = j.Name;
+                                var l = j.GetValue(i, null);
+                                Console.WriteLine("Key_\u00A0" + " :- " + s);
+                                Console.WriteLine($"Value_\u00A0 :- {l}");
+                                Analytics.TrackEvent(key, new Dictionary<string, string> { { activity, s + " : " + l?.ToString() } });
+                            }
+                        }
+                        else
+                        {
+                            Analytics.TrackEvent(key, new Dictionary<string, string> { { activity, value + " : " + i?.ToString() } });
+                        }
+                    }
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using Cargo.MELMENO.Core.ViewModel;
+
+namespace go_nfc_bt.ViewModels
+{
+    public class NfcPickScreen : ViewModelBase
+    {
+        NfcPickScreen()
+        {
+            // The prompt starts from the constructor without being awaited, so the instance exists
+            // before the user answers.
+            callDailog();
+        }
+
+        public async void callDailog()
+        {
+            var result = await DialogService.ShowConfirmAsync("Velledex GoReader", "Do you want to read data from logger re-tap it.", Resx.Resources.Ok, Resx.Resources.Cancel);
+            if (result)
+            {
+                // Only a confirmed answer opens the NFC scan popup; cancelling leaves the screen
+                // as it is.
+                await NavigationService.NavigateToPopupAsync<ScanNFCViewModel>(true);
+            }
+        }
+    }
+}

@@ -1,0 +1,16 @@
+using Xamarin.Forms;
+using Syncfusion.SfComboBox.XForms;
+using Syncfusion.SfProgressBar.XForms;
+
+namespace go_nfc_bt.Views
+{
+    /// <summary>
+    /// A plain class, not a page, with no state and nothing to initialize.
+    /// </summary>
+    public class NFCPICKER
+    {
+        public NFCPICKER()
+        {
+        }
+    }
+}
