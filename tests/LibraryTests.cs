@@ -1,0 +1,173 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
+using Cargo.MELMENO.Model;
+using Cargo.MELMENO.Model.Enum;
+using Cargo.MELMENO.Model.SqliteEntities;
+using Cargo.MELMENO.Services;
+using Cargo.MELMENO.Setting;
+using Xunit;
+
+namespace Cargo.MELMENO.Tests
+{
+    public class LocalDBServiceTests
+    {
+        readonly LocalDBService db = new LocalDBService();
+
+        async Task<(Device device, DeviceRead first, DeviceRead last)> SaveDeviceWithTwoReads(string serial)
+        {
+            var device = new Device { SerialNumber = serial, PartNumber = "P1", Type = (int)DeviceTypeEnum.NFC, CurrentTemp = 4.5 };
+            await db.SaveAndUpdateAsync(device);
+            var first = new DeviceRead { DeviceId = device.Id, SerialNumber = serial, RecordTS = new DateTime(2021, 3, 1, 10, 0, 0) };
+            var last = new DeviceRead { DeviceId = device.Id, SerialNumber = serial, RecordTS = new DateTime(2021, 3, 2, 10, 0, 0) };
+            await db.SaveAndUpdateAsync(first);
+            await db.SaveAndUpdateAsync(last);
+            foreach (var read in new[] { first, last })
+            {
+                await db.SaveAsync(new DeviceReading { DeviceReadId = read.Id, AmbientTemperature = 3f, TS = read.RecordTS.Value },
+                                   new DeviceReading { DeviceReadId = read.Id, AmbientTemperature = 9f, TS = read.RecordTS.Value.AddMinutes(5) });
+                await db.SaveAsync(new DeviceAlert { DeviceReadId = read.Id, IsHigh = true });
+                await db.SaveAsync(new DeviceSensorValue { DeviceReadId = read.Id, MaximumTemp = 9, MinimumTemp = 3 });
+            }
+            return (device, first, last);
+        }
+
+        [Fact]
+        public async Task SavesAReadWithItsDetailsAndQueriesIt()
+        {
+            await db.DeleteHistory();
+            var (device, first, last) = await SaveDeviceWithTwoReads("S-100");
+
+            Assert.NotEqual(0, device.Id);
+            Assert.Equal(4.5, (await db.QueryAsync<Device>(device.Id)).CurrentTemp);
+            Assert.Null(await db.QueryAsync<Device>(device.Id + 1000));
+            Assert.Equal(2, (await db.QueryAsync<DeviceReading>(x => x.DeviceReadId == last.Id)).Count);
+            Assert.Single(await db.Table<DeviceAlert>().Where(x => x.DeviceReadId == first.Id).ToListAsync());
+            Assert.Equal(last.Id, await db.GetTheLastRecordByDeviceId(device.Id));
+            Assert.Equal(last.RecordTS, await db.GetLastRecordTSByDeviceId(device.Id));
+            Assert.Equal(first.RecordTS, await db.GetPreviousRecordTSByDeviceId(device.Id));
+
+            device.IsUpload = true;
+            await db.SaveAndUpdateAsync(device);
+            Assert.Single(await db.QueryAsync<Device>());
+            Assert.True((await db.QueryAsync<Device>(device.Id)).IsUpload);
+        }
+
+        [Fact]
+        public async Task DeletesByReadLastRecordDeviceSerialAndHistory()
+        {
+            await db.DeleteHistory();
+            var (device, first, last) = await SaveDeviceWithTwoReads("S-200");
+
+            Assert.True(await db.DeleteTheLastRecordByDeviceId(device.Id));
+            Assert.Equal(first.Id, await db.GetTheLastRecordByDeviceId(device.Id));
+            Assert.Null(await db.GetPreviousRecordTSByDeviceId(device.Id));
+            Assert.Empty(await db.QueryAsync<DeviceReading>(x => x.DeviceReadId == last.Id));
+
+            Assert.True(await db.DeleteDeivceDetailByReadId(first.Id));
+            Assert.True(await db.DeleteDeivceDetailByReadId(first.Id));
+            Assert.Null(await db.GetLastRecordTSByDeviceId(device.Id));
+            Assert.Empty(await db.QueryAsync<DeviceSensorValue>());
+            Assert.NotNull(await db.QueryAsync<Device>(device.Id));
+            Assert.False(await db.DeleteTheLastRecordByDeviceId(device.Id));
+
+            Assert.True(await db.DeleteAllByDeviceId(device.Id));
+            Assert.Empty(await db.QueryAsync<Device>());
+
+            var other = await SaveDeviceWithTwoReads("S-300");
+            Assert.True(await db.DeleteAllBySerialNumber("S-300", "P2", DeviceTypeEnum.NFC));
+            Assert.Single(await db.QueryAsync<Device>());
+            Assert.True(await db.DeleteAllBySerialNumber("S-300", "P1", DeviceTypeEnum.NFC));
+            Assert.Empty(await db.QueryAsync<Device>());
+            Assert.Empty(await db.QueryAsync<DeviceAlert>());
+
+            await SaveDeviceWithTwoReads("S-400");
+            Assert.True(await db.DeleteHistory());
+            Assert.Empty(await db.QueryAsync<DeviceRead>());
+            Assert.Empty(await db.QueryAsync<DeviceReading>());
+        }
+    }
+
+    public class SettingsAndDisplayTests
+    {
+        static string ReadInNewProcess(string setting)
+        {
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+            start.ArgumentList.Add(typeof(TestSetup).Assembly.Location);
+            start.ArgumentList.Add("--print-setting");
+            start.ArgumentList.Add(setting);
+            using var process = Process.Start(start);
+            var output = process.StandardOutput.ReadToEnd().Trim();
+            process.WaitForExit();
+            return output;
+        }
+
+        [Fact]
+        public void SettingsWrittenAreReadBackByANewProcess()
+        {
+            Assert.Equal("-99", ReadInNewProcess(nameof(SettingsPreference.SiteNumber)));
+            Assert.Equal(PublicConst.TIME_FORMAT, SettingsPreference.TimeFormat);
+            Assert.Equal(-1, SettingsPreference.SelectedSiteID);
+
+            SettingsPreference.SelectedSite = "Dock 4";
+            SettingsPreference.UtcOffsetMinutes = -300.5;
+            SettingsPreference.AutoUpload = true;
+            SettingsPreference.DefaultReader = 5;
+            Assert.Equal("Dock 4", ReadInNewProcess(nameof(SettingsPreference.SelectedSite)));
+            Assert.Equal((-300.5).ToString(), ReadInNewProcess(nameof(SettingsPreference.UtcOffsetMinutes)));
+            Assert.Equal(bool.TrueString, ReadInNewProcess(nameof(SettingsPreference.AutoUpload)));
+            Assert.Equal("5", ReadInNewProcess(nameof(SettingsPreference.DefaultReader)));
+            SettingsPreference.UtcOffsetMinutes = 0;
+            SettingsPreference.DefaultReader = 4;
+        }
+
+        [Fact]
+        public void TemperaturesFollowTheUnitAndBlankTheNoDataValue()
+        {
+            try
+            {
+                SettingsPreference.IsCelsius = true;
+                Assert.Equal("25.0°C", new DeviceTemperature(25f, DateTime.UtcNow, TemperatureTypeEnum.AmbientRange).Temp_Format);
+                Assert.Equal("", new DeviceTemperature(8888f, DateTime.UtcNow, TemperatureTypeEnum.AmbientRange).Temp_Format);
+                Assert.Equal("", new Device { CurrentTemp = 8888 }.CurrentHumidity_Format);
+
+                SettingsPreference.IsCelsius = false;
+                Assert.Equal("77.0°F", new DeviceTemperature(25f, DateTime.UtcNow, TemperatureTypeEnum.AmbientRange).Temp_Format);
+                Assert.Equal("-40.0°F", new Device { CurrentTemp = -40 }.CurrentTemp_Format);
+                Assert.Equal("", new DeviceTemperature(8888f, DateTime.UtcNow, TemperatureTypeEnum.AmbientRange).Temp_Format);
+                Assert.Equal("", new Device { CurrentProbe = 8888 }.CurrentProbe_Format);
+                Assert.Equal("55%", new DeviceTemperature(55f, DateTime.UtcNow, TemperatureTypeEnum.Humidity).Temp_Format);
+                Assert.Equal("", new DeviceTemperature(8888f, DateTime.UtcNow, TemperatureTypeEnum.Humidity).Temp_Format);
+                var sensor = new DeviceSensorValue { MaximumTemp = 10, MinimumTemp = null };
+                Assert.Equal("50.0°F", sensor.MaximumTemp_Format);
+                Assert.Equal("50.0", sensor.MaximumTemp_WithoutDegree);
+                Assert.Equal("", sensor.MinimumTemp_Format);
+            }
+            finally
+            {
+                SettingsPreference.IsCelsius = true;
+            }
+        }
+
+        [Fact]
+        public void TimesAreShownAtTheStoredOffset()
+        {
+            try
+            {
+                SettingsPreference.UtcOffsetMinutes = 330;
+                var reading = new DeviceTemperature(1f, new DateTime(2021, 3, 1, 10, 0, 0), TemperatureTypeEnum.AmbientRange);
+                Assert.Equal(new DateTime(2021, 3, 1, 15, 30, 0).ToString(PublicConst.TIME_FORMAT), reading.TS_Local);
+                Assert.Equal(new DateTime(2021, 3, 1, 15, 30, 0).ToString(PublicConst.CSV_TIME_FORMAT), reading.CSV_TS_Local);
+                Assert.Equal("", new Device().LastReadTs_Local);
+                SettingsPreference.UtcOffsetMinutes = -300;
+                Assert.Equal(new DateTime(2021, 3, 1, 5, 0, 0).ToString(PublicConst.TIME_FORMAT),
+                             new DeviceAlert { MinDateTime = new DateTime(2021, 3, 1, 10, 0, 0) }.MinDateTime_Local);
+            }
+            finally
+            {
+                SettingsPreference.UtcOffsetMinutes = 0;
+            }
+        }
+    }
+}
