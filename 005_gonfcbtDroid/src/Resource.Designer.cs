@@ -6,6 +6,16 @@ namespace go_nfc_bt.Droid {
 	/// <summary>Resource designer</summary>
 	public partial class Resource {
 		
+		public partial class Layout {
+			
+			public const int Tabbar = 2131427328;
+			
+			public const int Toolbar = 2131427329;
+			
+			private Layout() {
+			}
+		}
+		
 		public partial class Mipmap {
 			
 			private Mipmap() {

@@ -77,9 +77,9 @@ namespace Android.Content
 
         public Intent() { }
         public Intent(string action) { Action = action; }
-        public Intent(Context packageContext, Type type) { Component = type; }
+        public Intent(Context packageContext, Type type) { ActivityType = type; }
         public string Action { get; set; }
-        public Type Component { get; set; }
+        public Type ActivityType { get; }
         public ActivityFlags Flags { get; set; }
 
         public Intent AddFlags(ActivityFlags flags)

@@ -1,4 +1,3 @@
-using Cargo.MELMENO.Core.Helper;
 using Cargo.MELMENO.Core.ViewModel;
 using Cargo.MELMENO.Model;
 using Cargo.MELMENO.Model.Enum;
@@ -98,13 +97,13 @@ namespace go_nfc_bt.ViewModels
                     // skipped, so a null one is still added.
                     switch (x.TemperatureType)
                     {
-                        case TemperatureTypeEnum.Ambient:
+                        case TemperatureTypeEnum.AmbientRange:
                             if (x.Temp_Format != "")
                             {
                                 AmbientRangeData.Add(x);
                             }
                             break;
-                        case TemperatureTypeEnum.Probe:
+                        case TemperatureTypeEnum.ProbeRange:
                             if (x.Temp_Format != "")
                             {
                                 ProbeRangeData.Add(x);

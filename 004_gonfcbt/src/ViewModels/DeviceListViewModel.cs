@@ -1,4 +1,3 @@
-using Cargo.MELMENO.Core.Util.Log;
 using Cargo.MELMENO.Core.ViewModel;
 using Cargo.MELMENO.Model.SqliteEntities;
 using Cargo.MELMENO.Services.Interface;

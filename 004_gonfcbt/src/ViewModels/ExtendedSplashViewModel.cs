@@ -1,6 +1,4 @@
-using Cargo.MELMENO.Core.Resx;
 using Cargo.MELMENO.Core.Sqlite;
-using Cargo.MELMENO.Core.View;
 using Cargo.MELMENO.Core.ViewModel;
 using Cargo.MELMENO.Model.SqliteEntities;
 using Cargo.MELMENO.Services.Interface;

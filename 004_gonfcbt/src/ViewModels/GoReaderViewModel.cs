@@ -17,15 +17,12 @@ using System.IO;
 using Plugin.BLE.Abstractions.EventArgs;
 using System.Diagnostics;
 using Xamarin.Forms.Internals;
-using go_nfc_bt.Helper;
 using go_nfc_bt.Views;
 using Rg.Plugins.Popup.Pages;
-using go_nfc_bt.Skeleton.Animation;
 using Rg.Plugins.Popup.Contracts;
 using System.Threading;
 using go_nfc_bt.Impl;
 using Plugin.BLE.Abstractions;
-using Cargo.MELMENO.Core.Components;
 using Rg.Plugins.Popup.Services;
 using go_nfc_bt.Interface;
 using System.Timers;
@@ -44,7 +41,6 @@ using Plugin.NFC;
 using Cargo.MELMENO.Core.Sqlite;
 using SQLite;
 using System.Xml.Linq;
-using Cargo.MELMENO.Core.CustomPopup;
 using Cargo.MELMENO.Model.GoReader;
 using Cargo.MELMENO.Model.Enum;
 using Microsoft.AppCenter.Analytics;
@@ -1154,7 +1150,7 @@ namespace go_nfc_bt.ViewModels
                             ScannedBluetooths = new ObservableCollection<GoReaderModel>();
                             allScannedBluetooths = new List<DeviceEntity>();
                             deviceMap.Clear();
-                            SettingInRangeStyle(BothStyleEnum.BTInRange);
+                            SettingInRangeStyle(BothStyleEnum.BT);
 
                             // removeScanService clears backCalled, so a theme change while
                             // backgrounded does not restart scanning.
@@ -1310,7 +1306,7 @@ namespace go_nfc_bt.ViewModels
 
                     string nfcstr = Resources.ResourceManager.GetString("SCANNFC_");
 
-                    await SetGoReaderDownloaded(BothStyleEnum.NFCInRange);
+                    await SetGoReaderDownloaded(BothStyleEnum.NFC);
 
                     InRangeText = nfcstr;
 
@@ -1328,7 +1324,7 @@ namespace go_nfc_bt.ViewModels
 
                     InRangeText = bluetoothstr;
 
-                    await SetGoReaderDownloaded(BothStyleEnum.BTInRange);
+                    await SetGoReaderDownloaded(BothStyleEnum.BT);
 
                     // Not awaited, so SettingView below runs while scanning starts.
                     startBT();
@@ -1488,7 +1484,7 @@ namespace go_nfc_bt.ViewModels
 
         /// <summary>
         /// Rebuilds the downloaded list from the cached entities for one view, newest LastReadTs
-        /// first. Both shows every entity, BTInRange only Bluetooth (type 2), and NFCInRange only
+        /// first. Both shows every entity, BT only Bluetooth (type 2), and NFC only
         /// NFC (type 1).
         /// </summary>
         private async Task SetGoReaderDownloaded(BothStyleEnum bothStyleEnum)
@@ -1588,7 +1584,7 @@ namespace go_nfc_bt.ViewModels
                                 }
                                 break;
 
-                            case BothStyleEnum.BTInRange:
+                            case BothStyleEnum.BT:
                                 foreach (DeviceEntity x in allDownloadedBluetooths.Where(x => x.Type == 2).ToList().OrderByDescending(o => o.LastReadTs))
                                 {
                                     DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == x.Id);
@@ -1668,7 +1664,7 @@ namespace go_nfc_bt.ViewModels
                                 }
                                 break;
 
-                            case BothStyleEnum.NFCInRange:
+                            case BothStyleEnum.NFC:
                                 Console.WriteLine("NFCCCCC");
                                 foreach (DeviceEntity x in allDownloadedBluetooths.Where(x => x.Type == 1).ToList().OrderByDescending(o => o.LastReadTs))
                                 {
@@ -1953,7 +1949,7 @@ namespace go_nfc_bt.ViewModels
 
                             break;
                         case 4:
-                            await SettingInRangeStyle(BothStyleEnum.NFCInRange);
+                            await SettingInRangeStyle(BothStyleEnum.NFC);
 
                             callNFCAction();
                             break;
@@ -2110,10 +2106,10 @@ namespace go_nfc_bt.ViewModels
                         bothStyleEnum = BothStyleEnum.Both;
                         break;
                     case 4:
-                        bothStyleEnum = BothStyleEnum.NFCInRange;
+                        bothStyleEnum = BothStyleEnum.NFC;
                         break;
                     case 5:
-                        bothStyleEnum = BothStyleEnum.BTInRange;
+                        bothStyleEnum = BothStyleEnum.BT;
                         break;
 
                 }
@@ -2199,11 +2195,11 @@ namespace go_nfc_bt.ViewModels
             {
                 if (SettingsPreference.DefaultReader == 5)
                 {
-                    await SetGoReaderDownloaded(BothStyleEnum.BTInRange);
+                    await SetGoReaderDownloaded(BothStyleEnum.BT);
                 }
                 else
                 {
-                    await SetGoReaderDownloaded(BothStyleEnum.NFCInRange);
+                    await SetGoReaderDownloaded(BothStyleEnum.NFC);
                 }
             }
             else if (NavigationService.GetCurrentView() is SettingsView)
@@ -2247,10 +2243,10 @@ namespace go_nfc_bt.ViewModels
                             bothStyleEnum = BothStyleEnum.Both;
                             break;
                         case 4:
-                            bothStyleEnum = BothStyleEnum.NFCInRange;
+                            bothStyleEnum = BothStyleEnum.NFC;
                             break;
                         case 5:
-                            bothStyleEnum = BothStyleEnum.BTInRange;
+                            bothStyleEnum = BothStyleEnum.BT;
                             break;
 
                     }
@@ -2310,7 +2306,7 @@ namespace go_nfc_bt.ViewModels
             {
                 return new Command(async (arg) =>
                 {
-                    await SetGoReaderDownloaded(BothStyleEnum.NFCInRange);
+                    await SetGoReaderDownloaded(BothStyleEnum.NFC);
 
                 });
 
@@ -2322,7 +2318,7 @@ namespace go_nfc_bt.ViewModels
             {
                 return new Command(async (arg) =>
                 {
-                    await SetGoReaderDownloaded(BothStyleEnum.BTInRange);
+                    await SetGoReaderDownloaded(BothStyleEnum.BT);
                     await startBT();
 
                 });
@@ -2894,7 +2890,7 @@ namespace go_nfc_bt.ViewModels
 
                     // Attempt 1 replaces any earlier body, so each new series starts again with
                     // the OS version, device model and app version.
-                    mailBodyStr = "Mobile OS: " + OSVersion + "\n" + Resources.MobileDeviceModel + DeviceInfo.Model + " - " + DeviceInfo.Name + "\n" + Resources.GoReaderAppVersion + AppVersion + "\n\n\n" + Resources.Attempt1Count + rawDataCount.ToString();
+                    mailBodyStr = "Mobile OS: " + OSVersion + "\n" + Resources.MobileDeviceModel + Xamarin.Essentials.DeviceInfo.Model + " - " + Xamarin.Essentials.DeviceInfo.Name + "\n" + Resources.GoReaderAppVersion + AppVersion + "\n\n\n" + Resources.Attempt1Count + rawDataCount.ToString();
 
                 }
                 else if (attemptCount == 2)

@@ -1,5 +1,4 @@
 using Cargo.MELMENO.Core.ViewModel;
-using Cargo.MELMENO.Services.Impl;
 using Cargo.MELMENO.Services.Interface;
 using Cargo.MELMENO.Setting;
 using go_nfc_bt.Resx;

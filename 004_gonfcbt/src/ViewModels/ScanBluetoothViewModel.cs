@@ -11,7 +11,6 @@ using Xamarin.Forms;
 using System.Windows.Input;
 using System.Linq;
 using System.Collections.Generic;
-using go_nfc_bt.Model.Sensors;
 using Rg.Plugins.Popup.Services;
 using System.Text;
 using Cargo.MELMENO.Setting;

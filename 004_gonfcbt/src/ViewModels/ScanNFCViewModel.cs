@@ -1,9 +1,7 @@
-using Cargo.MELMENO.Core.Common.BASE.Services.Interface;
 using Cargo.MELMENO.Core.CrossNFC;
 using Cargo.MELMENO.Core.Sqlite;
 using Cargo.MELMENO.Core.ViewModel;
 using Cargo.MELMENO.Model;
-using Cargo.MELMENO.Model.Constant;
 using Cargo.MELMENO.Model.Enum;
 using Cargo.MELMENO.Model.Request;
 using Cargo.MELMENO.Model.Response;
@@ -1265,7 +1263,7 @@ namespace go_nfc_bt.ViewModels
                     {
                         DeviceAlert deviceAlert = new DeviceAlert();
                         deviceAlert.DeviceReadId = deviceReadId;
-                        if (data.type == AlertCalculatorType.UpperLimit)
+                        if (data.type == AlertCalculatorType.kTypeUpper)
                         {
                             deviceAlert.IsHigh = true;
                             deviceAlert.LowHighImage = "hot";

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Cargo.MELMENO.Core.Services;
 using Cargo.MELMENO.Core.ViewModel;
 using Cargo.MELMENO.Model;
 using Cargo.MELMENO.Model.Enum;
 using Cargo.MELMENO.Model.SqliteEntities;
-using Cargo.MELMENO.Model.Strings;
 using Cargo.MELMENO.Services.Interface;
 using Cargo.MELMENO.Setting;
 using go_nfc_bt.Native;
@@ -68,13 +66,13 @@ namespace go_nfc_bt.ViewModels
             List<DeviceTemperature> temperatures = new List<DeviceTemperature>();
             foreach (var read in allReading)
             {
-                temperatures.Add(new DeviceTemperature(read.AmbientTemperature, read.TS, TemperatureTypeEnum.Ambient));
+                temperatures.Add(new DeviceTemperature(read.AmbientTemperature, read.TS, TemperatureTypeEnum.AmbientRange));
                 // Over Bluetooth every reading gets probe and humidity rows; otherwise both rows
                 // are added only when the probe value is non-zero.
                 if (IsBT)
-                    temperatures.Add(new DeviceTemperature(read.ProbeTemprature, read.TS, TemperatureTypeEnum.Probe));
+                    temperatures.Add(new DeviceTemperature(read.ProbeTemprature, read.TS, TemperatureTypeEnum.ProbeRange));
                 else if(read.ProbeTemprature != 0)
-                    temperatures.Add(new DeviceTemperature(read.ProbeTemprature, read.TS, TemperatureTypeEnum.Probe));
+                    temperatures.Add(new DeviceTemperature(read.ProbeTemprature, read.TS, TemperatureTypeEnum.ProbeRange));
                 if (IsBT)
                     temperatures.Add(new DeviceTemperature(read.Humidity, read.TS, TemperatureTypeEnum.Humidity));
                 else if(read.ProbeTemprature!=0)
@@ -229,8 +227,8 @@ namespace go_nfc_bt.ViewModels
 
         public ICommand BackCommand => new Command(async () =>
         {
-            // Recording ReadTemp before leaving tells the reader screen which action came last.
-            SettingsPreference.LastAction = (int)LastReaderActionEnum.ReadTemp;
+            // Recording the downloaded list before leaving tells the reader screen which action came last.
+            SettingsPreference.LastAction = (int)ActionTypeEnum.DownloadedList;
             await NavigationService.NavigateToAsync<GoReaderViewModel>();
         });
     }

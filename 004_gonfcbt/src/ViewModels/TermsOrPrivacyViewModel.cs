@@ -3,7 +3,6 @@ using System.IO;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Cargo.MELMENO.Core.Services;
 using Cargo.MELMENO.Core.ViewModel;
 using go_nfc_bt.Native;
 using MvvmHelpers;

@@ -3,17 +3,61 @@ using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 using Syncfusion.SfChart.XForms;
 using go_nfc_bt.Extension;
+using Cargo.MELMENO.Setting;
+using Cargo.MELMENO.Model;
+using System;
+using System.Timers;
+using go_nfc_bt.ViewModels;
+using Syncfusion.Licensing;
+using go_nfc_bt.Resx;
 
 using Res = go_nfc_bt.Resx.Resources;
 
 namespace go_nfc_bt.Views
 {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class GraphView : ContentPage
     {
+        #region Declaration Scope
+
+        private object bindingContext;
+        /// <summary>
+        /// Read once when the page is constructed; a units setting changed later is not reflected
+        /// on this page.
+        /// </summary>
+        private string tempUnits = SettingsPreference.IsCelsius ? "Celsius" : "Fahrenheit";
+
+        #endregion Declaration Scope
+
+        #region Constructor scope
+
+        public GraphView()
+        {
+            InitializeComponent();
+            SetContent();
+            // GraphViewModel.GetGraphStream looks the chart up with FindByName<SfChart>("Chart").
+            NameScope.GetNameScope(this)?.RegisterName(nameof(Chart), Chart);
+        }
+        private void SetPageProperties()
+        {
+            // Anonymous type with empty strings so template bindings such as TS_Local and
+            // Temp_Format resolve to blank text instead of failing.
+            bindingContext = new
+            {
+                TS_Local = string.Empty,
+                Temp_Format = string.Empty,                
+                Humid_Format = string.Empty,
+                TempUnits = tempUnits,
+            };
+
+            BindingContext = bindingContext;
+        }
+        #endregion Constructor scope
+
         /// <summary>
         /// Builds the page in code; chart children bind against the ChartVM context.
         /// </summary>
-        private void InitializeComponent()
+        private void SetContent()
         {
             stack = new StackLayout();
 
@@ -238,6 +282,135 @@ namespace go_nfc_bt.Views
             stack.Children.Add(busyIndicator);
 
             Content = stack;
+        }
+
+        // Elements that SetContent creates in code; GraphView.xaml names none of them.
+        private StackLayout stack;
+        private ImageButton BackImage, ShareImage;
+        private SfChart Chart;
+        private ChartLegend chartLegend;
+        private FastLineSeries splineSeries1, splineSeries2, splineSeries3;
+        private NumericalAxis yxais;
+
+        // Loaders in the shape SetContent uses. Ambient and probe take the XAML templates from the
+        // page resources; humidity takes HumidityTemplateLoader below.
+        private sealed class AmbientRangeTemplateLoader
+        {
+            internal object[] parentValues;
+            internal GraphView root;
+            internal object LoadDataTemplate() => ((DataTemplate)root.Resources["AmbientRangeTemplate"]).CreateContent();
+        }
+
+        private sealed class ProbeRangeTemplateLoader
+        {
+            internal object[] parentValues;
+            internal GraphView root;
+            internal object LoadDataTemplate() => ((DataTemplate)root.Resources["ProbeRangeTemplate"]).CreateContent();
+        }
+
+        private sealed partial class HumidityTemplateLoader {
+            internal object[] parentValues;
+            internal GraphView root;
+
+            /// <summary>
+            /// One shade is shared by the outer and inner layouts so the header reads as a single
+            /// dark block.
+            /// </summary>
+            private static readonly Color HeaderBackground = Color.FromRgb(64, 64, 65);
+
+            /// <summary>
+            /// Builds the header: caption, separator, then timestamp and temperature stacked with
+            /// no spacing.
+            /// </summary>
+            internal object LoadDataTemplate() {
+                var titleLabel = new Label {
+                    Text = Res.Humidity,
+                    HorizontalTextAlignment = TextAlignment.Center,
+                    VerticalTextAlignment = TextAlignment.Center,
+                    TextColor = Color.White,
+                    FontAttributes = FontAttributes.Bold,
+                    FontFamily = "Helvetica",
+                    Margin = new Thickness(0)
+                };
+                ApplyFontSize(titleLabel);
+                // Grid.Row has no effect inside the StackLayout that holds this label; the
+                // children render in the order they are added to rootLayout, not by row.
+                Grid.SetRow(titleLabel, 0);
+
+                // A 0.75-unit white rule between the caption and the values.
+                var separator = new BoxView {
+                    Color = Color.White,
+                    HeightRequest = 0.75,
+                    Margin = new Thickness(0),
+                    VerticalOptions = LayoutOptions.FillAndExpand,
+                    HorizontalOptions = LayoutOptions.FillAndExpand
+                };
+                Grid.SetRow(separator, 1);
+
+                var timestampLabel = new Label {
+                    VerticalTextAlignment = TextAlignment.Center,
+                    HorizontalOptions = LayoutOptions.CenterAndExpand,
+                    TextColor = Color.White,
+                    FontAttributes = FontAttributes.Bold,
+                    FontFamily = "Helvetica"
+                };
+                // Binds to the item's TS_Local property by name, so renaming that property leaves
+                // the label empty without a compile error.
+                timestampLabel.SetBinding(Label.TextProperty, "TS_Local");
+                ApplyFontSize(timestampLabel);
+                // On WPF the timestamp gets a 3-unit left inset and the temperature below gets a
+                // matching right inset; other platforms use no margin and rely on the 3-unit
+                // padding of valuesLayout.
+                timestampLabel.Margin = Device.RuntimePlatform == Device.WPF ? new Thickness(3, 0, 0, 0) : new Thickness(0);
+
+                var temperatureLabel = new Label {
+                    VerticalTextAlignment = TextAlignment.Center,
+                    HorizontalOptions = LayoutOptions.CenterAndExpand,
+                    TextColor = Color.White,
+                    FontAttributes = FontAttributes.Bold,
+                    FontFamily = "Helvetica"
+                };
+                temperatureLabel.SetBinding(Label.TextProperty, "Temp_Format");
+                temperatureLabel.Margin = Device.RuntimePlatform == Device.WPF ? new Thickness(0, 0, 3, 0) : new Thickness(0);
+                ApplyFontSize(temperatureLabel);
+
+                var valuesLayout = new StackLayout {
+                    Orientation = StackOrientation.Vertical,
+                    VerticalOptions = LayoutOptions.Center,
+                    BackgroundColor = HeaderBackground,
+                    Spacing = 0,
+                    Padding = new Thickness(3),
+                    Margin = new Thickness(0)
+                };
+                valuesLayout.Children.Add(timestampLabel);
+                valuesLayout.Children.Add(temperatureLabel);
+
+                var rootLayout = new StackLayout {
+                    BackgroundColor = HeaderBackground
+                };
+                rootLayout.Children.Add(titleLabel);
+                rootLayout.Children.Add(separator);
+                rootLayout.Children.Add(valuesLayout);
+                return rootLayout;
+            }
+
+            /// <summary>
+            /// Only Android and iOS phones (12) and iOS tablets (16) get an explicit size; WPF and
+            /// other idioms keep the platform's default font size.
+            /// </summary>
+            private static void ApplyFontSize(Label label) {
+                if (Device.RuntimePlatform == Device.Android) {
+                    label.FontSize = 12;
+                }
+                else if (Device.RuntimePlatform == Device.iOS) {
+                    if (Device.Idiom == TargetIdiom.Phone) {
+                        label.FontSize = 12;
+                    }
+                    else if (Device.Idiom == TargetIdiom.Tablet) {
+                        label.FontSize = 16;
+                    }
+                }
+            }
         }
     }
 }

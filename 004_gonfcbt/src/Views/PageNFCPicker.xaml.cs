@@ -1,6 +1,4 @@
 using Xamarin.Forms;
-using Syncfusion.SfComboBox.XForms;
-using Syncfusion.SfProgressBar.XForms;
 
 namespace go_nfc_bt.Views
 {

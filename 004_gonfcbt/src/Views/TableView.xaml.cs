@@ -3,7 +3,15 @@ namespace go_nfc_bt.Views {
 
     public partial class TableView : ContentPage {
 
+        public TableView() {
+            InitializeComponent();
+            // The XAML row is an empty frame; RowTemplate draws the rows.
+            TableListView.ItemTemplate = new DataTemplate(new RowTemplate { parentValues = new object[] { TableListView, this } }.LoadDataTemplate);
+        }
+
         private sealed partial class RowTemplate {
+
+            internal object[] parentValues;
 
             internal object LoadDataTemplate() {
                 var timeLabel = new Label {

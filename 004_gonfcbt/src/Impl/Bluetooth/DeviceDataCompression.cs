@@ -2,14 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Cargo.MELMENO.Core.Mvvm;
 using Cargo.MELMENO.Model.SqliteEntities;
 using Cargo.MELMENO.Services;
 using Cargo.MELMENO.Services.Interface;
-using go_nfc_bt.Code.Util;
 using Plugin.BLE;
 using Plugin.BLE.Abstractions.Contracts;
-using static go_nfc_bt.Code.Util.Constants;
+using static go_nfc_bt.Constants;
 namespace go_nfc_bt.Impl.Bluetooth
 {
     internal static class DeviceDataCompression

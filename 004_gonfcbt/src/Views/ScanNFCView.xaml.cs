@@ -1,0 +1,14 @@
+using Rg.Plugins.Popup.Pages;
+using Xamarin.Forms.Xaml;
+
+namespace go_nfc_bt.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ScanNFCView : PopupPage
+    {
+        public ScanNFCView()
+        {
+            InitializeComponent();
+        }
+    }
+}

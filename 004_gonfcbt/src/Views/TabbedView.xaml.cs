@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace go_nfc_bt.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class TabbedView : TabbedPage
+    {
+        public TabbedView()
+        {
+            InitializeComponent();
+        }
+    }
+}
