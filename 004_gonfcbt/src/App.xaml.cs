@@ -6,7 +6,6 @@ using Cargo.MELMENO.Services.Interface;
 using Cargo.MELMENO.Setting;
 using Rg.Plugins.Popup.Services;
 using Syncfusion.Licensing;
-using go_nfc_bt.Impl;
 using go_nfc_bt.ViewModels;
 using System;
 using System.Threading.Tasks;

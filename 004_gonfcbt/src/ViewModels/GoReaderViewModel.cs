@@ -21,7 +21,6 @@ using go_nfc_bt.Views;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Contracts;
 using System.Threading;
-using go_nfc_bt.Impl;
 using Plugin.BLE.Abstractions;
 using Rg.Plugins.Popup.Services;
 using go_nfc_bt.Interface;
