@@ -20,7 +20,7 @@ namespace AndroidHost
 {
     sealed class Phone
     {
-        const string Help = "commands: screen · tap <n|text> · type <n> <text> · answer <button> · back · nfc <tag file> · ble <logger file> · wait <seconds> · quit";
+        const string Help = "commands: screen · tap <n|text> · type <n> <text> · answer <button> · back · nfc <tag file> · ble <logger file> · theme <dark|light> · wait <seconds> · quit";
         static readonly TimeSpan Slice = TimeSpan.FromMilliseconds(50), Quiet = TimeSpan.FromMilliseconds(250), Longest = TimeSpan.FromSeconds(10);
 
         readonly Activity activity;
@@ -71,6 +71,7 @@ namespace AndroidHost
                 case "back": Do(Back); break;
                 case "nfc": Do(() => Nfc(rest)); break;
                 case "ble": Do(() => Ble(rest)); break;
+                case "theme": Do(() => Theme(rest)); break;
                 case "wait" when double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds):
                     Pump(TimeSpan.FromSeconds(seconds));
                     break;
@@ -140,6 +141,11 @@ namespace AndroidHost
                 shown.Add(page);
                 ((IVisualElementController)page).IsPlatformEnabled = true;
                 page.SendAppearing();
+                if (page is INavigationPageController navigation)
+                {
+                    navigation.PopRequested -= Popping;
+                    navigation.PopRequested += Popping;
+                }
                 changes++;
             }
             foreach (var popup in PopupNavigation.Instance.PopupStack)
@@ -150,6 +156,19 @@ namespace AndroidHost
                 changes++;
             }
             return changes + dialogs.RemoveAll(d => d is Dialog native && !native.IsShowing);
+        }
+
+        // As Android's navigation renderer does, a pop shows the page below before the stack
+        // changes: it appears while the popped page is still the current page.
+        void Popping(object sender, NavigationRequestedEventArgs e)
+        {
+            var below = ((INavigationPageController)sender).Peek(1);
+            if (below == null || !shown.Contains(e.Page)) return;
+            shown.Remove(e.Page);
+            e.Page.SendDisappearing();
+            shown.Add(below);
+            ((IVisualElementController)below).IsPlatformEnabled = true;
+            below.SendAppearing();
         }
 
         static Page TopPage()
@@ -250,6 +269,15 @@ namespace AndroidHost
             // describes into Plugin.BLE stand-in peripherals (stubs/Plugin.BLE) and bring each in
             // range with Plugin.BLE.SimulatedRadio.BringInRange.
             throw new InputError("the Bluetooth stand-in is not wired in yet");
+        }
+
+        // The user turns the phone's dark theme on or off; the activity handles the change itself
+        // (its manifest entry lists uiMode), so it is told rather than recreated.
+        void Theme(string which)
+        {
+            if (which != "dark" && which != "light") throw new InputError("theme dark or theme light");
+            var night = which == "dark" ? global::Android.Content.Res.UiMode.NightYes : global::Android.Content.Res.UiMode.NightNo;
+            activity.PerformConfigurationChanged(new global::Android.Content.Res.Configuration { UiMode = global::Android.Content.Res.UiMode.TypeNormal | night });
         }
 
         // ---- the screen ----
@@ -505,6 +533,7 @@ namespace AndroidHost
         static int Choice(IList<string> items, string choice)
         {
             int index = items.ToList().FindIndex(item => Same(item, choice));
+            if (index < 0 && choice.Trim().Length > 0) index = items.ToList().FindIndex(item => item?.IndexOf(choice.Trim(), StringComparison.OrdinalIgnoreCase) >= 0);
             if (index < 0) throw new InputError("no choice " + choice);
             return index;
         }

@@ -24,12 +24,21 @@ namespace Android.App
         protected virtual void OnPause() { }
         protected virtual void OnNewIntent(Intent intent) { }
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults) { }
+        public virtual void OnConfigurationChanged(Android.Content.Res.Configuration newConfig) { }
 
         // The system's calls into the activity, as Android's activity thread makes them.
         public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
         public void PerformResume() => OnResume();
         public void PerformPause() => OnPause();
         public void PerformNewIntent(Intent intent) => OnNewIntent(intent);
+
+        // A configuration change (such as night mode) that the activity's manifest entry says it
+        // handles itself: it is told instead of being recreated.
+        public void PerformConfigurationChanged(Android.Content.Res.Configuration newConfig)
+        {
+            Resources.Configuration = newConfig;
+            OnConfigurationChanged(newConfig);
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -63,7 +63,10 @@ namespace Android.Runtime
 
 namespace Android.Content
 {
-    public class Context : Java.Lang.Object { }
+    public class Context : Java.Lang.Object
+    {
+        public Res.Resources Resources { get; } = new Res.Resources();
+    }
 
     [Flags]
     public enum ActivityFlags { NewTask = 0x10000000 }
@@ -121,5 +124,22 @@ namespace Android.Content.PM
         UiMode = 0x200,
         ScreenSize = 0x400,
         SmallestScreenSize = 0x800,
+    }
+}
+
+namespace Android.Content.Res
+{
+    // The night bits of the UI mode are what the requested theme is read from.
+    [Flags]
+    public enum UiMode { TypeNormal = 0x01, NightNo = 0x10, NightYes = 0x20, NightMask = 0x30 }
+
+    public sealed class Configuration : Java.Lang.Object
+    {
+        public UiMode UiMode { get; set; } = UiMode.TypeNormal | UiMode.NightNo;
+    }
+
+    public sealed class Resources : Java.Lang.Object
+    {
+        public Configuration Configuration { get; internal set; } = new Configuration();
     }
 }

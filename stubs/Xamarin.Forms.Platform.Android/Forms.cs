@@ -43,7 +43,8 @@ namespace Xamarin.Forms
         public PhonePlatformServices(Activity activity) { this.activity = activity; }
 
         public bool IsInvokeRequired => !MainLooper.IsMainThread;
-        public OSAppTheme RequestedTheme => OSAppTheme.Light;
+        public OSAppTheme RequestedTheme =>
+            (activity?.Resources.Configuration.UiMode & global::Android.Content.Res.UiMode.NightMask) == global::Android.Content.Res.UiMode.NightYes ? OSAppTheme.Dark : OSAppTheme.Light;
         public string RuntimePlatform => Device.Android;
 
         public void BeginInvokeOnMainThread(Action action) => MainLooper.Post(action);

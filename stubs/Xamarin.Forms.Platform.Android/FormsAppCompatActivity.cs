@@ -1,7 +1,8 @@
 // Stand-in for Xamarin.Forms.Platform.Android's FormsAppCompatActivity: the activity that hosts
 // a Forms application. It makes the application current and passes the activity's lifecycle on
-// to it (start on the first resume, sleep on pause, resume after a pause) and the back key to
-// its pages. There is no renderer: whoever plays the phone shows Application.Current.MainPage.
+// to it (start on the first resume, sleep on pause, resume after a pause), the back key to its
+// pages and night mode changes as theme changes. There is no renderer: whoever plays the phone
+// shows Application.Current.MainPage.
 using System;
 using Android.App;
 using Android.OS;
@@ -45,6 +46,13 @@ namespace Xamarin.Forms.Platform.Android
             base.OnPause();
             paused = true;
             application?.SendSleep();
+        }
+
+        // A night mode change reaches the application as a change of its requested theme.
+        public override void OnConfigurationChanged(global::Android.Content.Res.Configuration newConfig)
+        {
+            base.OnConfigurationChanged(newConfig);
+            application?.TriggerThemeChanged(new AppThemeChangedEventArgs(application.RequestedTheme));
         }
 
         // The top modal page, else the main page, handles the key; a modal page that does not is

@@ -2203,6 +2203,8 @@ namespace go_nfc_bt.ViewModels
             }
             else if (NavigationService.GetCurrentView() is SettingsView)
             {
+                // The history may have been cleared there.
+                await GetDownloadedGoReader();
                 await initView();
             }
             else if (NavigationService.GetCurrentView() is GoReaderView)

@@ -1,3 +1,4 @@
+using go_nfc_bt.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
@@ -9,6 +10,13 @@ namespace go_nfc_bt.Views
         public SettingsView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>Shows the site chosen on the sign-in page on return.</summary>
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            (BindingContext as SettingsViewModel)?.Refresh();
         }
     }
 }
