@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using Newtonsoft.Json.Linq;
@@ -13,6 +14,8 @@ namespace Cargo.MELMENO.Tests
     {
         public string DataHome { get; } = Path.Combine(Path.GetTempPath(), "cargo-phone-" + Guid.NewGuid().ToString("N"));
         public int ExitCode { get; private set; }
+        /// <summary>Variables set for the program on top of the test process's own.</summary>
+        public Dictionary<string, string> Environment { get; } = new Dictionary<string, string>();
 
         public static string Root
         {
@@ -30,6 +33,8 @@ namespace Cargo.MELMENO.Tests
             var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
             start.ArgumentList.Add(Path.Combine(Root, "stubs/AndroidHost/bin/Debug/net10.0/AndroidHost.dll"));
             start.Environment["XDG_DATA_HOME"] = DataHome;
+            foreach (var variable in Environment)
+                start.Environment[variable.Key] = variable.Value;
             using var host = Process.Start(start);
             host.StandardInput.Write(string.Join("\n", commands) + "\n");
             host.StandardInput.Close();
