@@ -5,7 +5,7 @@ using go_nfc_bt.Impl.Bluetooth;
 namespace go_nfc_bt.Impl.NFC
 {
     /// <summary>
-    /// Statistics of a label's samples in °C, and its alarm limits.
+    /// Statistics of a label's samples in °C, and the time they spent beyond its limits.
     /// </summary>
     public class LabelStatistics
     {
@@ -39,16 +39,26 @@ namespace go_nfc_bt.Impl.NFC
             return DeviceDataCalculate.CalculateMKTManually(mLabel.GetReadings().Select(x => new DeviceReading { AmbientTemperature = x.TempC, TS = x.TS }).ToList());
         }
 
-        /// <summary>The upper alarm limit; null when the label has none.</summary>
+        /// <summary>
+        /// Time above the upper limit in minutes: the samples above it times the sampling period.
+        /// Null when the label has no upper limit.
+        /// </summary>
         public double? over_temp_degC_min()
         {
-            return mLabel.UpperLimit_degC();
+            var limit = mLabel.UpperLimit_degC();
+            return limit.HasValue ? Minutes(x => x > limit.Value) : (double?)null;
         }
 
-        /// <summary>The lower alarm limit; null when the label has none.</summary>
+        /// <summary>Time below the lower limit in minutes; null when the label has no lower limit.</summary>
         public double? under_temp_degC_min()
         {
-            return mLabel.LowerLimit_degC();
+            var limit = mLabel.LowerLimit_degC();
+            return limit.HasValue ? Minutes(x => x < limit.Value) : (double?)null;
+        }
+
+        private double Minutes(System.Func<float, bool> beyond)
+        {
+            return mLabel.GetReadings().Count(x => beyond(x.TempC)) * mLabel.SamplingPeriod_s() / 60.0;
         }
     }
 }

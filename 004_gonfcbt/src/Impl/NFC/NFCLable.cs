@@ -4,22 +4,28 @@ using System.Linq;
 using System.Text;
 using Cargo.MELMENO.Model;
 using Cargo.MELMENO.Model.Enum;
+using go_nfc_bt.Impl.Bluetooth;
 
 namespace go_nfc_bt.Impl.NFC
 {
     /// <summary>
-    /// Decodes the memory image of an NFC temperature label. Fields sit at the OffsetsAccessor
-    /// offsets (M24LR64; the ST25DV64 layout is the same 64 bytes higher); the fields it has no
-    /// getter for keep that spacing too. All numbers are little-endian:
-    ///   23  sampling period, seconds (UInt32)
-    ///   27  wait before alert, consecutive samples beyond a limit (byte)
-    ///   28  activation time, Unix epoch milliseconds (UInt64)
-    ///   36  top count limit, raw temperature (Int16; FF FF = none)
-    ///   39  next address: the byte after the last written reading (UInt16)
-    ///   43  serial number, 9 ASCII bytes; 52 part number, 12 ASCII bytes (zero or FF padded)
-    ///   72  bottom count limit, raw temperature (Int16; FF FF = none)
-    ///   128 readings, one raw temperature (Int16) per sample, from the activation time on
-    /// A raw temperature is hundredths of a degree Celsius.
+    /// Decodes the memory image of an NFC temperature label. The map below is the M24LR64 layout
+    /// (OffsetsAccessor's offsets); on an ST25DV64 every field sits 64 bytes higher, the two fields
+    /// OffsetsAccessor has no getter for too. Numbers are little-endian.
+    ///   23  sampling period, seconds (4 bytes; FF FF FF FF = unset)
+    ///   27  wait before alert: consecutive samples beyond a limit that raise an alert (1 byte)
+    ///   28  activation time, Unix epoch milliseconds (8 bytes; 0 or all FF = not activated)
+    ///   36  top count limit: the upper limit, a temperature (2 bytes; FF FF = none)
+    ///   39  next address: the byte after the last reading (2 bytes)
+    ///   41  EEPROM: the size of the label's memory in bytes; the readings stop at its end (2 bytes)
+    ///   43  serial number, 9 ASCII bytes; 52 part number, 12 ASCII bytes (00 or FF padded)
+    ///   64  resets: how often the logger was restarted (2 bytes)
+    ///   72  bottom count limit: the lower limit, a temperature (2 bytes; FF FF = none)
+    ///   128 readings, one temperature of 2 bytes per sample, the first at the activation time
+    /// A temperature is the two bytes that DeviceDataCalculate reads for a Bluetooth logger's
+    /// current temperature: byte 1 whole degrees Celsius with bit 7 as the minus sign, byte 0 the
+    /// decimal digits of the fraction (19 05 is 5.25, 32 85 is -5.50).
+    /// On iOS the serial and part number come at the iOS offsets of OffsetsAccessor.
     /// </summary>
     public class NFCLable
     {
@@ -59,6 +65,12 @@ namespace go_nfc_bt.Impl.NFC
             return ReadText(mOffsets.getPartNumberOffset(), 12);
         }
 
+        /// <summary>How often the logger was restarted.</summary>
+        public int GetResetCount()
+        {
+            return ReadUInt16(mOffsets.getResetsOffset());
+        }
+
         /// <summary>
         /// The activation time (UTC), from the epoch milliseconds on the label.
         /// </summary>
@@ -66,6 +78,12 @@ namespace go_nfc_bt.Impl.NFC
         {
             long ms = HasBytes(mBase + ActivationOffset, 8) ? (long)BitConverter.ToUInt64(mRaw, mBase + ActivationOffset) : 0;
             return DateTimeOffset.FromUnixTimeMilliseconds(Math.Min(Math.Max(ms, 0), 253402300799999)).UtcDateTime;
+        }
+
+        /// <summary>The sampling period in seconds; 0 when unset.</summary>
+        internal int SamplingPeriod_s()
+        {
+            return HasBytes(mBase + SamplingPeriodOffset, 4) ? DeviceDataCalculate.TemperatureSamplingPeriod(Slice(mBase + SamplingPeriodOffset, 4)) : 0;
         }
 
         /// <summary>Lower limit in °C; null when none is set.</summary>
@@ -98,7 +116,7 @@ namespace go_nfc_bt.Impl.NFC
         /// </summary>
         private IEnumerable<AlertActivation> Activations(Func<float, bool> beyond, AlertCalculatorType type)
         {
-            int wait = Math.Max(1, (int)ReadByte(mOffsets.getWaitBeforeAlertOffset()));
+            int wait = Math.Max(1, HasBytes(mOffsets.getWaitBeforeAlertOffset(), 1) ? mRaw[mOffsets.getWaitBeforeAlertOffset()] : 0);
             var activations = new List<AlertActivation>();
             int run = 0;
             foreach (var reading in mReadings)
@@ -113,30 +131,41 @@ namespace go_nfc_bt.Impl.NFC
         private List<DeviceTemperature> DecodeReadings()
         {
             var readings = new List<DeviceTemperature>();
-            int start = mOffsets.getRawDataOffset();
-            int next = HasBytes(mOffsets.getNextAddressOffset(), 2) ? BitConverter.ToUInt16(mRaw, mOffsets.getNextAddressOffset()) : 0;
-            int end = Math.Min(next, mRaw.Length);
-            uint period = HasBytes(mBase + SamplingPeriodOffset, 4) ? BitConverter.ToUInt32(mRaw, mBase + SamplingPeriodOffset) : 0;
+            int end = Math.Min(Math.Min(ReadUInt16(mOffsets.getNextAddressOffset()), ReadUInt16(mOffsets.getEEPROM_Offset())), mRaw.Length);
+            int period = SamplingPeriod_s();
             DateTime activation = Activation_Timestamp_Epoch_MS();
             if (period == 0 || activation == DateTimeOffset.FromUnixTimeMilliseconds(0).UtcDateTime)
                 return readings;
-            for (int i = 0, address = start; address + 2 <= end; i++, address += 2)
+            for (int i = 0, address = mOffsets.getRawDataOffset(); address + 2 <= end; i++, address += 2)
             {
-                readings.Add(new DeviceTemperature(BitConverter.ToInt16(mRaw, address) / 100f, activation.AddSeconds((double)i * period), TemperatureTypeEnum.AmbientRange));
+                readings.Add(new DeviceTemperature(Temperature(address), activation.AddSeconds((double)i * period), TemperatureTypeEnum.AmbientRange));
             }
             return readings;
+        }
+
+        private float Temperature(int offset)
+        {
+            return (float)DeviceDataCalculate.CalculateCurrentAmbientTemperature(Slice(offset, 2), false);
         }
 
         private double? ReadLimit(int offset)
         {
             if (!HasBytes(offset, 2) || (mRaw[offset] == 0xFF && mRaw[offset + 1] == 0xFF))
                 return null;
-            return BitConverter.ToInt16(mRaw, offset) / 100d;
+            return Temperature(offset);
         }
 
-        private byte ReadByte(int offset)
+        private int ReadUInt16(int offset)
         {
-            return HasBytes(offset, 1) ? mRaw[offset] : (byte)0;
+            return HasBytes(offset, 2) ? BitConverter.ToUInt16(mRaw, offset) : 0;
+        }
+
+        // A copy: DeviceDataCalculate reverses some of the arrays it is given.
+        private byte[] Slice(int offset, int length)
+        {
+            var bytes = new byte[length];
+            Array.Copy(mRaw, offset, bytes, 0, length);
+            return bytes;
         }
 
         private string ReadText(int offset, int length)
