@@ -55,8 +55,8 @@ namespace Android.Nfc
 
         // A tag file is the memory image: raw bytes, or, for a .hex or .txt file, hex digits
         // (spaces, line breaks and ':' ignored, '#' starts a comment) where a line "id <hex>"
-        // gives the identifier. Without one, the identifier is an ISO 15693 UID (E0 02 ...,
-        // least significant byte first) made from the memory's hash.
+        // gives the identifier. Without one, the identifier is an M24LR64's ISO 15693 UID (E0 02 2C
+        // ..., least significant byte first) with a serial made from the memory's hash.
         public static Tag FromFile(string path)
         {
             var ext = Path.GetExtension(path).ToLowerInvariant();
@@ -86,7 +86,7 @@ namespace Android.Nfc
         static byte[] DefaultId(byte[] memory)
         {
             using (var sha = SHA1.Create())
-                return sha.ComputeHash(memory).Take(6).Concat(new byte[] { 0x02, 0xE0 }).ToArray();
+                return sha.ComputeHash(memory).Take(5).Concat(new byte[] { 0x2C, 0x02, 0xE0 }).ToArray();
         }
     }
 }
