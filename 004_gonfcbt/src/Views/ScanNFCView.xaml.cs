@@ -10,5 +10,11 @@ namespace go_nfc_bt.Views
         {
             InitializeComponent();
         }
+
+        protected override bool OnBackgroundClicked()
+        {
+            // The popup closes through its X, which also ends the scan session.
+            return false;
+        }
     }
 }
