@@ -90,7 +90,6 @@ namespace Cargo.MELMENO.Tests
             request.serialNumber = null;
             var refused = await upload.UploadLogger(request, "token");
             Assert.NotEqual(0, refused.ErrorCode);
-            Assert.NotEqual(0, refused.errorCode);
         }
     }
 }

@@ -293,6 +293,9 @@ namespace go_nfc_bt.ViewModels
         {
             cancelClicked = true;
             Global.Instance().scan_started = false;
+            // The session ends here, so the next tap starts a new one instead of being read at once.
+            Global.Instance().normalReading_bool = false;
+            Global.Instance().openedFromLoger = false;
             System.Console.WriteLine("ClosePopup called Before......");
             System.Console.WriteLine(PopupNavigation.Instance.PopupStack.Count);
             Global.Instance().androidScanStarted = true;
@@ -920,7 +923,7 @@ namespace go_nfc_bt.ViewModels
                         IsBusy = false;
                         // Builds a brace-wrapped text of the server's id, blob type, error code
                         // and description to show to the user.
-                        var request1 = string.Format("{{ id:{0},blobType:{1},errorCode:{2},errorDescription:{3} }}", uploadResponse.id, uploadResponse.blobType, uploadResponse.errorCode, uploadResponse.errorDescription);
+                        var request1 = string.Format("{{ id:{0},blobType:{1},errorCode:{2},errorDescription:{3} }}", uploadResponse.id, uploadResponse.blobType, uploadResponse.ErrorCode, uploadResponse.ErrorDescription);
                         await DialogService.ShowAlertAsync("Uploaded Failed", request1, Resources.Ok);
                         await NavigationService.NavigateToAsync<TabbedViewModel>(device);
                     }
@@ -1332,11 +1335,13 @@ namespace go_nfc_bt.ViewModels
         }
         /// <summary>
         /// Closes the popups and unsubscribes only when a popup is shown, so repeated calls do no
-        /// harm. scan_started is cleared either way.
+        /// harm. scan_started and the reading flags are cleared either way.
         /// </summary>
         private async void ClosePopup()
         {
             Global.Instance().scan_started = false;
+            Global.Instance().normalReading_bool = false;
+            Global.Instance().openedFromLoger = false;
             if (PopupNavigation.Instance.PopupStack.Any())
             {// If Popup is displayed
                 System.Console.WriteLine("ClosePopup called......");
