@@ -267,6 +267,8 @@ DataMimeType = "application/com.galvelia.goreader")]
                             globalData.openedFromLoger = false;
 
                         }
+                        // As in TimerAsync: a later OnResume must not read this tap again.
+                        dataIntent = null;
                     }
                 }
                 else if (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader != (int)ActionTypeEnum.DonwloadedNFC)

@@ -43,10 +43,10 @@ namespace AndroidHost
 
         public bool Crashed { get; private set; }
 
-        // The user starts the app from the launcher.
-        public void Start()
+        // The user starts the app from the launcher, or, with a tag file, by tapping that tag.
+        public void Start(string tagFile = null)
         {
-            activity.Intent = new Intent("android.intent.action.MAIN");
+            activity.Intent = tagFile == null ? new Intent("android.intent.action.MAIN") : NfcAdapter.DiscoveredIntent(Tag.FromFile(tagFile));
             Do(() =>
             {
                 activity.PerformCreate(null);
@@ -362,6 +362,9 @@ namespace AndroidHost
                     return;
                 case Switch toggle:
                     lines.Add(indent + Target("switch", () => toggle.IsToggled = !toggle.IsToggled, toggle.IsEnabled) + (toggle.IsToggled ? " (switch) on" : " (switch) off"));
+                    return;
+                case Image image:
+                    if (image.Source?.IsEmpty == false) lines.Add(indent + "(image) " + Source(image.Source));
                     return;
                 case ActivityIndicator busy:
                     if (busy.IsRunning) lines.Add(indent + "(busy)");

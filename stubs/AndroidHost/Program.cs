@@ -3,7 +3,8 @@
 // or from a script, and prints the screen after each:
 //   screen · tap <n|text> · type <n> <text> · answer <button> · back · nfc <tag file>
 //   · ble <logger file> · wait <seconds> · quit
-// Usage: AndroidHost [--activity <assembly.dll> <activity type>]
+// Usage: AndroidHost [--activity <assembly.dll> <activity type> | --nfc <tag file>]
+// (--nfc: the app is started by a tap with that tag instead of from the launcher)
 using System;
 using System.Reflection;
 using Android.App;
@@ -34,7 +35,8 @@ namespace AndroidHost
             }
             MainLooper.Prepare(); // this thread is the phone's main thread
             var phone = new Phone((Activity)Activator.CreateInstance(type), Console.Out);
-            phone.Start();
+            int nfc = Array.IndexOf(args, "--nfc");
+            phone.Start(nfc >= 0 && nfc + 1 < args.Length ? args[nfc + 1] : null);
             while (true)
             {
                 if (!Console.IsInputRedirected) Console.Write("> ");
