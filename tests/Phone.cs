@@ -13,6 +13,8 @@ namespace Cargo.MELMENO.Tests
     {
         public string DataHome { get; } = Path.Combine(Path.GetTempPath(), "cargo-phone-" + Guid.NewGuid().ToString("N"));
         public int ExitCode { get; private set; }
+        /// <summary>A tag file: the app is started by a tap with that tag instead of from the launcher.</summary>
+        public string StartTag { get; set; }
 
         public static string Root
         {
@@ -30,6 +32,11 @@ namespace Cargo.MELMENO.Tests
             var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
             start.ArgumentList.Add(Path.Combine(Root, "stubs/AndroidHost/bin/Debug/net10.0/AndroidHost.dll"));
             start.Environment["XDG_DATA_HOME"] = DataHome;
+            if (StartTag != null)
+            {
+                start.ArgumentList.Add("--nfc");
+                start.ArgumentList.Add(StartTag);
+            }
             using var host = Process.Start(start);
             host.StandardInput.Write(string.Join("\n", commands) + "\n");
             host.StandardInput.Close();
