@@ -16,6 +16,8 @@ namespace Cargo.MELMENO.Tests
         public int ExitCode { get; private set; }
         /// <summary>Variables set for the program on top of the test process's own.</summary>
         public Dictionary<string, string> Environment { get; } = new Dictionary<string, string>();
+        /// <summary>A tag file: the app is started by a tap with that tag instead of from the launcher.</summary>
+        public string StartTag { get; set; }
 
         public static string Root
         {
@@ -35,6 +37,11 @@ namespace Cargo.MELMENO.Tests
             start.Environment["XDG_DATA_HOME"] = DataHome;
             foreach (var variable in Environment)
                 start.Environment[variable.Key] = variable.Value;
+            if (StartTag != null)
+            {
+                start.ArgumentList.Add("--nfc");
+                start.ArgumentList.Add(StartTag);
+            }
             using var host = Process.Start(start);
             host.StandardInput.Write(string.Join("\n", commands) + "\n");
             host.StandardInput.Close();
