@@ -3,7 +3,7 @@ using Xunit;
 
 namespace Cargo.MELMENO.Tests
 {
-    public class AppStartTests
+    public class AppStartTests : IClassFixture<OversightServerFixture>
     {
         [Fact]
         public void FirstStartAsksConsentThenTheHomePageShowsAndTheNextStartGoesStraightThere()
