@@ -10,6 +10,7 @@ using System.Runtime.CompilerServices;
 using Android.App;
 using Android.Content;
 using Android.Nfc;
+using Plugin.BLE.Simulation;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
@@ -20,7 +21,7 @@ namespace AndroidHost
 {
     sealed class Phone
     {
-        const string Help = "commands: screen · tap <n|text> · type <n> <text> · answer <button> · back · nfc <tag file> · ble <logger file> · wait <seconds> · quit";
+        const string Help = "commands: screen · tap <n|text> · type <n> <text> · answer <button> · back · nfc <tag file> · ble <logger file> · home · open · wait <seconds> · quit";
         static readonly TimeSpan Slice = TimeSpan.FromMilliseconds(50), Quiet = TimeSpan.FromMilliseconds(250), Longest = TimeSpan.FromSeconds(10);
 
         readonly Activity activity;
@@ -46,6 +47,8 @@ namespace AndroidHost
         // The user starts the app from the launcher.
         public void Start()
         {
+            // On Android an app's documents folder is its own files folder.
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create));
             activity.Intent = new Intent("android.intent.action.MAIN");
             Do(() =>
             {
@@ -74,6 +77,8 @@ namespace AndroidHost
                 case "wait" when double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds):
                     Pump(TimeSpan.FromSeconds(seconds));
                     break;
+                case "home": Do(activity.PerformPause); break; // the home key: the app goes to the background
+                case "open": Do(activity.PerformResume); break; // back to the app from the launcher
                 default: output.WriteLine(Help); return true;
             }
             if (activity.IsFinishing)
@@ -244,12 +249,25 @@ namespace AndroidHost
             activity.PerformResume();
         }
 
+        // The loggers described in the file come in range; one already in range under the same
+        // name is replaced (it has logged on since).
         void Ble(string file)
         {
-            // TODO(ble): read the logger file (its format comes later), make the loggers it
-            // describes into Plugin.BLE stand-in peripherals (stubs/Plugin.BLE) and bring each in
-            // range with Plugin.BLE.SimulatedRadio.BringInRange.
-            throw new InputError("the Bluetooth stand-in is not wired in yet");
+            if (!File.Exists(file)) throw new InputError("no logger file " + file);
+            List<SimulatedPeripheral> loggers;
+            try
+            {
+                loggers = SimulatedLoggers.Load(file);
+            }
+            catch (InvalidDataException e)
+            {
+                throw new InputError(e.Message);
+            }
+            foreach (var logger in loggers)
+            {
+                foreach (var old in SimulatedRadio.InRange.Where(p => p.Name == logger.Name).ToList()) SimulatedRadio.TakeOutOfRange(old);
+                SimulatedRadio.BringInRange(logger);
+            }
         }
 
         // ---- the screen ----
@@ -481,6 +499,7 @@ namespace AndroidHost
                 case Label label: text = label.FormattedText?.ToString() ?? label.Text; break;
                 case Button button: text = button.Text; break;
                 case InputView input: text = input.Text; break;
+                case Image image when image.Source != null: text = "(" + Source(image.Source) + ")"; break;
                 case TextCell cell: text = string.Join(" | ", new[] { cell.Text, cell.Detail }.Where(t => !string.IsNullOrEmpty(t))); break;
                 case ViewCell cell: text = Text(cell.View); break;
                 default: text = null; break;

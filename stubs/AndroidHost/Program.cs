@@ -2,7 +2,7 @@
 // emulator here). It starts the app's activity, then reads commands from standard input, by hand
 // or from a script, and prints the screen after each:
 //   screen · tap <n|text> · type <n> <text> · answer <button> · back · nfc <tag file>
-//   · ble <logger file> · wait <seconds> · quit
+//   · ble <logger file> · home · open · wait <seconds> · quit
 // Usage: AndroidHost [--activity <assembly.dll> <activity type>]
 using System;
 using System.Reflection;

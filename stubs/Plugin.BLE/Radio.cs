@@ -3,7 +3,8 @@
 // carries its advertisement records and GATT services, whose read values and notification packets
 // are plain byte arrays given by the caller. While a scan runs, every in-range peripheral that
 // advertises one of the requested service UUIDs raises DeviceDiscovered once; a scan window lasts
-// ScanTimeout milliseconds or until it is stopped.
+// ScanTimeout milliseconds or until it is stopped. Loggers.cs makes loggers described in a file
+// into such peripherals.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -55,6 +56,8 @@ namespace Plugin.BLE.Simulation
         }
 
         public string Name { get; }
+        /// <summary>How long a connection takes to open; a disconnect meanwhile cancels it.</summary>
+        public TimeSpan ConnectTime { get; set; }
         /// <summary>Read at each sighting, so a change shows at the next scan.</summary>
         public List<AdvertisementRecord> AdvertisementRecords { get; }
         public List<SimulatedService> Services { get; } = new List<SimulatedService>();
@@ -176,7 +179,9 @@ namespace Plugin.BLE.Simulation
         readonly List<SimulatedPeripheral> inRange = new List<SimulatedPeripheral>();
         readonly List<DeviceHandle> connected = new List<DeviceHandle>();
         readonly HashSet<SimulatedPeripheral> discovered = new HashSet<SimulatedPeripheral>();
+        readonly Dictionary<DeviceHandle, CancellationTokenSource> connecting = new Dictionary<DeviceHandle, CancellationTokenSource>();
         Guid[] scanFilter;
+        SynchronizationContext scanContext;
         TaskCompletionSource<bool> scan;
         CancellationTokenSource scanWindow;
 
@@ -202,6 +207,9 @@ namespace Plugin.BLE.Simulation
                     return Task.CompletedTask;
                 window = scan = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
                 scanFilter = serviceUuids;
+                // Sightings are reported on the thread that started the scan (Android reports
+                // scan results on the main thread).
+                scanContext = SynchronizationContext.Current;
                 discovered.Clear();
                 var timer = scanWindow = new CancellationTokenSource();
                 Task.Delay(ScanTimeout, timer.Token).ContinueWith(t => EndScan(window), TaskContinuationOptions.OnlyOnRanToCompletion);
@@ -222,20 +230,45 @@ namespace Plugin.BLE.Simulation
             return Task.CompletedTask;
         }
 
-        public Task ConnectToDeviceAsync(IDevice device)
+        public async Task ConnectToDeviceAsync(IDevice device)
         {
             var handle = device as DeviceHandle;
+            var wait = handle?.Peripheral.ConnectTime ?? TimeSpan.Zero;
+            if (wait > TimeSpan.Zero && Reachable(handle))
+            {
+                var pending = new CancellationTokenSource();
+                lock (gate)
+                    connecting[handle] = pending;
+                try
+                {
+                    await Task.Delay(wait, pending.Token);
+                }
+                catch (TaskCanceledException)
+                {
+                    throw new DeviceConnectionException($"The connection to {device.Name} was cancelled.");
+                }
+                finally
+                {
+                    lock (gate)
+                        connecting.Remove(handle);
+                }
+            }
             lock (gate)
             {
-                if (handle == null || radio.State == BluetoothState.Off || !inRange.Contains(handle.Peripheral))
-                    return Task.FromException(new DeviceConnectionException($"Could not connect to {device?.Name}: it is not in range."));
+                if (!Reachable(handle))
+                    throw new DeviceConnectionException($"Could not connect to {device?.Name}: it is not in range.");
                 if (!connected.Contains(handle))
                 {
                     handle.Open();
                     connected.Add(handle);
                 }
             }
-            return Task.CompletedTask;
+        }
+
+        bool Reachable(DeviceHandle handle)
+        {
+            lock (gate)
+                return handle != null && radio.State == BluetoothState.On && inRange.Contains(handle.Peripheral);
         }
 
         public Task DisconnectDeviceAsync(IDevice device)
@@ -243,7 +276,11 @@ namespace Plugin.BLE.Simulation
             var handle = device as DeviceHandle;
             bool wasConnected;
             lock (gate)
+            {
+                if (handle != null && connecting.TryGetValue(handle, out var pending))
+                    pending.Cancel();
                 wasConnected = handle != null && connected.Remove(handle);
+            }
             if (wasConnected)
             {
                 handle.Close();
@@ -293,9 +330,11 @@ namespace Plugin.BLE.Simulation
         void Sight(SimulatedPeripheral peripheral)
         {
             TaskCompletionSource<bool> window;
+            SynchronizationContext context;
             lock (gate)
             {
                 window = scan;
+                context = scanContext;
                 if (window == null || discovered.Contains(peripheral))
                     return;
                 if (scanFilter != null && scanFilter.Length > 0 && !peripheral.AdvertisedServices().Intersect(scanFilter).Any())
@@ -303,12 +342,16 @@ namespace Plugin.BLE.Simulation
                 discovered.Add(peripheral);
             }
             var handle = new DeviceHandle(peripheral);
-            Task.Run(() =>
+            SendOrPostCallback report = _ =>
             {
                 // A sighting still in flight when its scan ends is not reported.
                 if (!window.Task.IsCompleted)
                     DeviceDiscovered?.Invoke(this, new DeviceEventArgs(handle));
-            });
+            };
+            if (context != null)
+                context.Post(report, null);
+            else
+                Task.Run(() => report(null));
         }
 
         void EndScan(TaskCompletionSource<bool> window)

@@ -1046,7 +1046,7 @@ namespace go_nfc_bt.ViewModels
                     IBLEPermission bluetoothLE = DependencyService.Get<IBLEPermission>();
                     var status = await bluetoothLE.RequestAsync();
 
-                    if (status == PermissionStatus.Denied)
+                    if (status == PermissionStatus.Granted)
                     {
                         SettingsPreference.BLEPermission = true;
                     }

@@ -519,8 +519,7 @@ namespace go_nfc_bt.Impl.Bluetooth
      
                     int diffHumid= finalHumidityByte - initialHumidityByte;
 
-                    // This check reads from the ambient cursor with the humidity width.
-                    string byte_2 = hextConverterData(RawData, initialByteAmbient, diffHumid);
+                    string byte_2 = hextConverterData(RawData, initialHumidityByte, diffHumid);
 
                     if (
                         (byte_1 != "ff" && byte_1 != "<ff>")
@@ -553,7 +552,7 @@ namespace go_nfc_bt.Impl.Bluetooth
                     int diffAmb_Take2 = finalByteAmbient - initialByteAmbient;
                     string byte_1_Take2 = hextConverterData(RawData, initialByteAmbient, diffAmb_Take2);
                     int diffHumid_Take2 = finalHumidityByte - initialHumidityByte;
-                    string byte_2_Take2 = hextConverterData(RawData, initialByteAmbient, diffHumid_Take2);
+                    string byte_2_Take2 = hextConverterData(RawData, initialHumidityByte, diffHumid_Take2);
                     if (
                         (byte_1_Take2 != "ff" && byte_1_Take2 != "<ff>")
                         ||
@@ -777,8 +776,7 @@ namespace go_nfc_bt.Impl.Bluetooth
                 try
                 {
                     Device.LastReadTs = DateTime.UtcNow;
-                    // TripStatus is computed from sensorValue.MKT before the new MKT is calculated
-                    // further down, so it reflects whatever MKT the object already held.
+                    sensorValue.MKT = Math.Round(DeviceDataCalculate.CalculateMKTManually(deviceReadings), 1);
                     Device.TripStatus = inRangeorOutRange();
                     Device.Arr_RawData = rawData_str;
                     Device.RawDataCount = rawDataCount;
@@ -830,7 +828,6 @@ namespace go_nfc_bt.Impl.Bluetooth
                     sensorValue.Temprature = Device.CurrentTemp;
                     var (days, hours, mins, seconds) = DeviceDataCalculate.SecondsToHoursMinutesSecondsCombine(ReverseTimePeriod);
                     sensorValue.Days = days; sensorValue.Hours = hours; sensorValue.Minutes = mins; sensorValue.TotalDuration = seconds;
-                    sensorValue.MKT = Math.Round(DeviceDataCalculate.CalculateMKTManually(deviceReadings), 1);
                     sensorValue.ActiveTS = DeviceDataCalculate.CalculateStartTime(ReverseTimePeriod);
                     await localDBSvc.SaveAndUpdateAsync<DeviceSensorValue>(sensorValue);
                     Console.WriteLine(sensorValue.TotalDuration + ">>>" + sensorValue.MKT.ToString() + ">>>" + sensorValue.ActiveTS.ToString());
@@ -881,11 +878,11 @@ namespace go_nfc_bt.Impl.Bluetooth
         }
         private static string hextConverterData(byte[] RawData, int initialByteAmbient, int diff)
         {
-            // This returns the bytes as uppercase hex without dashes. Example: one byte 0xFF gives
-            // "FF".
+            // This returns the bytes as lowercase hex without dashes, the form the empty-slot
+            // tests compare with. Example: one byte 0xFF gives "ff".
             byte[] destAmbient = new byte[diff];
             Array.Copy(RawData, initialByteAmbient, destAmbient, 0, diff);
-            return BitConverter.ToString(destAmbient).Replace("-", "");
+            return BitConverter.ToString(destAmbient).Replace("-", "").ToLowerInvariant();
         }
         private static void SetProbeTempratureByPreviousTemperature(byte[] RawData, int initialByteAmbient, float finalProbe, DeviceReading deviceReading_Two,int diffProb)
         {

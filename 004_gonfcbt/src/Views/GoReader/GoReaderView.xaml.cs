@@ -438,7 +438,8 @@ namespace go_nfc_bt.Views.GoReader
             }
         }
 
-		// Row template of the reading list: serial number, shipment id and the T/P/H values.
+		// Row template of the reading list: serial number, shipment id, the T/P/H values and the
+		// battery icon.
 		private ViewCell LoadReadingTemplate()
 		{
 			var grid = new Grid
@@ -511,6 +512,10 @@ namespace go_nfc_bt.Views.GoReader
 			valuesLayout.Children.Add(CreateValueRow("P:", "P"));
 			valuesLayout.Children.Add(CreateValueRow("H:", "H"));
 			rowLayout.Children.Add(valuesLayout);
+
+			var batteryImage = new Image { WidthRequest = 22, Aspect = Aspect.AspectFit, VerticalOptions = LayoutOptions.Center };
+			batteryImage.SetBinding(Image.SourceProperty, "BatteryImage");
+			rowLayout.Children.Add(batteryImage);
 
 			frame.Content = rowLayout;
 			grid.Children.Add(frame);
