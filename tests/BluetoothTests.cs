@@ -259,7 +259,7 @@ namespace Cargo.MELMENO.Tests
                     var screens = new StringWriter();
                     var type = Assembly.Load("AndroidHost").GetType("AndroidHost.Phone", true);
                     var phone = Activator.CreateInstance(type, new MainActivity(), screens);
-                    type.GetMethod("Start").Invoke(phone, null);
+                    type.GetMethod("Start").Invoke(phone, new object[] { null });
                     script(line => type.GetMethod("Execute").Invoke(phone, new object[] { line }), screens.ToString);
                     Assert.False((bool)type.GetProperty("Crashed").GetValue(phone), screens.ToString());
                 }
