@@ -11,6 +11,7 @@ using Android.App;
 using Android.Content;
 using Android.Nfc;
 using Rg.Plugins.Popup.Services;
+using Syncfusion.SfChart.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
@@ -375,9 +376,28 @@ namespace AndroidHost
                 case ItemsView items:
                     ShowItems(items, indent);
                     return;
+                case SfChart chart:
+                    ShowChart(chart, indent);
+                    return;
             }
             Children(element, indent, quiet);
         }
+
+        // A chart as its renderer draws it: the title, then each visible series' points in the
+        // label formats of its axes.
+        void ShowChart(SfChart chart, string indent)
+        {
+            lines.Add(indent + "(chart) " + chart.Title?.Text);
+            foreach (var series in chart.Series.Where(s => s.IsVisible))
+            {
+                string x = chart.PrimaryAxis?.LabelStyle?.LabelFormat, y = (series.YAxis ?? chart.SecondaryAxis)?.LabelStyle?.LabelFormat;
+                var points = (series.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>()).Select(item => Value(item, series.XBindingPath, x) + " " + Value(item, series.YBindingPath, y));
+                lines.Add(indent + "  " + series.Label + ": " + string.Join(", ", points));
+            }
+        }
+
+        static string Value(object item, string path, string format) =>
+            item.GetType().GetProperty(path)?.GetValue(item) is IFormattable value ? value.ToString(format, CultureInfo.CurrentCulture) : "";
 
         void Children(Element element, string indent, bool quiet)
         {
