@@ -147,8 +147,6 @@ namespace go_nfc_bt.ViewModels
             set => SetProperty(ref _temperatures, value);
         }
 
-        bool _isSort = true;
-
         bool _currentIsAscend = true;
         public bool CurrentIsAscend
         {
@@ -156,20 +154,17 @@ namespace go_nfc_bt.ViewModels
             set
             {
                 SetProperty(ref _currentIsAscend, value);
-                if (_isSort)
+                // The direction comes from the icon, not from the value passed in: "down" marks
+                // the ascending order that a load or tab change shows, so each set flips it.
+                if (IconImage == "up")
                 {
                     IconImage = "down";
-                    // The sort direction comes from _isSort, not from the value passed in: each
-                    // set flips the order, so the first call sorts ascending and the next
-                    // descending.
                     Temperatures = Temperatures.OrderBy(p => p.TS).ToList();
-                    _isSort = false;
                 }
                 else
                 {
                     IconImage = "up";
                     Temperatures = Temperatures.OrderByDescending(p => p.TS).ToList();
-                    _isSort = true;
                 }
             }
         }

@@ -169,7 +169,8 @@ namespace go_nfc_bt.Views
             Chart.SetAppThemeColor(BackgroundColorProperty, Color.White, Color.Black);
 
             var chartTitle = new ChartTitle();
-            chartTitle.SetBinding(ChartTitle.TextProperty, "SerialNumber");
+            // The serial is the page's (GraphViewModel), not the chart's (ChartVM).
+            chartTitle.SetBinding(ChartTitle.TextProperty, new Binding("BindingContext.SerialNumber", source: this));
             Chart.Title = chartTitle;
 
             Chart.ChartBehaviors.Add(new ChartTooltipBehavior

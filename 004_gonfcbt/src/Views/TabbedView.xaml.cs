@@ -1,4 +1,6 @@
+using go_nfc_bt.ViewModels;
 using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
 
 namespace go_nfc_bt.Views
@@ -9,6 +11,16 @@ namespace go_nfc_bt.Views
         public TabbedView()
         {
             InitializeComponent();
+            // This page is the current view while the graph tab shows, so GraphViewModel's
+            // FindByName("Chart") looks here.
+            NameScope.GetNameScope(this).RegisterName("Chart", Graph.FindByName("Chart"));
+        }
+
+        protected override async void OnCurrentPageChanged()
+        {
+            base.OnCurrentPageChanged();
+            if (BindingContext is TabbedViewModel viewModel)
+                await viewModel.TabChangedAsync(CurrentPage.BindingContext);
         }
     }
 }
