@@ -250,6 +250,12 @@ namespace go_nfc_bt.ViewModels
         List<DeviceEntity> allScannedBluetooths;
         List<DeviceEntity> allDownloadedBluetooths;
         List<DeviceSensorValue> allDownloadedBluetoothsSensorValues;
+        Dictionary<int, int> lastReadIds;
+
+        /// <summary>
+        /// Sensor values are stored under a read's id: this is the id of the device's newest read.
+        /// </summary>
+        int LastReadId(int deviceId) => lastReadIds.TryGetValue(deviceId, out int readId) ? readId : 0;
 
         string _inRangeTextColor = "";
         string _inRangeLineColor = "";
@@ -424,7 +430,8 @@ namespace go_nfc_bt.ViewModels
             }
         }
 
-        public string SearchText { get; set; }
+        string _searchText;
+        public string SearchText { get => _searchText; set => SetProperty(ref _searchText, value); }
 
         public bool DownloadedList
         {
@@ -1410,10 +1417,11 @@ namespace go_nfc_bt.ViewModels
             GoReaderDownloaded.Clear();
             allDownloadedBluetooths = await _localDBSvc.QueryAsync<DeviceEntity>();
             allDownloadedBluetoothsSensorValues = await _localDBSvc.QueryAsync<DeviceSensorValue>();
+            lastReadIds = (await _localDBSvc.QueryAsync<DeviceRead>()).GroupBy(r => r.DeviceId).ToDictionary(g => g.Key, g => g.OrderByDescending(r => r.RecordTS).First().Id);
 
             foreach (DeviceEntity x in allDownloadedBluetooths.OrderByDescending(o => o.LastReadTs))
             {
-                DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == x.Id);
+                DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
                 string currentTempMax = "";
                 string currentTempMIN = "";
                 string currentTempAVG = "";
@@ -1507,7 +1515,7 @@ namespace go_nfc_bt.ViewModels
                                 foreach (DeviceEntity x in allDownloadedBluetooths.OrderByDescending(o => o.LastReadTs))
                                 {
                                     Console.WriteLine(x.IsUpload);
-                                    DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == x.Id);
+                                    DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
 
                                     bool inRange = inRangeSerialNo.Any(n => n == x.SerialNumber);
 
@@ -1586,7 +1594,7 @@ namespace go_nfc_bt.ViewModels
                             case BothStyleEnum.BT:
                                 foreach (DeviceEntity x in allDownloadedBluetooths.Where(x => x.Type == 2).ToList().OrderByDescending(o => o.LastReadTs))
                                 {
-                                    DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == x.Id);
+                                    DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
 
                                     bool inRange = inRangeSerialNo.Any(n => n == x.SerialNumber);
 
@@ -1667,7 +1675,7 @@ namespace go_nfc_bt.ViewModels
                                 Console.WriteLine("NFCCCCC");
                                 foreach (DeviceEntity x in allDownloadedBluetooths.Where(x => x.Type == 1).ToList().OrderByDescending(o => o.LastReadTs))
                                 {
-                                    DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == x.Id);
+                                    DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
 
                                    if(sensorValue != null)
                                     {
@@ -2483,7 +2491,7 @@ namespace go_nfc_bt.ViewModels
                 {
                     bool inRange = inRangeSerialNo.Where(n => n == x.SerialNumber).Any();
 
-                    var sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == x.Id);
+                    var sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
                     GoReaderDownloaded.Add(new GoReaderModel()
                     {
                         Id = x.Id,
