@@ -111,7 +111,7 @@ namespace Cargo.MELMENO.Tests
         public void AlertTabShowsTheAlertPeriodTheShareIconOpensThePopupAndBackReturnsToTheHistory()
         {
             var output = Open(PhoneWithTwoDevices(), "NFC0012345", "tap Alert", "tap 7", "tap outside", "tap 6");
-            Assert.Contains("(row) 45Minute | May 01, 2024 08:30:00 AM | May 01, 2024 09:15:00 AM", Screen(output, "tap Alert"));
+            Assert.Contains("(row) 45Minute | (StreamImageSource) | May 01, 2024 08:30:00 AM | May 01, 2024 09:15:00 AM", Screen(output, "tap Alert"));
             Assert.Contains("--- popup: ShareView ---", Screen(output, "tap 7"));
             var home = Screen(output, "tap 6");
             Assert.Contains("=== GoReader (GoReaderView) ===", home);

@@ -43,8 +43,9 @@ namespace Cargo.MELMENO.Tests
             await db.DeleteHistory();
             var device = new Device { SerialNumber = "NFC-7", Type = (int)DeviceTypeEnum.NFC, LastReadTs = DateTime.UtcNow };
             await db.SaveAndUpdateAsync(device);
-            // The home list finds a read's summary under the device's id.
-            await db.SaveAsync(new DeviceSensorValue { DeviceReadId = device.Id, MaximumTemp = 25, MinimumTemp = 5, AverageTemp = 15 });
+            var read = new DeviceRead { DeviceId = device.Id, SerialNumber = "NFC-7", RecordTS = device.LastReadTs };
+            await db.SaveAndUpdateAsync(read);
+            await db.SaveAsync(new DeviceSensorValue { DeviceReadId = read.Id, MaximumTemp = 25, MinimumTemp = 5, AverageTemp = 15 });
             var phone = AgreedPhone();
             File.Copy(Path.Combine(Environment.GetEnvironmentVariable("XDG_DATA_HOME"), "app.db3"), Path.Combine(phone.DataHome, "app.db3"));
 

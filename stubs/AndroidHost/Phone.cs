@@ -550,7 +550,7 @@ namespace AndroidHost
                 case Label label: text = label.FormattedText?.ToString() ?? label.Text; break;
                 case Button button: text = button.Text; break;
                 case InputView input: text = input.Text; break;
-                case Image image when image.Source != null: text = "(" + Source(image.Source) + ")"; break;
+                case Image image when image.Source?.IsEmpty == false: text = "(" + Source(image.Source) + ")"; break;
                 case TextCell cell: text = string.Join(" | ", new[] { cell.Text, cell.Detail }.Where(t => !string.IsNullOrEmpty(t))); break;
                 case ViewCell cell: text = Text(cell.View); break;
                 default: text = null; break;
