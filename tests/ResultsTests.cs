@@ -19,7 +19,7 @@ namespace Cargo.MELMENO.Tests
     {
         static DateTime At(int day, int hour, int minute = 0) => new DateTime(2024, 5, day, hour, minute, 0, DateTimeKind.Utc);
 
-        static Phone PhoneWithTwoDevices(int reader = 3)
+        internal static Phone PhoneWithTwoDevices(int reader = 3)
         {
             var phone = new Phone();
             Directory.CreateDirectory(phone.DataHome);
@@ -67,7 +67,7 @@ namespace Cargo.MELMENO.Tests
             return phone;
         }
 
-        static void SetPreferences(Phone phone, Dictionary<string, string> values)
+        internal static void SetPreferences(Phone phone, Dictionary<string, string> values)
         {
             var path = Path.Combine(phone.DataHome, "preferences.json");
             var saved = File.Exists(path) ? JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path)) : new Dictionary<string, string>();

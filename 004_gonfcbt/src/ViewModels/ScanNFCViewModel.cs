@@ -964,7 +964,7 @@ namespace go_nfc_bt.ViewModels
         /// and then the first 64 bytes. For example, 200 bytes ending in 10 filler bytes become
         /// 190, then 126. iOS data is returned unchanged.
         /// </summary>
-        private string RestructuringBlobdata(string tempBlobData)
+        internal static string RestructuringBlobdata(string tempBlobData)
         {
             try
             {

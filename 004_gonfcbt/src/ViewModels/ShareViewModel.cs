@@ -109,7 +109,7 @@ namespace go_nfc_bt.ViewModels
                     reader = new ReaderDic { serialNumber = CrossNFCEx.deviceID ?? "Android", name = SettingsPreference.DeviceName },
                     referenceNumber = "",
                     siteId = SelectedSite.siteId,
-                    sourceBlob = device.base64String
+                    sourceBlob = ScanNFCViewModel.RestructuringBlobdata(device.base64String)
                 });
                 DialogService.HideLoading();
                 if (response.ErrorCode == 0)
@@ -205,7 +205,7 @@ namespace go_nfc_bt.ViewModels
         static void WritePdf(string path, List<string[]> lines)
         {
             var document = new PdfDocument();
-            var font = new XFont("DejaVu Sans", 9);
+            var font = new XFont("DejaVu Sans", 9, XFontStyle.Regular, new XPdfFontOptions(PdfFontEncoding.WinAnsi));
             const double lineHeight = 14, margin = 40;
             PdfPage page = null;
             XGraphics graphics = null;
