@@ -136,6 +136,19 @@ namespace Cargo.MELMENO.Tests
         }
 
         [Fact]
+        public void ALoggerWithoutHumidityStoresNoHumidityAndTheBackKeyOpensTheDownloadedList()
+        {
+            var phone = NewPhone();
+            var file = LoggerFile(phone, "b", AmbientOnly("100305", "SHIP-B", 1, 60, 21.5));
+            var home = After(phone.Run("ble " + file, "tap 100305", "wait 2", "back", "quit"), "back");
+            Assert.Contains("(context) Delete", home);
+            Assert.DoesNotContain("Scanning for Available Devices", home);
+            using var db = Db(phone);
+            Assert.All(db.Table<DeviceReading>().ToList(), r => Assert.Equal(None, r.Humidity));
+            Assert.Null(db.Table<DeviceSensorValue>().Single().MaximumHumidity);
+        }
+
+        [Fact]
         public void ALoggerWithAStoredReadOffersSeePreviousOverwriteAndPreserve()
         {
             var phone = NewPhone();

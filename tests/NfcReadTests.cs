@@ -97,9 +97,17 @@ namespace Cargo.MELMENO.Tests
             Assert.Equal(Crossing.Select(t => (float)t), readings.Select(r => r.AmbientTemperature));
             Assert.All(readings, r => Assert.Equal(read.Id, r.DeviceReadId));
             var values = Assert.Single(db.Table<DeviceSensorValue>().ToList());
-            Assert.Equal((read.Id, 9.5, 4.5, 6.92, 20.0, 0.0), (values.DeviceReadId, values.MaximumTemp.Value, values.MinimumTemp.Value, values.AverageTemp.Value, values.HightAmbientRange.Value, values.LowAmbientRange.Value));
+            Assert.Equal((read.Id, 9.5, 4.5, 6.92, 8.0, 2.0), (values.DeviceReadId, values.MaximumTemp.Value, values.MinimumTemp.Value, values.AverageTemp.Value, values.HightAmbientRange.Value, values.LowAmbientRange.Value));
             var alert = Assert.Single(db.Table<DeviceAlert>().ToList());
             Assert.Equal((read.Id, true, "hot"), (alert.DeviceReadId, alert.IsHigh, alert.LowHighImage));
+        }
+
+        [Fact]
+        public void RequestNowInTheScanPopupStoresTheGrantedBluetoothPermission()
+        {
+            var phone = NewPhone(("LocationPermission", "False"));
+            phone.Run("answer Request now", "quit");
+            Assert.Equal(("True", "True"), ((string)phone.Preferences["LocationPermission"], (string)phone.Preferences["BLEPermission"]));
         }
 
         [Fact]
@@ -203,7 +211,7 @@ namespace Cargo.MELMENO.Tests
         }
 
         [Fact]
-        public void AlertsWaitForTheirCountAndTheStatisticsCountTheTimeBeyondTheLimits()
+        public void AlertsWaitForTheirCountAndTheStatisticsGiveTheLabelsLimits()
         {
             double[] samples = { 1.5, 1, 5, 9, 5, 9, 9, 9, 5 };
             var label = new NFCLable(Label(samples, wait: 2), false);
@@ -216,7 +224,7 @@ namespace Cargo.MELMENO.Tests
             Assert.Equal((9.0, 1.0, 5.94), (statistics.Max_degC(), statistics.Min_degC(), Math.Round(statistics.Average_degC(), 2)));
             var mkt = 10000 / -Math.Log(samples.Average(t => Math.Exp(-10000 / (t + 273.15)))) - 273.15;
             Assert.Equal(mkt, statistics.mkt_degC(), 6);
-            Assert.Equal((20.0, 10.0), (statistics.over_temp_degC_min().Value, statistics.under_temp_degC_min().Value));
+            Assert.Equal((8.0, 2.0), (statistics.over_temp_degC_min().Value, statistics.under_temp_degC_min().Value));
 
             var unlimited = new NFCLable(Label(samples, upper: null, lower: null), false);
             Assert.Empty(unlimited.AlertActivationsUpper().Concat(unlimited.AlertActivationsLower()));

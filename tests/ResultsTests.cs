@@ -15,7 +15,7 @@ namespace Cargo.MELMENO.Tests
     /// database holds a Bluetooth logger with two reads (the newest with probe and humidity) and
     /// then an NFC read with an alert, so the NFC read's id is not its device's id.
     /// </summary>
-    public class ResultsTests
+    public class ResultsTests : IClassFixture<OversightServerFixture>
     {
         static DateTime At(int day, int hour, int minute = 0) => new DateTime(2024, 5, day, hour, minute, 0, DateTimeKind.Utc);
 

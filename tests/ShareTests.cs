@@ -72,6 +72,7 @@ namespace Cargo.MELMENO.Tests
                 before.Update(stored);
             }
             Share(phone, "tap 18", "wait 2");
+            phone.Run("tap Previously downloaded", "tap BT7654321", "tap Table", "tap 7", "tap 20", "wait 2", "quit");
             using var db = new SQLiteConnection(Path.Combine(phone.DataHome, "app.db3"));
             var device = db.Table<Device>().Single(d => d.SerialNumber == "NFC0012345");
             Assert.True(device.IsUpload);
@@ -79,6 +80,10 @@ namespace Cargo.MELMENO.Tests
             Assert.Contains("\"serialNumber\": \"NFC0012345\"", upload);
             // The blob goes as the automatic upload sends it: without the label's first 64 bytes.
             Assert.Contains(System.Convert.ToBase64String(Enumerable.Range(65, 16).Select(i => (byte)i).ToArray()), upload);
+            // A Bluetooth read has no raw data: it goes as "BT" without a blob.
+            var bluetooth = db.Table<Device>().Single(d => d.SerialNumber == "BT7654321");
+            Assert.True(bluetooth.IsUpload);
+            Assert.Contains("\"readerType\": \"BT\"", File.ReadAllText(Path.Combine(server.ReadsFolder, bluetooth.UploadId + ".json")));
         }
     }
 }

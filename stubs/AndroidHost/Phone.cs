@@ -7,6 +7,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.Nfc;
@@ -16,6 +17,7 @@ using Syncfusion.SfChart.XForms;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Platform.Android;
+using Diagnostics = System.Diagnostics;
 using Stopwatch = System.Diagnostics.Stopwatch;
 
 namespace AndroidHost
@@ -35,10 +37,21 @@ namespace AndroidHost
         List<(string Text, Action Tap, Action<string> Type)> targets = new List<(string, Action, Action<string>)>();
         List<string> lines = new List<string>();
 
+        // The app's HTTP requests under way, as the runtime's HTTP activity source reports them.
+        static int pendingRequests;
+        static readonly Diagnostics.ActivityListener Requests = new Diagnostics.ActivityListener
+        {
+            ShouldListenTo = source => source.Name == "System.Net.Http",
+            Sample = (ref Diagnostics.ActivityCreationOptions<Diagnostics.ActivityContext> _) => Diagnostics.ActivitySamplingResult.PropagationData,
+            ActivityStarted = _ => Interlocked.Increment(ref pendingRequests),
+            ActivityStopped = _ => Interlocked.Decrement(ref pendingRequests),
+        };
+
         public Phone(Activity activity, TextWriter output)
         {
             this.activity = activity;
             this.output = output;
+            Diagnostics.ActivitySource.AddActivityListener(Requests);
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (_, alert) => MainLooper.Post(() => dialogs.Add(alert)));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (_, sheet) => MainLooper.Post(() => dialogs.Add(sheet)));
         }
@@ -117,7 +130,8 @@ namespace AndroidHost
             }
         }
 
-        // Runs the main thread for the given time, then until nothing has happened for a moment.
+        // Runs the main thread for the given time, then until nothing has happened for a moment
+        // and no network request is pending.
         void Pump(TimeSpan time)
         {
             var clock = Stopwatch.StartNew();
@@ -126,7 +140,7 @@ namespace AndroidHost
             {
                 int work = 1;
                 Guard(() => work = MainLooper.Run(Slice) + Refresh());
-                if (work > 0) lastWork = clock.Elapsed;
+                if (work > 0 || Volatile.Read(ref pendingRequests) > 0) lastWork = clock.Elapsed;
             }
         }
 

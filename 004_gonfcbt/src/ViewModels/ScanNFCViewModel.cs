@@ -403,20 +403,20 @@ namespace go_nfc_bt.ViewModels
         }
         private async void CheckBluetoothPermissions()
         {
-            // Asks only on Android and only while BLEPermission is false. Once a denial has stored
-            // true, this method does not ask again.
+            // Asks only on Android and only while BLEPermission is false. Once granted, this
+            // method does not ask again.
             if (!SettingsPreference.BLEPermission && Device.RuntimePlatform == Device.Android)
             {
                 var bluetoothLE = DependencyService.Get<IBLEPermission>();
                 var permissionStatus = await bluetoothLE.RequestAsync();
-                if (permissionStatus == PermissionStatus.Denied)
+                if (permissionStatus == PermissionStatus.Granted)
                 {
                     SettingsPreference.BLEPermission = true;
                 }
                 else
                 {
                     SettingsPreference.BLEPermission = false;
-                    // On any result other than Denied, the request is made a second time and its
+                    // On any result other than Granted, the request is made a second time and its
                     // result is not used.
                     var blestatus = await bluetoothLE.RequestAsync();
                 }

@@ -22,5 +22,14 @@ namespace go_nfc_bt.Views
             if (BindingContext is TabbedViewModel viewModel)
                 await viewModel.TabChangedAsync(CurrentPage.BindingContext);
         }
+
+        // The phone's back key does what the back button of every tab does.
+        protected override bool OnBackButtonPressed()
+        {
+            if (!(BindingContext is TabbedViewModel viewModel))
+                return base.OnBackButtonPressed();
+            viewModel.SummaryVM.BackCommand.Execute(null);
+            return true;
+        }
     }
 }

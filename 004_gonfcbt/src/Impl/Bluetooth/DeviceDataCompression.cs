@@ -722,11 +722,9 @@ namespace go_nfc_bt.Impl.Bluetooth
                     }
                     reading.Position = samples;
 
-                    // Out-of-range humidity is left at the default of the new reading rather than
-                    // set to noDataBogusValue. Because Save filters only noDataBogusValue, such a
-                    // default can enter the humidity statistics.
                     if (deviceReadings[i].Humidity == noDataBogusValue || deviceReadings[i].Humidity < minHumidityValue || deviceReadings[i].Humidity > maxHumidityValue)
                     {
+                        reading.Humidity = noDataBogusValue;
                     }
                     else
                     {

@@ -5,7 +5,7 @@ using go_nfc_bt.Impl.Bluetooth;
 namespace go_nfc_bt.Impl.NFC
 {
     /// <summary>
-    /// Statistics of a label's samples in °C, and the time they spent beyond its limits.
+    /// Statistics of a label's samples in °C, and its limits.
     /// </summary>
     public class LabelStatistics
     {
@@ -39,26 +39,16 @@ namespace go_nfc_bt.Impl.NFC
             return DeviceDataCalculate.CalculateMKTManually(mLabel.GetReadings().Select(x => new DeviceReading { AmbientTemperature = x.TempC, TS = x.TS }).ToList());
         }
 
-        /// <summary>
-        /// Time above the upper limit in minutes: the samples above it times the sampling period.
-        /// Null when the label has no upper limit.
-        /// </summary>
+        /// <summary>The label's upper limit in °C; null when it has none.</summary>
         public double? over_temp_degC_min()
         {
-            var limit = mLabel.UpperLimit_degC();
-            return limit.HasValue ? Minutes(x => x > limit.Value) : (double?)null;
+            return mLabel.UpperLimit_degC();
         }
 
-        /// <summary>Time below the lower limit in minutes; null when the label has no lower limit.</summary>
+        /// <summary>The label's lower limit in °C; null when it has none.</summary>
         public double? under_temp_degC_min()
         {
-            var limit = mLabel.LowerLimit_degC();
-            return limit.HasValue ? Minutes(x => x < limit.Value) : (double?)null;
-        }
-
-        private double Minutes(System.Func<float, bool> beyond)
-        {
-            return mLabel.GetReadings().Count(x => beyond(x.TempC)) * mLabel.SamplingPeriod_s() / 60.0;
+            return mLabel.LowerLimit_degC();
         }
     }
 }
