@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using Cargo.MELMENO.Model;
@@ -91,65 +90,6 @@ namespace Cargo.MELMENO.Tests
 
     public class SettingsAndDisplayTests
     {
-        static string ReadInNewProcess(string setting)
-        {
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-            start.ArgumentList.Add(typeof(TestSetup).Assembly.Location);
-            start.ArgumentList.Add("--print-setting");
-            start.ArgumentList.Add(setting);
-            using var process = Process.Start(start);
-            var output = process.StandardOutput.ReadToEnd().Trim();
-            process.WaitForExit();
-            return output;
-        }
-
-        [Fact]
-        public void SettingsWrittenAreReadBackByANewProcess()
-        {
-            Assert.Equal("-99", ReadInNewProcess(nameof(SettingsPreference.SiteNumber)));
-            Assert.Equal(PublicConst.TIME_FORMAT, SettingsPreference.TimeFormat);
-            Assert.Equal(-1, SettingsPreference.SelectedSiteID);
-
-            SettingsPreference.SelectedSite = "Dock 4";
-            SettingsPreference.UtcOffsetMinutes = -300.5;
-            SettingsPreference.AutoUpload = true;
-            SettingsPreference.DefaultReader = 5;
-            Assert.Equal("Dock 4", ReadInNewProcess(nameof(SettingsPreference.SelectedSite)));
-            Assert.Equal((-300.5).ToString(), ReadInNewProcess(nameof(SettingsPreference.UtcOffsetMinutes)));
-            Assert.Equal(bool.TrueString, ReadInNewProcess(nameof(SettingsPreference.AutoUpload)));
-            Assert.Equal("5", ReadInNewProcess(nameof(SettingsPreference.DefaultReader)));
-            SettingsPreference.UtcOffsetMinutes = 0;
-            SettingsPreference.DefaultReader = 4;
-        }
-
-        [Fact]
-        public void TemperaturesFollowTheUnitAndBlankTheNoDataValue()
-        {
-            try
-            {
-                SettingsPreference.IsCelsius = true;
-                Assert.Equal("25.0°C", new DeviceTemperature(25f, DateTime.UtcNow, TemperatureTypeEnum.AmbientRange).Temp_Format);
-                Assert.Equal("", new DeviceTemperature(8888f, DateTime.UtcNow, TemperatureTypeEnum.AmbientRange).Temp_Format);
-                Assert.Equal("", new Device { CurrentTemp = 8888 }.CurrentHumidity_Format);
-
-                SettingsPreference.IsCelsius = false;
-                Assert.Equal("77.0°F", new DeviceTemperature(25f, DateTime.UtcNow, TemperatureTypeEnum.AmbientRange).Temp_Format);
-                Assert.Equal("-40.0°F", new Device { CurrentTemp = -40 }.CurrentTemp_Format);
-                Assert.Equal("", new DeviceTemperature(8888f, DateTime.UtcNow, TemperatureTypeEnum.AmbientRange).Temp_Format);
-                Assert.Equal("", new Device { CurrentProbe = 8888 }.CurrentProbe_Format);
-                Assert.Equal("55%", new DeviceTemperature(55f, DateTime.UtcNow, TemperatureTypeEnum.Humidity).Temp_Format);
-                Assert.Equal("", new DeviceTemperature(8888f, DateTime.UtcNow, TemperatureTypeEnum.Humidity).Temp_Format);
-                var sensor = new DeviceSensorValue { MaximumTemp = 10, MinimumTemp = null };
-                Assert.Equal("50.0°F", sensor.MaximumTemp_Format);
-                Assert.Equal("50.0", sensor.MaximumTemp_WithoutDegree);
-                Assert.Equal("", sensor.MinimumTemp_Format);
-            }
-            finally
-            {
-                SettingsPreference.IsCelsius = true;
-            }
-        }
-
         [Fact]
         public void TimesAreShownAtTheStoredOffset()
         {

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using Newtonsoft.Json.Linq;
@@ -14,8 +13,6 @@ namespace Cargo.MELMENO.Tests
     {
         public string DataHome { get; } = Path.Combine(Path.GetTempPath(), "cargo-phone-" + Guid.NewGuid().ToString("N"));
         public int ExitCode { get; private set; }
-        /// <summary>Variables set for the program on top of the test process's own.</summary>
-        public Dictionary<string, string> Environment { get; } = new Dictionary<string, string>();
         /// <summary>A tag file: the app is started by a tap with that tag instead of from the launcher.</summary>
         public string StartTag { get; set; }
 
@@ -35,8 +32,6 @@ namespace Cargo.MELMENO.Tests
             var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
             start.ArgumentList.Add(Path.Combine(Root, "stubs/AndroidHost/bin/Debug/net10.0/AndroidHost.dll"));
             start.Environment["XDG_DATA_HOME"] = DataHome;
-            foreach (var variable in Environment)
-                start.Environment[variable.Key] = variable.Value;
             if (StartTag != null)
             {
                 start.ArgumentList.Add("--nfc");

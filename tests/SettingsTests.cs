@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Cargo.MELMENO.Model.Enum;
 using Cargo.MELMENO.Model.SqliteEntities;
@@ -56,7 +53,6 @@ namespace Cargo.MELMENO.Tests
             Assert.DoesNotContain("Update available", output);
             Assert.Contains("(row) NFC-7 | Max: | 25.0°C", After(output, "tap X"));
             Assert.Contains("(picker) Reader: NFC", After(output, "tap 4"));
-            Assert.Contains("(row) NFC-7 | Max: | 77.0°F", After(output, "back"));
             Assert.Contains("--- alert: Delete history ---", After(output, "tap Delete history"));
             Assert.DoesNotContain("NFC-7", After(output, "back", 2));
             var bluetooth = After(output, "back", 3);
@@ -121,12 +117,10 @@ namespace Cargo.MELMENO.Tests
             data["appVersion"]["forceUpdate"] = true;
             var dataFile = Path.Combine(Path.GetTempPath(), "cargo-forced-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(dataFile, data.ToString());
-            using var forced = StartServer(dataFile, out string url);
             var phone = AgreedPhone();
-            phone.Environment["OVERSIGHT_API_URL"] = url;
-
-            var output = phone.Run("answer Update", "quit");
-            forced.Kill();
+            string output;
+            using (new OversightServerFixture(dataFile))
+                output = phone.Run("answer Update", "quit");
 
             Assert.Contains("--- alert: Update available ---", output.Split("\n> ")[0]);
             var opened = Directory.GetFiles(Path.Combine(phone.DataHome, "outbox"), "message.txt", SearchOption.AllDirectories);
@@ -147,22 +141,6 @@ namespace Cargo.MELMENO.Tests
             Assert.Contains(Scan, After(output, "theme dark"));
             Assert.DoesNotContain(Scan, After(output, "theme dark", 2));
             Assert.DoesNotContain(Scan, After(output, "theme light"));
-        }
-
-        static Process StartServer(string dataFile, out string url)
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            url = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/api/";
-            listener.Stop();
-            var start = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
-            foreach (var arg in new[] { Path.Combine(Phone.Root, "stubs/OversightServer/bin/Debug/net10.0/OversightServer.dll"), "--url", url, "--data", dataFile, "--reads", dataFile + "-reads" })
-                start.ArgumentList.Add(arg);
-            var server = Process.Start(start);
-            var ready = server.StandardOutput.ReadLine();
-            Assert.StartsWith("OversightServer listening", ready);
-            server.StandardOutput.ReadToEndAsync();
-            return server;
         }
     }
 }

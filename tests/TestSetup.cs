@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Runtime.CompilerServices;
-using Cargo.MELMENO.Setting;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -9,8 +8,7 @@ using Xunit;
 namespace Cargo.MELMENO.Tests
 {
     /// <summary>
-    /// Every run keeps its database and preferences under a temporary XDG_DATA_HOME. Run with
-    /// "--print-setting NAME" the assembly is a new process that prints one stored setting.
+    /// Every run keeps its database and preferences under a temporary XDG_DATA_HOME.
     /// </summary>
     public static class TestSetup
     {
@@ -24,13 +22,6 @@ namespace Cargo.MELMENO.Tests
                 Environment.SetEnvironmentVariable("CARGO_TEST_DATA_HOME", home);
                 Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
             }
-        }
-
-        public static int Main(string[] args)
-        {
-            if (args.Length == 2 && args[0] == "--print-setting")
-                Console.WriteLine(typeof(SettingsPreference).GetProperty(args[1]).GetValue(null));
-            return 0;
         }
     }
 }

@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using Android.App;
 using Android.Content;
@@ -33,7 +32,6 @@ namespace AndroidHost
         // AlertDialogs, oldest first.
         readonly List<object> dialogs = new List<object>();
         readonly List<Page> shown = new List<Page>();
-        readonly ConditionalWeakTable<ItemsView, Dictionary<object, View>> itemViews = new ConditionalWeakTable<ItemsView, Dictionary<object, View>>();
         List<(string Text, Action Tap, Action<string> Type)> targets = new List<(string, Action, Action<string>)>();
         List<string> lines = new List<string>();
 
@@ -334,8 +332,6 @@ namespace AndroidHost
 
         void ShowPage(Page page)
         {
-            foreach (var item in page.ToolbarItems)
-                lines.Add("  " + Target(item.Text, () => ((IMenuItemController)item).Activate(), item.IsEnabled) + " (toolbar) " + item.Text);
             switch (page)
             {
                 case FlyoutPage flyout when flyout.IsPresented:
@@ -408,9 +404,6 @@ namespace AndroidHost
                 case Entry entry:
                     Input(indent, "entry", entry, entry.Placeholder, entry.IsPassword, () => ((IEntryController)entry).SendCompleted());
                     return;
-                case Editor editor:
-                    Input(indent, "editor", editor, editor.Placeholder, false, () => ((IEditorController)editor).SendCompleted());
-                    return;
                 case SearchBar search:
                     Input(indent, "search", search, search.Placeholder, false, () => ((ISearchBarController)search).OnSearchButtonPressed());
                     return;
@@ -435,9 +428,6 @@ namespace AndroidHost
                     return;
                 case ListView list:
                     ShowList(list, indent);
-                    return;
-                case ItemsView items:
-                    ShowItems(items, indent);
                     return;
                 case SfChart chart:
                     ShowChart(chart, indent);
@@ -482,26 +472,10 @@ namespace AndroidHost
             var controller = (IListViewController)list;
             var cells = ((ITemplatedItemsView<Cell>)list).TemplatedItems;
             Walk(controller.HeaderElement, indent);
-            if (list.IsGroupingEnabled)
+            for (int i = 0; i < cells.Count; i++)
             {
-                for (int g = 0; g < cells.Count; g++)
-                {
-                    var group = cells.GetGroup(g);
-                    lines.Add(indent + "# " + Text(group.HeaderContent));
-                    for (int i = 0; i < group.Count; i++)
-                    {
-                        int groupIndex = g, index = i;
-                        Row(group[i], indent, () => controller.NotifyRowTapped(groupIndex, index, group[index]));
-                    }
-                }
-            }
-            else
-            {
-                for (int i = 0; i < cells.Count; i++)
-                {
-                    int index = i;
-                    Row(cells[i], indent, () => controller.NotifyRowTapped(index, cells[index]));
-                }
+                int index = i;
+                Row(cells[i], indent, () => controller.NotifyRowTapped(index, cells[index]));
             }
             Walk(controller.FooterElement, indent);
         }
@@ -513,34 +487,6 @@ namespace AndroidHost
             if (cell is ViewCell viewCell) Walk(viewCell.View, indent + "    ", true);
             foreach (var action in cell.ContextActions)
                 lines.Add(indent + "    " + Target(action.Text, () => ((IMenuItemController)action).Activate(), action.IsEnabled) + " (context) " + action.Text);
-        }
-
-        // A CollectionView's rows are made from its item template, as its renderer makes them.
-        void ShowItems(ItemsView view, string indent)
-        {
-            var items = view.ItemsSource?.Cast<object>().Where(item => item != null).ToList() ?? new List<object>();
-            if (items.Count == 0 && view.EmptyView != null)
-                lines.Add(indent + (view.EmptyView is Element empty ? Text(empty) : view.EmptyView.ToString()));
-            var rows = itemViews.GetOrCreateValue(view);
-            foreach (var item in items)
-            {
-                if (!rows.TryGetValue(item, out var row))
-                {
-                    var template = view.ItemTemplate is DataTemplateSelector selector ? selector.SelectTemplate(item, view) : view.ItemTemplate;
-                    row = template?.CreateContent() as View ?? new Label { Text = item.ToString() };
-                    row.BindingContext = item;
-                    row.Parent = view;
-                    rows[item] = row;
-                }
-                var selectable = view as SelectableItemsView;
-                Action select = null;
-                if (selectable?.SelectionMode == SelectionMode.Single) select = () => selectable.SelectedItem = item;
-                if (selectable?.SelectionMode == SelectionMode.Multiple)
-                    select = () => { if (!selectable.SelectedItems.Remove(item)) selectable.SelectedItems.Add(item); };
-                string text = Text(row);
-                lines.Add(indent + (select == null ? "-" : Target(text, select)) + " (row) " + text);
-                Walk(row, indent + "    ", true);
-            }
         }
 
         // Numbers something that can be tapped or typed into; a disabled one does nothing.
@@ -565,7 +511,6 @@ namespace AndroidHost
                 case Button button: text = button.Text; break;
                 case InputView input: text = input.Text; break;
                 case Image image when image.Source?.IsEmpty == false: text = "(" + Source(image.Source) + ")"; break;
-                case TextCell cell: text = string.Join(" | ", new[] { cell.Text, cell.Detail }.Where(t => !string.IsNullOrEmpty(t))); break;
                 case ViewCell cell: text = Text(cell.View); break;
                 default: text = null; break;
             }

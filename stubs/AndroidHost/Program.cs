@@ -3,38 +3,20 @@
 // or from a script, and prints the screen after each:
 //   screen · tap <n|text> · type <n> <text> · answer <button> · back · nfc <tag file>
 //   · ble <logger file> · home · open · theme <dark|light> · wait <seconds> · quit
-// Usage: AndroidHost [--activity <assembly.dll> <activity type> | --nfc <tag file>]
+// Usage: AndroidHost [--nfc <tag file>]
 // (--nfc: the app is started by a tap with that tag instead of from the launcher)
 using System;
-using System.Reflection;
-using Android.App;
+using go_nfc_bt.Droid;
 using Xamarin.Forms.Platform.Android;
 
 namespace AndroidHost
 {
     static class Program
     {
-        // ==== The app's activity: the one place where the host names the app ====
-        // go_nfc_bt.Droid.MainActivity (005_gonfcbtDroid), looked up by name so that the host
-        // builds before 005 does; it resolves once AndroidHost.csproj references 005 (see the
-        // TODO there). --activity runs another FormsAppCompatActivity from an assembly instead.
-        const string AppActivity = "go_nfc_bt.Droid.MainActivity, go_nfc_bt.Droid";
-
-        static Type ActivityType(string[] args) =>
-            args.Length == 3 && args[0] == "--activity"
-                ? Assembly.LoadFrom(args[1]).GetType(args[2], true)
-                : Type.GetType(AppActivity, false);
-
         static int Main(string[] args)
         {
-            var type = ActivityType(args);
-            if (type == null)
-            {
-                Console.Error.WriteLine($"{AppActivity} is not built in (see AndroidHost.csproj); usage: AndroidHost [--activity <assembly.dll> <activity type>]");
-                return 2;
-            }
             MainLooper.Prepare(); // this thread is the phone's main thread
-            var phone = new Phone((Activity)Activator.CreateInstance(type), Console.Out);
+            var phone = new Phone(new MainActivity(), Console.Out);
             int nfc = Array.IndexOf(args, "--nfc");
             phone.Start(nfc >= 0 && nfc + 1 < args.Length ? args[nfc + 1] : null);
             while (true)
