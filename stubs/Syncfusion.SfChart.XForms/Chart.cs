@@ -1,7 +1,7 @@
 // Stand-in for Syncfusion's SfChart (a paid package, not available here): the chart, its axes,
 // series, title, legend and behaviours as plain Forms objects holding what the app sets and binds.
 // The chart hands its binding context down to its parts, so their bindings resolve against it.
-// There is no renderer; GetStreamAsync draws the visible series into a PNG (ChartImage.cs).
+// There is no renderer; GetStreamAsync returns an empty stream.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -40,8 +40,7 @@ namespace Syncfusion.SfChart.XForms
         public ObservableCollection<ChartBehavior> ChartBehaviors { get; } = new ObservableCollection<ChartBehavior>();
         public ObservableCollection<ChartSeries> Series { get; } = new ObservableCollection<ChartSeries>();
 
-        /// <summary>A PNG picture of the chart's visible series.</summary>
-        public Task<Stream> GetStreamAsync() => Task.FromResult<Stream>(new MemoryStream(ChartImage.Draw(this)));
+        public Task<Stream> GetStreamAsync() => Task.FromResult<Stream>(new MemoryStream());
 
         protected override void OnBindingContextChanged()
         {
@@ -225,7 +224,6 @@ namespace Syncfusion.SfChart.XForms
         public DataTemplate TooltipTemplate { get; set; }
         public ChartColorModel ColorModel { get; set; }
 
-        /// <summary>The series' own value axis; without one it uses the chart's SecondaryAxis.</summary>
         public ChartAxis YAxis
         {
             get => yAxis;
