@@ -65,12 +65,6 @@ namespace go_nfc_bt.Impl.NFC
             return ReadText(mOffsets.getPartNumberOffset(), 12);
         }
 
-        /// <summary>How often the logger was restarted.</summary>
-        public int GetResetCount()
-        {
-            return ReadUInt16(mOffsets.getResetsOffset());
-        }
-
         /// <summary>
         /// The activation time (UTC), from the epoch milliseconds on the label.
         /// </summary>
