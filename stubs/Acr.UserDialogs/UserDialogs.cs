@@ -27,12 +27,8 @@ namespace Acr.UserDialogs
     {
         public static IUserDialogs Instance { get; } = new UserDialogsImpl();
 
-        /// <summary>The activity dialogs are shown over.</summary>
-        public static Android.App.Activity Activity { get; private set; }
-
         public static void Init(Android.App.Activity activity)
         {
-            Activity = activity;
         }
     }
 

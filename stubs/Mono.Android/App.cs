@@ -67,12 +67,8 @@ namespace Android.App
 
     public sealed class PendingIntent : Java.Lang.Object
     {
-        PendingIntent(Intent[] intents, PendingIntentFlags flags) { Intents = intents; Flags = flags; }
-        public Intent[] Intents { get; }
-        public PendingIntentFlags Flags { get; }
-
         public static PendingIntent GetActivities(Context context, int requestCode, Intent[] intents, PendingIntentFlags flags) =>
-            new PendingIntent(intents, flags);
+            new PendingIntent();
     }
 
     public class Dialog : Java.Lang.Object

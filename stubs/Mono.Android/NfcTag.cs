@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android's Android.Nfc and Android.Nfc.Tech: the phone's NFC adapter and an
-// ISO 15693 (NfcV) tag whose memory image comes from a file. NfcV.Transceive answers the read
-// commands from that image the way the chip does, block by block.
+// ISO 15693 (NfcV) tag whose memory image comes from a file. NfcV.Transceive answers the two read
+// commands that M24LR sends from that image the way the chip does, block by block.
 using System;
 using System.IO;
 using System.Linq;
@@ -108,11 +108,11 @@ namespace Android.Nfc.Tech
         public static Java.Lang.Class Class { get; } = new Java.Lang.Class("android.nfc.tech.NfcA");
     }
 
-    // ISO 15693 tag technology. Requests are [flags][command][UID if addressed][parameters];
-    // the answer is [response flags][data], or [0x01][error code].
+    // ISO 15693 tag technology. Requests are [flags][command][parameters], of whose flags only the
+    // protocol extension (0x08) is read; the answer is [response flags][data], or [0x01][error code].
     public sealed class NfcV : Java.Lang.Object
     {
-        const byte ProtocolExtension = 0x08, Addressed = 0x20, Option = 0x40;
+        const byte ProtocolExtension = 0x08;
         const byte NotSupported = 0x01, NotRecognized = 0x02, BlockNotAvailable = 0x10;
 
         NfcV(Tag tag) { Tag = tag; }
@@ -121,7 +121,6 @@ namespace Android.Nfc.Tech
 
         public Tag Tag { get; }
         public bool IsConnected { get; private set; }
-        public int MaxTransceiveLength => 253;
 
         public void Connect() => IsConnected = true;
         public void Close() => IsConnected = false;
@@ -132,27 +131,13 @@ namespace Android.Nfc.Tech
             if (data == null || data.Length < 2) return Error(NotRecognized);
             byte flags = data[0], command = data[1];
             int p = 2;
-            if ((flags & Addressed) != 0)
-            {
-                // A tag that is not the one addressed stays silent.
-                if (data.Length < 10 || !data.Skip(2).Take(8).SequenceEqual(Tag.GetId())) throw new IOException("Tag was lost.");
-                p = 10;
-            }
             bool wide = (flags & ProtocolExtension) != 0;
             int first, count;
             switch (command)
             {
-                case 0x20: // read single block
-                    if (!Read(data, ref p, wide ? 2 : 1, out first)) return Error(NotRecognized);
-                    count = 1;
-                    break;
                 case 0x23: // read multiple blocks: first block, number of blocks - 1
                     if (!Read(data, ref p, wide ? 2 : 1, out first) || !Read(data, ref p, 1, out count)) return Error(NotRecognized);
                     count++;
-                    break;
-                case 0x30: // extended read single block
-                    if (!Read(data, ref p, 2, out first)) return Error(NotRecognized);
-                    count = 1;
                     break;
                 case 0x33: // extended read multiple blocks
                     if (!Read(data, ref p, 2, out first) || !Read(data, ref p, 2, out count)) return Error(NotRecognized);
@@ -167,10 +152,7 @@ namespace Android.Nfc.Tech
             {
                 answer.WriteByte(0x00);
                 for (int block = first; block < first + count; block++)
-                {
-                    if ((flags & Option) != 0) answer.WriteByte(0x00); // block security status: unlocked
                     answer.Write(Tag.Memory, block * size, size);
-                }
                 return answer.ToArray();
             }
         }

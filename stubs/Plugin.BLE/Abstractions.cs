@@ -11,11 +11,7 @@ namespace Plugin.BLE.Abstractions
     /// <summary>AD type of one advertisement structure (the byte after its length).</summary>
     public enum AdvertisementRecordType
     {
-        UuidsIncomplete16Bit = 0x02,
         UuidsComplete16Bit = 0x03,
-        UuidsIncomplete128Bit = 0x06,
-        UuidsComplete128Bit = 0x07,
-        ServiceData16Bit = 0x16,
         ManufacturerSpecificData = 0xFF
     }
 

@@ -26,7 +26,7 @@ namespace Plugin.BLE
 
 namespace Plugin.BLE.Simulation
 {
-    /// <summary>The host's side of the radio: which peripherals are in range, and whether Bluetooth is on.</summary>
+    /// <summary>The host's side of the radio: which peripherals are in range.</summary>
     public static class SimulatedRadio
     {
         internal static readonly RadioLE Radio = new RadioLE();
@@ -37,13 +37,6 @@ namespace Plugin.BLE.Simulation
         public static void TakeOutOfRange(SimulatedPeripheral peripheral) => Radio.RadioAdapter.TakeOutOfRange(peripheral);
 
         public static IReadOnlyList<SimulatedPeripheral> InRange => Radio.RadioAdapter.InRange;
-
-        /// <summary>Switching Bluetooth off ends a running scan and drops every connection; any change raises StateChanged.</summary>
-        public static BluetoothState State
-        {
-            get => Radio.State;
-            set => Radio.SetState(value);
-        }
     }
 
     /// <summary>A logger as the radio sees it: its advertised name and records, and its GATT services in order.</summary>
@@ -69,33 +62,15 @@ namespace Plugin.BLE.Simulation
             return service;
         }
 
-        /// <summary>Service UUIDs named by the 16-bit and 128-bit UUID lists and by 16-bit service data.</summary>
+        /// <summary>Service UUIDs named by the complete 16-bit UUID lists (the only kind a logger advertises).</summary>
         internal IEnumerable<Guid> AdvertisedServices()
         {
             foreach (var record in AdvertisementRecords.ToList())
             {
                 var d = record.Data;
-                switch (record.Type)
-                {
-                    case AdvertisementRecordType.UuidsIncomplete16Bit:
-                    case AdvertisementRecordType.UuidsComplete16Bit:
-                        for (int i = 0; i + 1 < d.Length; i += 2)
-                            yield return FromShort(d[i] | d[i + 1] << 8);
-                        break;
-                    case AdvertisementRecordType.ServiceData16Bit:
-                        if (d.Length >= 2)
-                            yield return FromShort(d[0] | d[1] << 8);
-                        break;
-                    case AdvertisementRecordType.UuidsIncomplete128Bit:
-                    case AdvertisementRecordType.UuidsComplete128Bit:
-                        for (int i = 0; i + 15 < d.Length; i += 16)
-                        {
-                            // Little-endian on air: reversed, the bytes read as the UUID's text.
-                            var bigEndian = d.Skip(i).Take(16).Reverse().ToArray();
-                            yield return Guid.ParseExact(BitConverter.ToString(bigEndian).Replace("-", ""), "N");
-                        }
-                        break;
-                }
+                if (record.Type == AdvertisementRecordType.UuidsComplete16Bit)
+                    for (int i = 0; i + 1 < d.Length; i += 2)
+                        yield return FromShort(d[i] | d[i + 1] << 8);
             }
         }
 
@@ -119,8 +94,6 @@ namespace Plugin.BLE.Simulation
 
     public sealed class SimulatedCharacteristic
     {
-        readonly List<(CharacteristicHandle handle, CancellationToken link)> subscribers = new List<(CharacteristicHandle, CancellationToken)>();
-
         public SimulatedCharacteristic(Guid id) { Id = id; }
 
         public Guid Id { get; }
@@ -130,52 +103,21 @@ namespace Plugin.BLE.Simulation
         public List<byte[]> Notifications { get; } = new List<byte[]>();
         /// <summary>Pause before each packet of Notifications.</summary>
         public TimeSpan NotificationInterval { get; set; } = TimeSpan.FromMilliseconds(20);
-
-        /// <summary>Sends one packet now to every connected client that has started updates.</summary>
-        public void Notify(byte[] value)
-        {
-            List<(CharacteristicHandle handle, CancellationToken link)> live;
-            lock (subscribers)
-            {
-                subscribers.RemoveAll(s => s.link.IsCancellationRequested);
-                live = subscribers.ToList();
-            }
-            foreach (var s in live)
-                s.handle.Deliver(value, s.link);
-        }
-
-        internal void Subscribe(CharacteristicHandle handle, CancellationToken link)
-        {
-            lock (subscribers)
-                subscribers.Add((handle, link));
-        }
     }
 
     internal sealed class RadioLE : IBluetoothLE
     {
-        internal readonly RadioAdapter RadioAdapter;
+        internal readonly RadioAdapter RadioAdapter = new RadioAdapter();
 
-        public RadioLE() { RadioAdapter = new RadioAdapter(this); }
-
-        public BluetoothState State { get; private set; } = BluetoothState.On;
+        /// <summary>Bluetooth is always on.</summary>
+        public BluetoothState State => BluetoothState.On;
         public IAdapter Adapter => RadioAdapter;
-        public event EventHandler<BluetoothStateChangedArgs> StateChanged;
-
-        internal void SetState(BluetoothState state)
-        {
-            if (State == state)
-                return;
-            State = state;
-            if (state == BluetoothState.Off)
-                RadioAdapter.PowerOff();
-            StateChanged?.Invoke(this, new BluetoothStateChangedArgs());
-        }
+        public event EventHandler<BluetoothStateChangedArgs> StateChanged { add { } remove { } }
     }
 
     internal sealed class RadioAdapter : IAdapter
     {
         readonly object gate = new object();
-        readonly RadioLE radio;
         readonly List<SimulatedPeripheral> inRange = new List<SimulatedPeripheral>();
         readonly List<DeviceHandle> connected = new List<DeviceHandle>();
         readonly HashSet<SimulatedPeripheral> discovered = new HashSet<SimulatedPeripheral>();
@@ -184,8 +126,6 @@ namespace Plugin.BLE.Simulation
         SynchronizationContext scanContext;
         TaskCompletionSource<bool> scan;
         CancellationTokenSource scanWindow;
-
-        public RadioAdapter(RadioLE radio) { this.radio = radio; }
 
         public int ScanTimeout { get; set; } = 10000;
         public ScanMode ScanMode { get; set; }
@@ -203,8 +143,6 @@ namespace Plugin.BLE.Simulation
             {
                 if (scan != null)
                     return scan.Task;
-                if (radio.State == BluetoothState.Off)
-                    return Task.CompletedTask;
                 window = scan = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
                 scanFilter = serviceUuids;
                 // Sightings are reported on the thread that started the scan (Android reports
@@ -268,7 +206,7 @@ namespace Plugin.BLE.Simulation
         bool Reachable(DeviceHandle handle)
         {
             lock (gate)
-                return handle != null && radio.State == BluetoothState.On && inRange.Contains(handle.Peripheral);
+                return handle != null && inRange.Contains(handle.Peripheral);
         }
 
         public Task DisconnectDeviceAsync(IDevice device)
@@ -311,19 +249,6 @@ namespace Plugin.BLE.Simulation
             }
             foreach (var handle in lost)
                 handle.Close();
-        }
-
-        internal void PowerOff()
-        {
-            List<DeviceHandle> lost;
-            lock (gate)
-            {
-                lost = connected.ToList();
-                connected.Clear();
-            }
-            foreach (var handle in lost)
-                handle.Close();
-            StopScanningForDevicesAsync();
         }
 
         /// <summary>A peripheral heard during a scan is reported once per scan, through a fresh device handle.</summary>
@@ -466,7 +391,6 @@ namespace Plugin.BLE.Simulation
                     return Task.CompletedTask;
                 subscription = link;
             }
-            source.Subscribe(this, link);
             var packets = source.Notifications.ToList();
             var interval = source.NotificationInterval;
             Task.Run(async () =>

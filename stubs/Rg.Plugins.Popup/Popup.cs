@@ -9,12 +9,8 @@ namespace Rg.Plugins.Popup
 {
     public static class Popup
     {
-        /// <summary>The context given at start-up; popups are shown over it.</summary>
-        public static Android.Content.Context Context { get; private set; }
-
         public static void Init(Android.Content.Context context)
         {
-            Context = context;
         }
     }
 

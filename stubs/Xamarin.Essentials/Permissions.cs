@@ -32,9 +32,7 @@ namespace Xamarin.Essentials
 
     public static class Platform
     {
-        static Android.App.Activity activity;
-
-        public static void Init(Android.App.Activity activity, Android.OS.Bundle bundle) => Platform.activity = activity;
+        public static void Init(Android.App.Activity activity, Android.OS.Bundle bundle) { }
 
         /// <summary>Requests are answered when made, so there is no pending request to complete.</summary>
         public static void OnRequestPermissionsResult(int requestCode, string[] permissions, Android.Content.PM.Permission[] grantResults)
