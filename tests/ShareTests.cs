@@ -72,7 +72,7 @@ namespace Cargo.MELMENO.Tests
                 before.Update(stored);
             }
             Share(phone, "tap 18", "wait 2");
-            phone.Run("tap Previously downloaded", "tap BT7654321", "tap Table", "tap 7", "tap 20", "wait 2", "quit");
+            var home = phone.Run("tap Previously downloaded", "tap BT7654321", "tap Table", "tap 7", "tap 20", "wait 2", "back", "quit");
             using var db = new SQLiteConnection(Path.Combine(phone.DataHome, "app.db3"));
             var device = db.Table<Device>().Single(d => d.SerialNumber == "NFC0012345");
             Assert.True(device.IsUpload);
@@ -84,6 +84,7 @@ namespace Cargo.MELMENO.Tests
             var bluetooth = db.Table<Device>().Single(d => d.SerialNumber == "BT7654321");
             Assert.True(bluetooth.IsUpload);
             Assert.Contains("\"readerType\": \"BT\"", File.ReadAllText(Path.Combine(server.ReadsFolder, bluetooth.UploadId + ".json")));
+            Assert.Matches(@"\(row\) BT7654321 .*\(StreamImageSource\)", home);
         }
     }
 }

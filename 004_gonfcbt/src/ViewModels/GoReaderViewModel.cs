@@ -1481,7 +1481,7 @@ namespace go_nfc_bt.ViewModels
                     StatusImage = StatusImage,
                     ICONImage = iconImage,
                     FontSize = _fontSize,
-                    IsUpload = x.Type != 2 ? true : false,
+                    IsUpload = x.IsUpload,
                     battery_visible = false,
                     status_visible = false,
                     typeicon_visible = false
@@ -1583,7 +1583,7 @@ namespace go_nfc_bt.ViewModels
                                         InRange = inRange,
                                         FontSize = _fontSize,
                                         ICONImage = iconImage,
-                                        IsUpload = x.Type != 2 ? true : false,
+                                        IsUpload = x.IsUpload,
                                         battery_visible = false,
                                         status_visible = false,
                                         typeicon_visible = false
@@ -1637,8 +1637,8 @@ namespace go_nfc_bt.ViewModels
                                         }
                                     }
 
-                                    // The Bluetooth view shows battery, status and type icons but
-                                    // no uploaded badge. It labels rows with the shipment name,
+                                    // The Bluetooth view shows battery, status and type icons.
+                                    // It labels rows with the shipment name,
                                     // falling back to the part number when the name is null or
                                     // empty.
                                     GoReaderDownloaded.Add(new GoReaderModel()
@@ -1663,7 +1663,7 @@ namespace go_nfc_bt.ViewModels
                                         InRange = inRange,
                                         FontSize = _fontSize,
                                         ICONImage = iconImage,
-                                        IsUpload = x.Type != 2 ? true : false,
+                                        IsUpload = x.IsUpload,
                                         battery_visible = true,
                                         status_visible = true,
                                         typeicon_visible = true
@@ -1732,7 +1732,7 @@ namespace go_nfc_bt.ViewModels
                                         StatusImage = StatusImage,
                                         FontSize = _fontSize,
                                         ICONImage = iconImage,
-                                        IsUpload = x.Type != 2 ? true : false,
+                                        IsUpload = x.IsUpload,
                                         battery_visible = false,
                                         status_visible = false,
                                         typeicon_visible = false
