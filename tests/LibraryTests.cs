@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Cargo.MELMENO.Model;
@@ -51,6 +52,25 @@ namespace Cargo.MELMENO.Tests
             await db.SaveAndUpdateAsync(device);
             Assert.Single(await db.QueryAsync<Device>());
             Assert.True((await db.QueryAsync<Device>(device.Id)).IsUpload);
+        }
+
+        [Fact]
+        public async Task AFirstLaunchSavesRightAfterTheServiceIsBuilt()
+        {
+            var home = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            try
+            {
+                // The save and the table creation race on the connection; a few first launches show it.
+                for (var launch = 0; launch < 3; launch++)
+                {
+                    Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "cargo-first-" + Guid.NewGuid().ToString("N"))).FullName);
+                    Assert.Equal(1, await new LocalDBService().SaveAsync(new DeviceSensorValue { DeviceReadId = 1 }));
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", home);
+            }
         }
 
         [Fact]

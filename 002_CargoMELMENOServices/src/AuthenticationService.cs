@@ -34,13 +34,13 @@ namespace Cargo.MELMENO.Services {
 
         /// <summary>
         /// The stored auth token is read at call time, so a login must have set it first. The
-        /// username is appended unencoded to the query string.
+        /// username is escaped into the query string.
         /// </summary>
         public async Task<List<Dictionary<string, object>>> GetSites(string username)
         {
             APIHelper api = new APIHelper();
             var token = SettingsPreference.AuthToken;
-            var result = await api.GetAsyncCallForSites<List<Dictionary<string, object>>>(OversightAPI.userSiteBaseaddress,OversightAPI.userSiteURL_ByUserName+"?username="+username,token);
+            var result = await api.GetAsyncCallForSites<List<Dictionary<string, object>>>(OversightAPI.userSiteBaseaddress,OversightAPI.userSiteURL_ByUserName+"?username="+Uri.EscapeDataString(username),token);
             return result;
         }
     }

@@ -21,8 +21,8 @@ namespace Cargo.MELMENO.Services
 
         public LocalDBService()
         {
-            // Tables are created right after the connection, and the create calls are not awaited,
-            // so a query issued immediately after construction may run before its table exists.
+            // Tables are created right after the connection; each create call waits until its table
+            // exists, so a query issued immediately after construction finds it.
             this._db = SqliteHelper.CreateLocalDB(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "app.db3");
 
             //*** AppData ***
@@ -37,7 +37,7 @@ namespace Cargo.MELMENO.Services
         public void CreateTableAsync<T>()
             where T : SqliteEntityBase, new()
         {
-            SqliteHelper.CreateTableAsync<T>(this._db);
+            SqliteHelper.CreateTableAsync<T>(this._db).Wait();
         }
 
         public AsyncTableQuery<T> Table<T>() where T : new()

@@ -21,10 +21,7 @@ namespace Cargo.MELMENO.Core.Sqlite
 
         public static Task<CreateTableResult> CreateTableAsync<T>(SQLiteAsyncConnection db) where T : SqliteEntityBase, new()
         {
-            // Blocks until the table exists, so a query made right after the (unawaited) call
-            // finds it.
-            var result = db.CreateTableAsync<T>().GetAwaiter().GetResult();
-            return Task.FromResult(result);
+            return db.CreateTableAsync<T>();
         }
 
         public static AsyncTableQuery<T> Table<T>(SQLiteAsyncConnection db) where T : new()
