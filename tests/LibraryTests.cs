@@ -108,6 +108,13 @@ namespace Cargo.MELMENO.Tests
         }
     }
 
+    public class LogServiceTests
+    {
+        [Fact]
+        public void ANullTextIsLogged() =>
+            Assert.Null(Record.Exception(() => go_nfc_bt.LogService.Log<string>("UploadNfcData", "Failure ", "phone", null)));
+    }
+
     public class SettingsAndDisplayTests
     {
         [Fact]

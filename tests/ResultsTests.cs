@@ -12,8 +12,8 @@ namespace Cargo.MELMENO.Tests
 {
     /// <summary>
     /// The history list and the results tabs, run from the program's start on a phone whose
-    /// database holds a Bluetooth logger with two reads (the newest with probe and humidity) and
-    /// then an NFC read with an alert, so the NFC read's id is not its device's id.
+    /// database holds a Bluetooth logger with two reads (the newest with probe and humidity, ending
+    /// after noon) and then an NFC read with an alert, so the NFC read's id is not its device's id.
     /// </summary>
     public class ResultsTests : IClassFixture<OversightServerFixture>
     {
@@ -33,10 +33,10 @@ namespace Cargo.MELMENO.Tests
             try
             {
                 var db = new LocalDBService();
-                var bt = new Device { Type = 2, SerialNumber = "BT7654321", ShipmentName = "Ship-42", BatteryPower = "80", CurrentTemp = 5.3, CurrentProbe = -15, CurrentHumidity = 60, TripStatus = 1, LastReadTs = At(2, 12) };
+                var bt = new Device { Type = 2, SerialNumber = "BT7654321", ShipmentName = "Ship-42", BatteryPower = "80", CurrentTemp = 5.3, CurrentProbe = -15, CurrentHumidity = 60, TripStatus = 1, LastReadTs = At(2, 13) };
                 db.SaveAndUpdateAsync(bt).Wait();
                 var older = new DeviceRead { DeviceId = bt.Id, SerialNumber = bt.SerialNumber, StartTS = new DateTime(2024, 4, 1, 10, 0, 0), EndTS = new DateTime(2024, 4, 1, 12, 0, 0), RecordTS = new DateTime(2024, 4, 1, 12, 0, 0) };
-                var newest = new DeviceRead { DeviceId = bt.Id, SerialNumber = bt.SerialNumber, StartTS = At(2, 10), EndTS = At(2, 12), RecordTS = At(2, 12) };
+                var newest = new DeviceRead { DeviceId = bt.Id, SerialNumber = bt.SerialNumber, StartTS = At(2, 10), EndTS = At(2, 13), RecordTS = At(2, 13) };
                 db.SaveAndUpdateAsync(older, newest).Wait();
                 db.SaveAsync(new DeviceSensorValue
                 {
@@ -46,7 +46,7 @@ namespace Cargo.MELMENO.Tests
                 }).Wait();
                 db.SaveAsync(new DeviceReading { DeviceReadId = newest.Id, TS = At(2, 10), AmbientTemperature = 3, ProbeTemprature = -20, Humidity = 55 },
                              new DeviceReading { DeviceReadId = newest.Id, TS = At(2, 11), AmbientTemperature = 7, ProbeTemprature = -15, Humidity = 65 },
-                             new DeviceReading { DeviceReadId = newest.Id, TS = At(2, 12), AmbientTemperature = 5.3f, ProbeTemprature = 8888, Humidity = 60 }).Wait();
+                             new DeviceReading { DeviceReadId = newest.Id, TS = At(2, 13), AmbientTemperature = 5.3f, ProbeTemprature = 8888, Humidity = 60 }).Wait();
 
                 var nfc = new Device { Type = 1, SerialNumber = "NFC0012345", PartNumber = "PN-77", BatteryPower = "0", ReadCount = 1, LastReadTs = At(1, 10) };
                 db.SaveAndUpdateAsync(nfc).Wait();
@@ -126,9 +126,9 @@ namespace Cargo.MELMENO.Tests
             Assert.StartsWith("> tap Graph\n[orientation] landscape", graph);
             var lines = Lines(graph);
             Assert.Contains("(chart) BT7654321", lines);
-            Assert.Contains("Ambient Range: 2024-05-02 10:00:00 3°C, 2024-05-02 11:00:00 7°C, 2024-05-02 12:00:00 5.3°C", lines);
+            Assert.Contains("Ambient Range: 2024-05-02 10:00:00 3°C, 2024-05-02 11:00:00 7°C, 2024-05-02 13:00:00 5.3°C", lines);
             Assert.Contains("Probe Range: 2024-05-02 10:00:00 -20°C, 2024-05-02 11:00:00 -15°C", lines);
-            Assert.Contains("Humidity: 2024-05-02 10:00:00 55% , 2024-05-02 11:00:00 65% , 2024-05-02 12:00:00 60%", lines);
+            Assert.Contains("Humidity: 2024-05-02 10:00:00 55% , 2024-05-02 11:00:00 65% , 2024-05-02 13:00:00 60%", lines);
             Assert.StartsWith("> tap Table\n[orientation] portrait", Screen(output, "tap Table"));
         }
 
@@ -138,12 +138,12 @@ namespace Cargo.MELMENO.Tests
             var output = Open(PhoneWithTwoDevices(), "BT7654321", "tap Table", "tap Probe Range", "tap SORT BY DATE", "type Search 11:00");
             var ambient = Screen(output, "tap Table");
             Assert.Contains("(row) May 02, 2024 10:00:00 AM | 3.0°C", ambient);
-            Assert.Contains("(row) May 02, 2024 12:00:00 PM | 5.3°C", ambient);
+            Assert.Contains("(row) May 02, 2024 01:00:00 PM | 5.3°C", ambient);
             var probe = Lines(Screen(output, "tap Probe Range"));
             Assert.Contains(probe, line => line.EndsWith("(row) May 02, 2024 10:00:00 AM | -20.0°C"));
-            Assert.Contains(probe, line => line.EndsWith("(row) May 02, 2024 12:00:00 PM"));
+            Assert.Contains(probe, line => line.EndsWith("(row) May 02, 2024 01:00:00 PM"));
             var sorted = Screen(output, "tap SORT BY DATE");
-            Assert.True(sorted.IndexOf("12:00:00 PM") < sorted.IndexOf("11:00:00 AM") && sorted.IndexOf("11:00:00 AM") < sorted.IndexOf("10:00:00 AM"));
+            Assert.True(sorted.IndexOf("01:00:00 PM") < sorted.IndexOf("11:00:00 AM") && sorted.IndexOf("11:00:00 AM") < sorted.IndexOf("10:00:00 AM"));
             var found = Screen(output, "type Search 11:00");
             Assert.Contains("(row) May 02, 2024 11:00:00 AM | -15.0°C", found);
             Assert.DoesNotContain("10:00:00 AM", found);
@@ -162,7 +162,7 @@ namespace Cargo.MELMENO.Tests
             Assert.Contains(string.Join("\n", "Maximum", "44.6°F", "Minimum", "37.4°F", "Average", "41.2°F", "MKT", "41.5°F", "High limit", "46.4°F", "Low limit", "35.6°F",
                 "Probe Range", "Maximum", "5.0°F", "Minimum", "-4.0°F", "Average", "0.5°F", "Humidity", "Maximum", "65%", "Minimum", "55%", "Average", "60%",
                 "Trip status", "Out of Range"), summary);
-            Assert.Contains("Ambient Range: 2024-05-02 10:00:00 37.4°F, 2024-05-02 11:00:00 44.6°F, 2024-05-02 12:00:00 41.54°F", Lines(Screen(output, "tap Graph")));
+            Assert.Contains("Ambient Range: 2024-05-02 10:00:00 37.4°F, 2024-05-02 11:00:00 44.6°F, 2024-05-02 13:00:00 41.54°F", Lines(Screen(output, "tap Graph")));
             Assert.Contains("(row) May 02, 2024 10:00:00 AM | 37.4°F", Screen(output, "tap Table"));
         }
 

@@ -96,6 +96,23 @@ namespace Cargo.MELMENO.Tests
         }
 
         [Fact]
+        public void SignInOffersEverySiteOfACompany()
+        {
+            var data = JObject.Parse(File.ReadAllText(Path.Combine(Phone.Root, "stubs/OversightServer/oversight-data.json")));
+            data["users"][0]["sites"][1]["companyId"] = 11;
+            var dataFile = Path.Combine(Path.GetTempPath(), "cargo-one-company-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(dataFile, data.ToString());
+            string output;
+            using (new OversightServerFixture(dataFile))
+                output = AgreedPhone().Run("answer Close", "tap X", "tap 4", "tap switch", "tap Select a Site",
+                    "type Email driver@example.com", "type Password Cargo#2024", "tap Sign in", "quit");
+
+            var sites = After(output, "tap Sign in");
+            Assert.Contains("(row) North Warehouse", sites);
+            Assert.Contains("(row) South Dock", sites);
+        }
+
+        [Fact]
         public void TermsOpenedFromSettingsShowTheDocumentsAndGoBack()
         {
             var phone = AgreedPhone();

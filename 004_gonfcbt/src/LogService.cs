@@ -15,9 +15,9 @@ namespace go_nfc_bt
 
             if (typeof(T) == typeof(string))
             {
-                // A string payload goes out as one event whose property is named by activity. When
-                // T is string but data is null, data.ToString() throws NullReferenceException.
-                Analytics.TrackEvent(key, new Dictionary<string, string> { { activity, data.ToString() } });
+                // A string payload goes out as one event whose property is named by activity; a
+                // null one goes with a null value.
+                Analytics.TrackEvent(key, new Dictionary<string, string> { { activity, data?.ToString() } });
             }
             else if (data != null)
             {

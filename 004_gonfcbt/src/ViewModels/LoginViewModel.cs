@@ -113,7 +113,7 @@ namespace go_nfc_bt.ViewModels
             new Command<object>(async (obj) =>
             {
                 SelectionChangedEventArgs e = obj as SelectionChangedEventArgs;
-                if (!string.IsNullOrEmpty(e.Value.ToString()))
+                if (!string.IsNullOrEmpty(e.Value?.ToString()))
                 {
                     args_SelectSite = e.Value as UserSiteResponse;
                 }
@@ -279,7 +279,7 @@ namespace go_nfc_bt.ViewModels
                 bool isExist = false;
                 foreach (UserSiteResponse c2 in results)
                 {
-                    if (c.companyId == c2.companyId)
+                    if (c.companyId == c2.companyId && c.siteId == c2.siteId)
                     {
                         isExist = true;
                     }

@@ -79,16 +79,16 @@ namespace go_nfc_bt.ViewModels
                             {
                                 // Dialer and e-mail are marshalled to the main thread because this
                                 // code runs on a pool thread from Task.Run.
-                                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                                await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() =>
                                 {
                                     Xamarin.Essentials.PhoneDialer.Open("1-800-555-0100");
                                 });
                             }
                             if (command == 2)
                             {
-                                Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>
+                                await Xamarin.Forms.Device.InvokeOnMainThreadAsync(() =>
                                 {
-                                    Xamarin.Essentials.Email.ComposeAsync("", "", new string[] { "support@company.example" });
+                                    return Xamarin.Essentials.Email.ComposeAsync("", "", new string[] { "support@company.example" });
                                 });
                             }
                             else if (command == 3)
@@ -105,8 +105,8 @@ namespace go_nfc_bt.ViewModels
                         }
                         catch (System.Exception e)
                         {
-                            // Any failure from the awaited navigation is shown to the user with
-                            // the full exception text and stack trace.
+                            // Any failure from the awaited dialer, e-mail or navigation is shown to
+                            // the user with the full exception text and stack trace.
                             await DialogService.ShowAlertAsync($"error msg:{e}--{e.StackTrace}", Resx.Resources.ExceptionTitle, Resx.Resources.DialogOk);
                         }
                     });

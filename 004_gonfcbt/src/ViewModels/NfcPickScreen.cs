@@ -5,7 +5,7 @@ namespace go_nfc_bt.ViewModels
 {
     public class NfcPickScreen : ViewModelBase
     {
-        NfcPickScreen()
+        public NfcPickScreen()
         {
             // The prompt starts from the constructor without being awaited, so the instance exists
             // before the user answers.

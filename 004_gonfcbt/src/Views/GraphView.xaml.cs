@@ -194,7 +194,7 @@ namespace go_nfc_bt.Views
                     StrokeWidth = 1,
                     StrokeColor = Color.FromRgb(64, 64, 65)
                 },
-                LabelStyle = new ChartAxisLabelStyle { LabelFormat = "yyyy-MM-dd hh:mm:ss" }
+                LabelStyle = new ChartAxisLabelStyle { LabelFormat = "yyyy-MM-dd HH:mm:ss" }
             };
 
             var temperatureLabelStyle = new ChartAxisLabelStyle();
