@@ -107,7 +107,7 @@ namespace go_nfc_bt.ViewModels
                         {
                             // Any failure from the awaited dialer, e-mail or navigation is shown to
                             // the user with the full exception text and stack trace.
-                            await DialogService.ShowAlertAsync($"error msg:{e}--{e.StackTrace}", Resx.Resources.ExceptionTitle, Resx.Resources.DialogOk);
+                            await DialogService.ShowAlertAsync(Resx.Resources.ExceptionTitle, $"error msg:{e}--{e.StackTrace}", Resx.Resources.DialogOk);
                         }
                     });
                 });
