@@ -224,6 +224,8 @@ namespace Cargo.MELMENO.Tests
             Assert.Equal((9.0, 1.0, 5.94), (statistics.Max_degC(), statistics.Min_degC(), Math.Round(statistics.Average_degC(), 2)));
             var mkt = 10000 / -Math.Log(samples.Average(t => Math.Exp(-10000 / (t + 273.15)))) - 273.15;
             Assert.Equal(mkt, statistics.mkt_degC(), 6);
+            // A sample below the ambient range (-40 °C) is left out of the MKT.
+            Assert.Equal(mkt, new LabelStatistics(new NFCLable(Label(samples.Append(-45).ToArray()), false)).mkt_degC(), 6);
             Assert.Equal((8.0, 2.0), (statistics.over_temp_degC_min().Value, statistics.under_temp_degC_min().Value));
 
             var unlimited = new NFCLable(Label(samples, upper: null, lower: null), false);

@@ -365,25 +365,23 @@ namespace go_nfc_bt.Impl.Bluetooth
             double universalGasConstant = 0.0083144;
             double meanKineticTemperature = 0;
             double exponentialSum = 0;
+            int readingsCount = 0;
 
             for (int i = 0; i < deviceReadings.Count; i++)
             {
-                // Out-of-range readings are left out of the sum.
+                // Out-of-range readings are left out of the sum and of the count.
                 if (!IsTemperatureValueBogus(deviceReadings[i].AmbientTemperature, true))
                 {
                     var temperatureInKelvin = universalGasConstant * (deviceReadings[i].AmbientTemperature + 273.15);
                     exponentialSum = exponentialSum + (Math.Exp(-activationEnergy / (temperatureInKelvin)));
+                    readingsCount++;
                 }
             }
 
-            // The divisor is the full list count, so readings left out of the sum still count
-            // here. An empty list returns 0.
-            int readingsCount = deviceReadings.Count;
+            // The divisor is the count of readings in the sum. A list with none returns 0.
             if (readingsCount > 0)
             {
                 double dividedValue = Convert.ToDouble(readingsCount);
-                // If every reading was left out, the sum is 0. The log is then negative infinity
-                // and the result comes out as -273.15.
                 double value = Math.Log(exponentialSum / dividedValue);
                 meanKineticTemperature = ((activationEnergy / universalGasConstant) / -value) - 273.15;
             }
