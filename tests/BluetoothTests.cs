@@ -58,10 +58,10 @@ namespace Cargo.MELMENO.Tests
             readings = LoggerA.Select(r => new { ambient = r.Ambient, probe = r.Probe, humidity = r.Humidity })
         };
 
-        static object AmbientOnly(string serial, string shipment, int schema, int battery, double current, int? packetsSent = null, double connectSeconds = 0) => new
+        static object AmbientOnly(string serial, string shipment, int schema, int battery, double current, int? packetsSent = null, double connectSeconds = 0, double high = 25) => new
         {
             serial, shipment, schema, battery, current = new { ambient = current },
-            samplingPeriod = 600, alarm = new { low = 15, high = 25 }, formats = new[] { 0, 4 },
+            samplingPeriod = 600, alarm = new { low = 15, high }, formats = new[] { 0, 4 },
             readings = Enumerable.Range(0, 10).Select(i => new { ambient = 20.0 + i * 0.5 }),
             packetsSent, connectSeconds
         };
@@ -136,16 +136,19 @@ namespace Cargo.MELMENO.Tests
         }
 
         [Fact]
-        public void ALoggerWithoutHumidityStoresNoHumidityAndTheBackKeyOpensTheDownloadedList()
+        public void ALoggerWithoutHumidityStoresNoHumidityEndsItsAlertAPeriodAfterItsLastReadingAndTheBackKeyOpensTheDownloadedList()
         {
             var phone = NewPhone();
-            var file = LoggerFile(phone, "b", AmbientOnly("100305", "SHIP-B", 1, 60, 21.5));
+            var file = LoggerFile(phone, "b", AmbientOnly("100305", "SHIP-B", 1, 60, 21.5, high: 23.5));
             var home = After(phone.Run("ble " + file, "tap 100305", "wait 2", "back", "quit"), "back");
             Assert.Contains("(context) Delete", home);
             Assert.DoesNotContain("Scanning for Available Devices", home);
             using var db = Db(phone);
             Assert.All(db.Table<DeviceReading>().ToList(), r => Assert.Equal(None, r.Humidity));
             Assert.Null(db.Table<DeviceSensorValue>().Single().MaximumHumidity);
+            // The last two readings (24 and 24.5 °C) are above 23.5 °C; the period is 600 s.
+            var alert = db.Table<DeviceAlert>().Single();
+            Assert.Equal(1200, (alert.MaxDateTime.Value - alert.MinDateTime.Value).TotalSeconds, 0);
         }
 
         [Fact]

@@ -1104,14 +1104,14 @@ namespace go_nfc_bt.Impl.Bluetooth
                             alert.IsHigh = true;
                             alert.LowHighImage = "hot";
                         }
-                        // Every alert end time is the last reading's time plus 300 s, regardless
-                        // of SamplingTimePeriod. Example: a single reading at 10:00:00 gives an
-                        // alert from 10:00:00 to 10:05:00.
+                        // Every alert end time is the last reading's time plus one sampling
+                        // period. Example: a single reading at 10:00:00 with a period of 300 s
+                        // gives an alert from 10:00:00 to 10:05:00.
                         if (readingMin.TS.ToString("MM - dd - yyy hh: mm:ss t\\M") != "")
                         {
                             DeviceReading readingMax = readingMin;
                             DateTime startDate = readingMin.TS;
-                            DateTime endDate = readingMax.TS.AddSeconds(300);
+                            DateTime endDate = readingMax.TS.AddSeconds(SamplingTimePeriod);
                             TimeSpan span = endDate.Subtract(startDate);
                             string duration = String.Format(
                                   "{0} Days {1} Hours {2} Mins {3} Seconds",
@@ -1144,7 +1144,7 @@ namespace go_nfc_bt.Impl.Bluetooth
                             if (maxStr != "")
                             {
                                 DateTime startDate = readingMin.TS;
-                                DateTime endDate = readingMax.TS.AddSeconds(300);
+                                DateTime endDate = readingMax.TS.AddSeconds(SamplingTimePeriod);
                                 TimeSpan span = endDate.Subtract(startDate);
                                 // Zero parts are left out of the duration. Example: 1 h 0 min 30 s
                                 // is shown as "1 Hours 30 Seconds".
