@@ -372,5 +372,20 @@ namespace Cargo.MELMENO.Tests
             Assert.Equal(Expect((25, None, 60), (17.0625, None, 60), (9.125, None, 60), (0, None, 30)),
                 Decode(2, 100, "07 00 00 00 90 01 3C FF FF 88 FF FF FF FF FF FF FF FF FF", "07 00 03 00 00 00 1E FF FF FF FF FF FF FF FF FF FF FF FF"));
         }
+
+        /// <summary>Format 0 packets of eight readings; the download ends early as the idle timer ends it.</summary>
+        [Fact]
+        public void ReadingsOfALostPacketAreFilledBeforeTheReadingsThatFollowItAlsoAfterAnEarlierSuchDownload()
+        {
+            string Packet(int first) => $"00 00 {first:X2} 00 " + string.Join(" ", Enumerable.Repeat("90 01", 8));
+            void Done() => Decoder.GetMethod("CompressionCode_Done").Invoke(null, new object[] { true });
+            // 24 readings: the first download gets the first two packets, the next one loses the first.
+            Decode(2, 24, Packet(0), Packet(8));
+            Done();
+            Decode(2, 24, Packet(8), Packet(16));
+            Done();
+            var readings = (List<DeviceReading>)Decoder.GetField("deviceReadings").GetValue(null);
+            Assert.Equal(Enumerable.Range(9, 16).Select(p => (double)p), readings.Select(r => r.Position));
+        }
     }
 }

@@ -49,6 +49,7 @@ namespace go_nfc_bt.Impl.Bluetooth
             sensorValue = new DeviceSensorValue();
             deviceRead = new DeviceRead();
             SaveSuccess = false;
+            previousTimestamp = 0;
             AlertGroupsArray = new List<List<DeviceReading>>();
             FinalAlertArray = new List<DeviceAlert>();
         }
@@ -612,8 +613,6 @@ namespace go_nfc_bt.Impl.Bluetooth
                 List<DeviceReading> finalList = new List<DeviceReading>();
                 for (int i = 0; i < deviceReadings.Count; i++)
                 {
-                    // previousTimestamp is a static field that is never reset in Init or Clear, so
-                    // it carries over between runs.
                     if (deviceReadings[i].TimeStampOrder == previousTimestamp)
                     {
                         finalList.Add(deviceReadings[i]);
@@ -634,10 +633,8 @@ namespace go_nfc_bt.Impl.Bluetooth
                         }
                         else
                         {
-                            // Fillers are appended after the current reading even though they
-                            // carry the earlier timestamp, so the list is not re-sorted after this
-                            // point.
-                            finalList.Add(deviceReadings[i]);
+                            // Fillers carry the earlier timestamp, so they go before the current
+                            // reading; the list is not re-sorted after this point.
                             int matis = currentTimeStampBal - count;
                             if (matis > 0)
                             {
@@ -658,7 +655,7 @@ namespace go_nfc_bt.Impl.Bluetooth
                                     finalList.Add(reading);
                                 }
                             }
-
+                            finalList.Add(deviceReadings[i]);
                         }
                     }
                     previousTimestamp = Convert.ToInt32(deviceReadings[i].TimeStampOrder);
