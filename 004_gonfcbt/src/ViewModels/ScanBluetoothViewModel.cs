@@ -385,9 +385,9 @@ namespace go_nfc_bt.ViewModels
                                     GetLoggerData(bytes, hexStr, loopc);
                                     loopc++;
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-
+                                    Console.WriteLine(ex);
                                 }
                             };
                             await characteristics[8].StartUpdatesAsync();
@@ -557,8 +557,8 @@ namespace go_nfc_bt.ViewModels
             Array.Copy(RawData, 2, TimeStampArrayLow, 0, 1);
             // The timestamp is the little-endian 16-bit value in bytes 2 and 3: byte 2 = 0x34 and
             // byte 3 = 0x12 give 0x1234 = 4660, so it ranges from 0 to 65535. A packet shorter
-            // than 4 bytes makes Array.Copy throw, and the notification handler swallows that
-            // exception.
+            // than 4 bytes makes Array.Copy throw; this method is async void, so that exception
+            // does not reach the notification handler's catch.
             var realStamp = (TimeStampArrayHigh[0] << 8) + TimeStampArrayLow[0];
             // A timestamp already seen means a repeated packet. It is not decoded again, but it
             // still counts as activity and restarts the 10-second idle timer.
