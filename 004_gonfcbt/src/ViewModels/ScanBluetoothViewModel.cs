@@ -27,9 +27,9 @@ namespace go_nfc_bt.ViewModels
 
         private bool _percentageVisible;
         /// <summary>
-        /// The Elapsed handlers act on whatever instance this field holds when they run, not on the
-        /// timer that raised the event, because the field is replaced on every packet.
-        /// System.Timers.Timer raises Elapsed on a thread-pool thread.
+        /// The field is replaced on every packet, so the Elapsed handlers act only when the timer
+        /// that raised the event is still the one this field holds; a replaced timer can still
+        /// raise Elapsed after Stop. System.Timers.Timer raises Elapsed on a thread-pool thread.
         /// </summary>
         public System.Timers.Timer decompressionTimer = new System.Timers.Timer();
 
@@ -721,6 +721,10 @@ namespace go_nfc_bt.ViewModels
 
         private void TimerOnElapsedForFirstTime(object sender, System.Timers.ElapsedEventArgs elapsedEventArgs)
         {
+            if (sender != decompressionTimer)
+            {
+                return;
+            }
             decompressionTimer.Close();
             decompressionTimer.Stop();
             decompressionTimer.Dispose();
@@ -733,6 +737,10 @@ namespace go_nfc_bt.ViewModels
         /// </summary>
         private void TimerOnElapsedforGetLogger(object sender, System.Timers.ElapsedEventArgs elapsedEventArgs)
         {
+            if (sender != decompressionTimer)
+            {
+                return;
+            }
             decompressionTimer.Close();
             decompressionTimer.Stop();
             decompressionTimer.Dispose();
