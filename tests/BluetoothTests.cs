@@ -58,10 +58,10 @@ namespace Cargo.MELMENO.Tests
             readings = LoggerA.Select(r => new { ambient = r.Ambient, probe = r.Probe, humidity = r.Humidity })
         };
 
-        static object AmbientOnly(string serial, string shipment, int schema, int battery, double current, int? packetsSent = null, double connectSeconds = 0) => new
+        static object AmbientOnly(string serial, string shipment, int schema, int battery, double current, int? packetsSent = null, double connectSeconds = 0, double high = 25) => new
         {
             serial, shipment, schema, battery, current = new { ambient = current },
-            samplingPeriod = 600, alarm = new { low = 15, high = 25 }, formats = new[] { 0, 4 },
+            samplingPeriod = 600, alarm = new { low = 15, high }, formats = new[] { 0, 4 },
             readings = Enumerable.Range(0, 10).Select(i => new { ambient = 20.0 + i * 0.5 }),
             packetsSent, connectSeconds
         };
@@ -136,16 +136,19 @@ namespace Cargo.MELMENO.Tests
         }
 
         [Fact]
-        public void ALoggerWithoutHumidityStoresNoHumidityAndTheBackKeyOpensTheDownloadedList()
+        public void ALoggerWithoutHumidityStoresNoHumidityEndsItsAlertAPeriodAfterItsLastReadingAndTheBackKeyOpensTheDownloadedList()
         {
             var phone = NewPhone();
-            var file = LoggerFile(phone, "b", AmbientOnly("100305", "SHIP-B", 1, 60, 21.5));
+            var file = LoggerFile(phone, "b", AmbientOnly("100305", "SHIP-B", 1, 60, 21.5, high: 23.5));
             var home = After(phone.Run("ble " + file, "tap 100305", "wait 2", "back", "quit"), "back");
             Assert.Contains("(context) Delete", home);
             Assert.DoesNotContain("Scanning for Available Devices", home);
             using var db = Db(phone);
             Assert.All(db.Table<DeviceReading>().ToList(), r => Assert.Equal(None, r.Humidity));
             Assert.Null(db.Table<DeviceSensorValue>().Single().MaximumHumidity);
+            // The last two readings (24 and 24.5 °C) are above 23.5 °C; the period is 600 s.
+            var alert = db.Table<DeviceAlert>().Single();
+            Assert.Equal(1200, (alert.MaxDateTime.Value - alert.MinDateTime.Value).TotalSeconds, 0);
         }
 
         [Fact]
@@ -368,6 +371,21 @@ namespace Cargo.MELMENO.Tests
             // FF ambient steps (-127/16 each) are readings while their humidity byte holds data.
             Assert.Equal(Expect((25, None, 60), (17.0625, None, 60), (9.125, None, 60), (0, None, 30)),
                 Decode(2, 100, "07 00 00 00 90 01 3C FF FF 88 FF FF FF FF FF FF FF FF FF", "07 00 03 00 00 00 1E FF FF FF FF FF FF FF FF FF FF FF FF"));
+        }
+
+        /// <summary>Format 0 packets of eight readings; the download ends early as the idle timer ends it.</summary>
+        [Fact]
+        public void ReadingsOfALostPacketAreFilledBeforeTheReadingsThatFollowItAlsoAfterAnEarlierSuchDownload()
+        {
+            string Packet(int first) => $"00 00 {first:X2} 00 " + string.Join(" ", Enumerable.Repeat("90 01", 8));
+            void Done() => Decoder.GetMethod("CompressionCode_Done").Invoke(null, new object[] { true });
+            // 24 readings: the first download gets the first two packets, the next one loses the first.
+            Decode(2, 24, Packet(0), Packet(8));
+            Done();
+            Decode(2, 24, Packet(8), Packet(16));
+            Done();
+            var readings = (List<DeviceReading>)Decoder.GetField("deviceReadings").GetValue(null);
+            Assert.Equal(Enumerable.Range(9, 16).Select(p => (double)p), readings.Select(r => r.Position));
         }
     }
 }

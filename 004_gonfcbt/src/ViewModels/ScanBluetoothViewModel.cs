@@ -27,9 +27,9 @@ namespace go_nfc_bt.ViewModels
 
         private bool _percentageVisible;
         /// <summary>
-        /// The Elapsed handlers act on whatever instance this field holds when they run, not on the
-        /// timer that raised the event, because the field is replaced on every packet.
-        /// System.Timers.Timer raises Elapsed on a thread-pool thread.
+        /// The field is replaced on every packet, so the Elapsed handlers act only when the timer
+        /// that raised the event is still the one this field holds; a replaced timer can still
+        /// raise Elapsed after Stop. System.Timers.Timer raises Elapsed on a thread-pool thread.
         /// </summary>
         public System.Timers.Timer decompressionTimer = new System.Timers.Timer();
 
@@ -385,9 +385,9 @@ namespace go_nfc_bt.ViewModels
                                     GetLoggerData(bytes, hexStr, loopc);
                                     loopc++;
                                 }
-                                catch (Exception)
+                                catch (Exception ex)
                                 {
-
+                                    Console.WriteLine(ex);
                                 }
                             };
                             await characteristics[8].StartUpdatesAsync();
@@ -557,8 +557,8 @@ namespace go_nfc_bt.ViewModels
             Array.Copy(RawData, 2, TimeStampArrayLow, 0, 1);
             // The timestamp is the little-endian 16-bit value in bytes 2 and 3: byte 2 = 0x34 and
             // byte 3 = 0x12 give 0x1234 = 4660, so it ranges from 0 to 65535. A packet shorter
-            // than 4 bytes makes Array.Copy throw, and the notification handler swallows that
-            // exception.
+            // than 4 bytes makes Array.Copy throw; this method is async void, so that exception
+            // does not reach the notification handler's catch.
             var realStamp = (TimeStampArrayHigh[0] << 8) + TimeStampArrayLow[0];
             // A timestamp already seen means a repeated packet. It is not decoded again, but it
             // still counts as activity and restarts the 10-second idle timer.
@@ -721,6 +721,10 @@ namespace go_nfc_bt.ViewModels
 
         private void TimerOnElapsedForFirstTime(object sender, System.Timers.ElapsedEventArgs elapsedEventArgs)
         {
+            if (sender != decompressionTimer)
+            {
+                return;
+            }
             decompressionTimer.Close();
             decompressionTimer.Stop();
             decompressionTimer.Dispose();
@@ -733,6 +737,10 @@ namespace go_nfc_bt.ViewModels
         /// </summary>
         private void TimerOnElapsedforGetLogger(object sender, System.Timers.ElapsedEventArgs elapsedEventArgs)
         {
+            if (sender != decompressionTimer)
+            {
+                return;
+            }
             decompressionTimer.Close();
             decompressionTimer.Stop();
             decompressionTimer.Dispose();

@@ -49,6 +49,7 @@ namespace go_nfc_bt.Impl.Bluetooth
             sensorValue = new DeviceSensorValue();
             deviceRead = new DeviceRead();
             SaveSuccess = false;
+            previousTimestamp = 0;
             AlertGroupsArray = new List<List<DeviceReading>>();
             FinalAlertArray = new List<DeviceAlert>();
         }
@@ -612,8 +613,6 @@ namespace go_nfc_bt.Impl.Bluetooth
                 List<DeviceReading> finalList = new List<DeviceReading>();
                 for (int i = 0; i < deviceReadings.Count; i++)
                 {
-                    // previousTimestamp is a static field that is never reset in Init or Clear, so
-                    // it carries over between runs.
                     if (deviceReadings[i].TimeStampOrder == previousTimestamp)
                     {
                         finalList.Add(deviceReadings[i]);
@@ -634,10 +633,8 @@ namespace go_nfc_bt.Impl.Bluetooth
                         }
                         else
                         {
-                            // Fillers are appended after the current reading even though they
-                            // carry the earlier timestamp, so the list is not re-sorted after this
-                            // point.
-                            finalList.Add(deviceReadings[i]);
+                            // Fillers carry the earlier timestamp, so they go before the current
+                            // reading; the list is not re-sorted after this point.
                             int matis = currentTimeStampBal - count;
                             if (matis > 0)
                             {
@@ -658,7 +655,7 @@ namespace go_nfc_bt.Impl.Bluetooth
                                     finalList.Add(reading);
                                 }
                             }
-
+                            finalList.Add(deviceReadings[i]);
                         }
                     }
                     previousTimestamp = Convert.ToInt32(deviceReadings[i].TimeStampOrder);
@@ -1104,14 +1101,14 @@ namespace go_nfc_bt.Impl.Bluetooth
                             alert.IsHigh = true;
                             alert.LowHighImage = "hot";
                         }
-                        // Every alert end time is the last reading's time plus 300 s, regardless
-                        // of SamplingTimePeriod. Example: a single reading at 10:00:00 gives an
-                        // alert from 10:00:00 to 10:05:00.
+                        // Every alert end time is the last reading's time plus one sampling
+                        // period. Example: a single reading at 10:00:00 with a period of 300 s
+                        // gives an alert from 10:00:00 to 10:05:00.
                         if (readingMin.TS.ToString("MM - dd - yyy hh: mm:ss t\\M") != "")
                         {
                             DeviceReading readingMax = readingMin;
                             DateTime startDate = readingMin.TS;
-                            DateTime endDate = readingMax.TS.AddSeconds(300);
+                            DateTime endDate = readingMax.TS.AddSeconds(SamplingTimePeriod);
                             TimeSpan span = endDate.Subtract(startDate);
                             string duration = String.Format(
                                   "{0} Days {1} Hours {2} Mins {3} Seconds",
@@ -1144,7 +1141,7 @@ namespace go_nfc_bt.Impl.Bluetooth
                             if (maxStr != "")
                             {
                                 DateTime startDate = readingMin.TS;
-                                DateTime endDate = readingMax.TS.AddSeconds(300);
+                                DateTime endDate = readingMax.TS.AddSeconds(SamplingTimePeriod);
                                 TimeSpan span = endDate.Subtract(startDate);
                                 // Zero parts are left out of the duration. Example: 1 h 0 min 30 s
                                 // is shown as "1 Hours 30 Seconds".
