@@ -111,14 +111,16 @@ namespace Cargo.MELMENO.Tests
         }
 
         [Fact]
-        public void StartedByATagTheAppAsksForAReTapAndReadsTheReTap()
+        public void StartedByATagTheAppAsksForAReTapAndReadsTheReTapOnce()
         {
             var phone = NewPhone();
             phone.StartTag = TagFile(phone, Label(Crossing));
-            var screens = Screens(phone.Run("answer OK", "nfc " + phone.StartTag, "quit"));
+            var screens = Screens(phone.Run("answer OK", "nfc " + phone.StartTag, "home", "open", "wait 6", "quit"));
             Assert.Contains("Do you want to read data from logger re-tap it.", screens[0]);
             Assert.Contains("--- popup: ScanNFCView ---", screens[1]);
             Assert.Contains("=== Summary (SummaryView) ===", screens[2]);
+            // Back in the app, the tap that was read is not read again.
+            Assert.DoesNotContain("popup: ScanNFCView", screens[4] + screens[5]);
             using var db = Db(phone);
             Assert.Equal("NFC123456", Assert.Single(db.Table<Device>().ToList()).SerialNumber);
         }
@@ -134,6 +136,21 @@ namespace Cargo.MELMENO.Tests
             Assert.Contains("=== Summary (SummaryView) ===", screens[3]);
             using var db = Db(phone);
             Assert.Single(db.Table<Device>().ToList());
+        }
+
+        [Fact]
+        public void WithTheBluetoothReaderATapAsksForTheNfcReaderAndAfterOkTheNextTapIsRead()
+        {
+            var phone = NewPhone(("DefaultReader", "5"), ("BLEPermission", "True"));
+            var tag = TagFile(phone, Label(Crossing));
+            var screens = Screens(phone.Run("answer Close", "tap Previously downloaded", "nfc " + tag, "home", "open", "answer OK", "answer OK",
+                "home", "open", "tap 4", "type Reader NFC", "back", "nfc " + tag, "wait 6", "quit"));
+            const string Prompt = "--- dialog: Velledex GoReader ---\n  Please select NFC option from application settings page to read data from logger\n  answer: OK";
+            // Back in the app the prompt shows again, whole; an OK closes each and ends that tap.
+            Assert.Equal(2, screens[5].Split(Prompt).Length - 1);
+            Assert.DoesNotContain("--- dialog", screens[7] + screens[9]);
+            // With the NFC reader chosen, the next tap is read.
+            Assert.Contains("=== Summary (SummaryView) ===", screens[14]);
         }
 
         [Fact]

@@ -142,7 +142,7 @@ DataMimeType = "application/com.galvelia.goreader")]
         }
         // The tags are only checked for null here. The actual read happens when the user taps the
         // logger again. openedFromLoger is set before the user answers, so OnResume will not
-        // prompt a second time for the same tap. CANCEL leaves it set.
+        // prompt a second time for the same tap. CANCEL clears it, so the next tap is read.
         public void showAlert(AndroidNfc.Tag extraTag, AndroidNfc.Tag techTag, AndroidNfc.Tag ndefTag)
         {
             AlertDialog.Builder dialog = new AlertDialog.Builder(this);
@@ -172,7 +172,7 @@ DataMimeType = "application/com.galvelia.goreader")]
                     globalData.normalReading_bool = false;
                 }
             });
-            alert.SetButton2("CANCEL", (c, ev) => { });
+            alert.SetButton2("CANCEL", (c, ev) => { globalData.openedFromLoger = false; });
             alert.Show();
             
         }
@@ -300,21 +300,24 @@ DataMimeType = "application/com.galvelia.goreader")]
 
         // The builder is cached while a prompt is outstanding. Each further call shows another
         // dialog from it, and openedFromLoger is set only when the builder is first made. OK
-        // clears the builder, so the next call rebuilds it.
+        // clears the builder, so the next call rebuilds it, and ends the tap: openedFromLoger and
+        // the stored intent are cleared, so the next tap is taken as a new one.
         public void validatingAlert_VerifyNFC()
         {
             Console.WriteLine("validatingAlert_VerifyNFC...343");
             if (dialog_Prompt_select_Nfc == null)
             {
                 dialog_Prompt_select_Nfc = new AlertDialog.Builder(this);
-                alert = dialog_Prompt_select_Nfc.Create();
-                alert.SetTitle("Velledex GoReader");
+                dialog_Prompt_select_Nfc.SetTitle("Velledex GoReader");
                 globalData.openedFromLoger = true;
-                alert.SetMessage("Please select NFC option from application settings page to read data from logger");
-                alert.SetButton("OK", (c, ev) =>
+                dialog_Prompt_select_Nfc.SetMessage("Please select NFC option from application settings page to read data from logger");
+                dialog_Prompt_select_Nfc.SetPositiveButton("OK", (c, ev) =>
                 {
                     dialog_Prompt_select_Nfc = null;
+                    globalData.openedFromLoger = false;
+                    dataIntent = null;
                 });
+                alert = dialog_Prompt_select_Nfc.Create();
 
                 alert.Show();
             }

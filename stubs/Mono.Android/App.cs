@@ -116,10 +116,24 @@ namespace Android.App
             return false;
         }
 
+        // What is set on the builder goes to each dialog it creates.
         public class Builder : Java.Lang.Object
         {
+            string title, message, positive;
+            EventHandler<DialogClickEventArgs> onPositive;
+
             public Builder(Context context) { }
-            public AlertDialog Create() => new AlertDialog();
+
+            public Builder SetTitle(string title) { this.title = title; return this; }
+            public Builder SetMessage(string message) { this.message = message; return this; }
+            public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { positive = text; onPositive = handler; return this; }
+
+            public AlertDialog Create()
+            {
+                var dialog = new AlertDialog { Title = title, Message = message };
+                if (positive != null) dialog.SetButton(positive, onPositive);
+                return dialog;
+            }
         }
     }
 }
