@@ -139,6 +139,16 @@ namespace Cargo.MELMENO.Tests
         }
 
         [Fact]
+        public void WithNfcOffTheScanOffersItsSettingsAndReadsOnceNfcIsOn()
+        {
+            var phone = NewPhone();
+            var tag = TagFile(phone, Label(Crossing));
+            var screens = Screens(phone.Run("tap X", "nfcswitch off", "tap SCAN NFC", "answer Yes", "home", "nfcswitch on", "open", "nfc " + tag, "quit"));
+            Assert.Contains("NFC is disabled. Would you like to go to the system menu to enable it?", screens[3]);
+            Assert.Contains("=== Summary (SummaryView) ===", screens[8]);
+        }
+
+        [Fact]
         public void WithTheBluetoothReaderATapAsksForTheNfcReaderAndAfterOkTheNextTapIsRead()
         {
             var phone = NewPhone(("DefaultReader", "5"), ("BLEPermission", "True"));

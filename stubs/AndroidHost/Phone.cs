@@ -23,7 +23,7 @@ namespace AndroidHost
 {
     sealed class Phone
     {
-        const string Help = "commands: screen · tap <n|text> · type <n> <text> · answer <button> · back · nfc <tag file> · ble <logger file> · home · open · theme <dark|light> · wait <seconds> · quit";
+        const string Help = "commands: screen · tap <n|text> · type <n> <text> · answer <button> · back · nfc <tag file> · nfcswitch <on|off> · ble <logger file> · home · open · theme <dark|light> · wait <seconds> · quit";
         static readonly TimeSpan Slice = TimeSpan.FromMilliseconds(50), Quiet = TimeSpan.FromMilliseconds(250), Longest = TimeSpan.FromSeconds(10);
 
         readonly Activity activity;
@@ -85,6 +85,7 @@ namespace AndroidHost
                 case "answer": Do(() => Answer(rest)); break;
                 case "back": Do(Back); break;
                 case "nfc": Do(() => Nfc(rest)); break;
+                case "nfcswitch" when rest == "on" || rest == "off": Do(() => NfcAdapter.Switch(rest == "on")); break; // NFC in the phone's settings
                 case "ble": Do(() => Ble(rest)); break;
                 case "theme": Do(() => Theme(rest)); break;
                 case "wait" when double.TryParse(rest, NumberStyles.Float, CultureInfo.InvariantCulture, out double seconds):
@@ -275,6 +276,7 @@ namespace AndroidHost
         void Nfc(string file)
         {
             if (!File.Exists(file)) throw new InputError("no tag file " + file);
+            if (!NfcAdapter.GetDefaultAdapter(activity).IsEnabled) return; // NFC is off: no tag is read
             var intent = NfcAdapter.DiscoveredIntent(Tag.FromFile(file));
             activity.PerformPause();
             activity.PerformNewIntent(intent);

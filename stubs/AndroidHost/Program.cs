@@ -2,7 +2,7 @@
 // emulator here). It starts the app's activity, then reads commands from standard input, by hand
 // or from a script, and prints the screen after each:
 //   screen · tap <n|text> · type <n> <text> · answer <button> · back · nfc <tag file>
-//   · ble <logger file> · home · open · theme <dark|light> · wait <seconds> · quit
+//   · nfcswitch <on|off> · ble <logger file> · home · open · theme <dark|light> · wait <seconds> · quit
 // Usage: AndroidHost [--nfc <tag file>]
 // (--nfc: the app is started by a tap with that tag instead of from the launcher)
 using System;

@@ -24,6 +24,17 @@ namespace Android.Nfc
         // The phone played here has NFC.
         public static NfcAdapter GetDefaultAdapter(Context context) => adapter;
 
+        // The NFC switch of the phone's settings, on at first. Switch is the user flipping it;
+        // StateChanged is the system's ACTION_ADAPTER_STATE_CHANGED broadcast that follows.
+        public bool IsEnabled { get; private set; } = true;
+        public static event Action<bool> StateChanged;
+
+        public static void Switch(bool on)
+        {
+            adapter.IsEnabled = on;
+            StateChanged?.Invoke(on);
+        }
+
         // The system's tag dispatch: the intent that a tap with this tag delivers. A tag whose
         // memory starts with an NFC Forum type 5 capability container (E1 or E2) holds NDEF data
         // and comes as NDEF_DISCOVERED, any other as TAG_DISCOVERED; the tag is in ExtraTag.

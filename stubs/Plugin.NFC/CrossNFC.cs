@@ -2,7 +2,8 @@
 // which hands it every new intent. While the app listens, an NFC intent (NDEF, tech or tag
 // discovered) that carries a tag under NfcAdapter.ExtraTag raises OnMessageReceived with that
 // tag's ITagInfo, on the caller's thread. The tag's NDEF message is not read here, so its
-// Records are empty; the app reads the logger memory itself.
+// Records are empty; the app reads the logger memory itself. OnNfcStatusChanged follows the
+// adapter's NFC switch.
 using System;
 using System.Linq;
 using Android.App;
@@ -15,6 +16,8 @@ namespace Plugin.NFC
 
     public delegate void TagListeningStatusChangedEventHandler(bool isListening);
 
+    public delegate void OnNfcStatusChangedEventHandler(bool isEnabled);
+
     public interface INFC
     {
         /// <summary>The phone has an NFC adapter.</summary>
@@ -25,6 +28,8 @@ namespace Plugin.NFC
         void StopListening();
         event NdefMessageReceivedEventHandler OnMessageReceived;
         event TagListeningStatusChangedEventHandler OnTagListeningStatusChanged;
+        /// <summary>NFC was switched on or off in the phone's settings.</summary>
+        event OnNfcStatusChangedEventHandler OnNfcStatusChanged;
         /// <summary>Raised by iOS's reading sheet only; never on Android.</summary>
         event EventHandler OniOSReadingSessionCancelled;
     }
@@ -76,12 +81,14 @@ namespace Plugin.NFC
         NfcAdapter adapter;
         volatile bool listening;
 
+        public AndroidNFC() { NfcAdapter.StateChanged += on => OnNfcStatusChanged?.Invoke(on); }
+
         public bool IsAvailable => adapter != null;
-        // The stand-in adapter has no off switch: present means on.
-        public bool IsEnabled => adapter != null;
+        public bool IsEnabled => adapter != null && adapter.IsEnabled;
 
         public event NdefMessageReceivedEventHandler OnMessageReceived;
         public event TagListeningStatusChangedEventHandler OnTagListeningStatusChanged;
+        public event OnNfcStatusChangedEventHandler OnNfcStatusChanged;
         // Android has no reading sheet to cancel.
         public event EventHandler OniOSReadingSessionCancelled { add { } remove { } }
 

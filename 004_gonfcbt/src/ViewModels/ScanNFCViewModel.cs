@@ -119,7 +119,7 @@ namespace go_nfc_bt.ViewModels
             CompressionText = Resources.DataCompression;
 
             // AutoReset is false, so Elapsed fires only once, 60000 ms (one minute) after Start.
-            // The handler runs on a thread-pool thread, not the UI thread.
+            // The handler runs on a thread-pool thread and posts its work to the UI thread.
             ScanTimer = new System.Timers.Timer();
             ScanTimer.Interval = 60000;
             ScanTimer.Elapsed += TimerOnElapsed;
@@ -187,6 +187,7 @@ namespace go_nfc_bt.ViewModels
         public async Task NFCDisappearing()
         {
             System.Console.WriteLine("NFCDisappearing........");
+            CrossNFC.Current.OnNfcStatusChanged -= Current_OnNfcStatusChanged;
             if (Device.RuntimePlatform == "iOS")
             {
                 UnsubscribeEvents();
@@ -251,17 +252,20 @@ namespace go_nfc_bt.ViewModels
         /// </summary>
         private void TimerOnElapsed(object sender, ElapsedEventArgs elapsedEventArgs)
         {
-            ScanTimer.Stop();
-            ScanTimer.Close();
-            ScanTimer.Dispose();
-            OperationText = Resources.Sessioninvalidated;
-
-            GoReaderViewModel vm = NavigationService.GetCurrentView().BindingContext as GoReaderViewModel;
-            if (vm != null)
+            Device.BeginInvokeOnMainThread(() =>
             {
-                vm.IsEnabledNFC = true;
-            }
-            ClosePopup();
+                ScanTimer.Stop();
+                ScanTimer.Close();
+                ScanTimer.Dispose();
+                OperationText = Resources.Sessioninvalidated;
+
+                GoReaderViewModel vm = NavigationService.GetCurrentView().BindingContext as GoReaderViewModel;
+                if (vm != null)
+                {
+                    vm.IsEnabledNFC = true;
+                }
+                ClosePopup();
+            });
         }
         private void Current_OnTagDisconnected(object sender, EventArgs e)
         {
@@ -331,6 +335,8 @@ namespace go_nfc_bt.ViewModels
                 if (!(await DialogService.ShowConfirmAsync(Resources.NFC_, Resources.NFCisdisabled_Wouldyouliketogotothesystemmenutoenableit_, Resources.DialogNo, Resources.DialogYes)))
                 {
                     System.Console.WriteLine("NFC settings opening... ");
+                    // Once NFC is switched on there, Current_OnNfcStatusChanged starts listening.
+                    CrossNFC.Current.OnNfcStatusChanged += Current_OnNfcStatusChanged;
                     _nativeService.OpenNFCSetting();
                 }
                 else
@@ -554,6 +560,7 @@ namespace go_nfc_bt.ViewModels
                         device = await GetNFCRecordsByIOS(tagInfo);
                         if (device == null)
                         {
+                            startScanning = false;
                             return;
                         }
 
@@ -1096,6 +1103,7 @@ namespace go_nfc_bt.ViewModels
 
                 ScanTimer.Close();
                 ScanTimer.Dispose();
+                CrossNFC.Current.OniOSReadingSessionCancelled -= Current_OniOSReadingSessionCancelled;
                 // Cleared so the next SubscribeEvents attaches the handler again.
                 _eventsAlreadySubscribed = false;
                 System.Console.WriteLine("unSubscribeEvents calling...");
