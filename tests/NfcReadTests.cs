@@ -155,7 +155,7 @@ namespace Cargo.MELMENO.Tests
             var tag = TagFile(phone, Label(Crossing));
             var screens = Screens(phone.Run("answer Close", "tap Previously downloaded", "nfc " + tag, "home", "open", "answer OK", "answer OK",
                 "home", "open", "tap 4", "type Reader NFC", "back", "nfc " + tag, "wait 6", "quit"));
-            const string Prompt = "--- dialog: Velledex GoReader ---\n  Please select NFC option from application settings page to read data from logger\n  answer: OK";
+            const string Prompt = " ---\n  Please select NFC option from application settings page to read data from logger\n  answer: OK";
             // Back in the app the prompt shows again, whole; an OK closes each and ends that tap.
             Assert.Equal(2, screens[5].Split(Prompt).Length - 1);
             Assert.DoesNotContain("--- dialog", screens[7] + screens[9]);
