@@ -216,15 +216,20 @@ namespace Cargo.MELMENO.Tests
         /// <summary>
         /// The watchdog's minute is not waited for: the app runs in this process, as the host runs
         /// it, and each attempt runs what the watchdog timer's handler runs when the minute is up.
+        /// Then, on the logger heard after the quiet one: scan restarts, a download, a disconnect,
+        /// and the options of its stored read dismissed.
         /// </summary>
         [Fact]
         public void AQuietLoggerLeavesARawFileEachAttemptAndTheThirdOffersTheDiagnosticsMail()
         {
             var phone = NewPhone();
-            var file = LoggerFile(phone, "quiet", AmbientOnly("100777", "QUIET", 2, 99, 20, packetsSent: 0));
+            var file = LoggerFile(phone, "quiet", AmbientOnly("100777", "QUIET", 2, 99, 20, packetsSent: 0), AmbientOnly("100888", "SHIP-D", 2, 99, 21));
+            var disconnected = new List<string>();
+            Plugin.BLE.CrossBluetoothLE.Current.Adapter.DeviceDisconnected += (s, e) => { lock (disconnected) disconnected.Add(e.Device.Name); };
             InProcess(phone.DataHome, (execute, screens) =>
             {
                 execute("ble " + file);
+                Until(() => screens().Contains("(row) 100777"));
                 execute("tap 100777");
                 Assert.True(GoReaderViewModel.Download_timer.Enabled);
                 Assert.Equal(60000, GoReaderViewModel.Download_timer.Interval);
@@ -244,10 +249,31 @@ namespace Cargo.MELMENO.Tests
                     var raw = new FileInfo(Path.Combine(phone.DataHome, $"_Attempt{attempt}_Raw.csv"));
                     Until(() => { raw.Refresh(); return raw.Exists && raw.Length == header.Length; });
                     Assert.Equal(header, File.ReadAllText(raw.FullName));
+                    // The watchdog disconnects the logger it watches, not the one heard last.
+                    lock (disconnected)
+                        Assert.Equal(Enumerable.Repeat("Go100777", attempt), disconnected);
                 }
                 Until(() => screens().Contains("Unable to download from the logger. Would you like to send the diagnostics by email?"));
                 Assert.False(GoReaderViewModel.Download_timer.Enabled);
                 execute("answer Yes");
+
+                // After two scan restarts and a download, one disconnect opens the results once more.
+                var stack = ((Xamarin.Forms.MasterDetailPage)Xamarin.Forms.Application.Current.MainPage).Detail.Navigation.NavigationStack;
+                int Results() => stack.Count(page => page is go_nfc_bt.Views.TabbedView);
+                execute("tap In Range");
+                execute("tap In Range");
+                execute("tap 100888");
+                Until(() => Results() == 1);
+                Plugin.BLE.CrossBluetoothLE.Current.Adapter.DisconnectDeviceAsync((Plugin.BLE.Abstractions.Contracts.IDevice)Decoder.GetField("connectToDevice").GetValue(null));
+                execute("wait 0.5");
+                Assert.Equal(2, Results());
+
+                // Dismissing the options of a stored read stops the watchdog.
+                foreach (var command in new[] { "back", "tap 2", "type 3 ZZZ", "tap In Range", "tap 100888" })
+                    execute(command);
+                Assert.True(GoReaderViewModel.Download_timer.Enabled);
+                execute("back");
+                Assert.False(GoReaderViewModel.Download_timer.Enabled);
             });
             var mail = File.ReadAllText(Directory.GetFiles(Path.Combine(phone.DataHome, "outbox"), "message.txt", SearchOption.AllDirectories).Single());
             Assert.Contains("To: support@vendor.example", mail);

@@ -177,6 +177,24 @@ namespace Cargo.MELMENO.Tests
             Assert.Contains("(entry) \"\"", Screen(output, "tap 2"));
         }
 
+        [Theory]
+        [InlineData(3)]
+        [InlineData(4)]
+        public void AnNfcEntryWithoutSensorValuesIsListedAndSearchedWithTheOthers(int reader)
+        {
+            var phone = PhoneWithTwoDevices(reader);
+            // A tag read that held no readings yet: the newest entry, with no read or sensor values.
+            using (var db = new SQLiteConnection(Path.Combine(phone.DataHome, "app.db3")))
+                db.Insert(new Device { Type = 1, SerialNumber = "NFC0099999", LastReadTs = At(3, 10) });
+            var output = phone.Run("tap Previously downloaded", "tap 2", "type 3 nfc00", "tap 2", "quit");
+            foreach (var command in new[] { "tap Previously downloaded", "type 3 nfc00", "tap 2" })
+            {
+                Assert.Contains("(row) NFC0099999", Screen(output, command));
+                Assert.Contains("(row) NFC0012345", Screen(output, command));
+            }
+            Assert.DoesNotContain("the app crashed", output);
+        }
+
         [Fact]
         public void DeleteRemovesTheRowAndItStaysGoneAfterARestart()
         {

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using Cargo.MELMENO.Model.Enum;
 using Cargo.MELMENO.Model.SqliteEntities;
@@ -109,12 +111,14 @@ namespace Cargo.MELMENO.Tests
             Assert.Contains("=== Settings (SettingsView) ===", After(output, "tap Back"));
         }
 
-        [Fact]
-        public void ANewerForcedVersionAsksForTheUpdateAndOpensTheStore()
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ANewerVersionAsksForTheUpdateAndOpensTheStore(bool forced)
         {
             var data = JObject.Parse(File.ReadAllText(Path.Combine(Phone.Root, "stubs/OversightServer/oversight-data.json")));
             data["appVersion"]["newVersion"] = "2.0.0";
-            data["appVersion"]["forceUpdate"] = true;
+            data["appVersion"]["forceUpdate"] = forced;
             var dataFile = Path.Combine(Path.GetTempPath(), "cargo-forced-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(dataFile, data.ToString());
             var phone = AgreedPhone();
@@ -125,6 +129,28 @@ namespace Cargo.MELMENO.Tests
             Assert.Contains("--- alert: Update available ---", output.Split("\n> ")[0]);
             var opened = Directory.GetFiles(Path.Combine(phone.DataHome, "outbox"), "message.txt", SearchOption.AllDirectories);
             Assert.Contains("https://store.example/apps/go_nfc_bt", File.ReadAllText(Assert.Single(opened)));
+        }
+
+        [Fact]
+        public void AnUpdateCheckThatCannotReachTheServerHidesTheLoadingIndicator()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var closed = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/api/";
+            listener.Stop();
+            var url = Environment.GetEnvironmentVariable("OVERSIGHT_API_URL");
+            Environment.SetEnvironmentVariable("OVERSIGHT_API_URL", closed);
+            string output;
+            try
+            {
+                output = AgreedPhone(("DefaultReader", "5")).Run("quit");
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("OVERSIGHT_API_URL", url);
+            }
+            Assert.Contains("=== GoReader (GoReaderView) ===", output);
+            Assert.True(output.LastIndexOf("[loading hidden]") > output.LastIndexOf("[loading] "));
         }
 
         [Fact]

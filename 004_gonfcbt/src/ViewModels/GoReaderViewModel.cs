@@ -920,6 +920,7 @@ namespace go_nfc_bt.ViewModels
                             catch (Exception e)
                             {
                                 // A failed check counts as "Later", so the page still initializes.
+                                DialogService.HideLoading();
                                 CrossNFCEx.UpdateSelected = false;
                                 CrossNFCEx.LaterSelected = true;
                                 await initView();
@@ -1116,7 +1117,7 @@ namespace go_nfc_bt.ViewModels
                     else
                     {
                         forceUpdate = false;
-                        return false;
+                        return true;
                     }
                 }
                 else
@@ -1570,9 +1571,9 @@ namespace go_nfc_bt.ViewModels
                                         Values = "",
                                         IsVisible = true,
                                         IsValue = x.Type == 1,
-                                        T = x.Type == 2 ? x.CurrentTemp_Format : sensorValue.MaximumTemp_Format,
-                                        H = x.Type == 2 ? x.CurrentHumidity_Format : sensorValue.MinimumTemp_Format,
-                                        P = x.Type == 2 ? x.CurrentProbe_Format : sensorValue.AverageTemp_Format,
+                                        T = x.Type == 2 ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
+                                        H = x.Type == 2 ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
+                                        P = x.Type == 2 ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
                                         T_String = x.Type == 2 ? "T:" : "Max:",
                                         H_String = x.Type == 2 ? "H:" : "Min:",
                                         P_String = x.Type == 2 ? "P:" : "Avg:",
@@ -1720,9 +1721,9 @@ namespace go_nfc_bt.ViewModels
                                         Values = "",
                                         IsVisible = true,
                                         IsValue = x.Type == 1,
-                                        T = x.Type == 2 ? x.CurrentTemp_Format : sensorValue.MaximumTemp_Format,
-                                        H = x.Type == 2 ? x.CurrentHumidity_Format : sensorValue.MinimumTemp_Format,
-                                        P = x.Type == 2 ? x.CurrentProbe_Format : sensorValue.AverageTemp_Format,
+                                        T = x.Type == 2 ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
+                                        H = x.Type == 2 ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
+                                        P = x.Type == 2 ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
                                         T_String = x.Type == 2 ? "T:" : "Max:",
                                         H_String = x.Type == 2 ? "H:" : "Min:",
                                         P_String = x.Type == 2 ? "P:" : "Avg:",
@@ -1835,6 +1836,7 @@ namespace go_nfc_bt.ViewModels
                     bluetoothBLE = CrossBluetoothLE.Current;
              adapter = CrossBluetoothLE.Current.Adapter;
                     bluetoothBLE.StateChanged += BluetoothBLE_StateChanged;
+                    adapter.DeviceDisconnected -= Adapter_DeviceDisconnected;
                     adapter.DeviceDisconnected += Adapter_DeviceDisconnected;
                     await scannedDevice();
 
@@ -1859,6 +1861,7 @@ namespace go_nfc_bt.ViewModels
                     bluetoothBLE = CrossBluetoothLE.Current;
                     adapter = CrossBluetoothLE.Current.Adapter;
                     bluetoothBLE.StateChanged += BluetoothBLE_StateChanged;
+                    adapter.DeviceDisconnected -= Adapter_DeviceDisconnected;
                     adapter.DeviceDisconnected += Adapter_DeviceDisconnected;
                     await startBT();
                     break;
@@ -2034,6 +2037,7 @@ namespace go_nfc_bt.ViewModels
                 bluetoothBLE = CrossBluetoothLE.Current;
                 adapter = CrossBluetoothLE.Current.Adapter;
                 bluetoothBLE.StateChanged += BluetoothBLE_StateChanged;
+                adapter.DeviceDisconnected -= Adapter_DeviceDisconnected;
                 adapter.DeviceDisconnected += Adapter_DeviceDisconnected;
                 await startBT();
             });
@@ -2376,6 +2380,7 @@ namespace go_nfc_bt.ViewModels
                     bluetoothBLE = CrossBluetoothLE.Current;
                     adapter = CrossBluetoothLE.Current.Adapter;
                     bluetoothBLE.StateChanged += BluetoothBLE_StateChanged;
+                    adapter.DeviceDisconnected -= Adapter_DeviceDisconnected;
                     adapter.DeviceDisconnected += Adapter_DeviceDisconnected;
                     await scannedDevice();
 
@@ -2412,6 +2417,7 @@ namespace go_nfc_bt.ViewModels
                 bluetoothBLE = CrossBluetoothLE.Current;
                 adapter = CrossBluetoothLE.Current.Adapter;
                 bluetoothBLE.StateChanged += BluetoothBLE_StateChanged;
+                adapter.DeviceDisconnected -= Adapter_DeviceDisconnected;
                 adapter.DeviceDisconnected += Adapter_DeviceDisconnected;
                 await scannedDevice();
                 loadBluetooth = true;
@@ -2503,9 +2509,9 @@ namespace go_nfc_bt.ViewModels
                         Values = "",
                         IsVisible = true,
                         IsValue = x.Type == 1,
-                        T = x.Type == 2 ? x.CurrentTemp_Format : sensorValue.MaximumTemp_Format,
-                        H = x.Type == 2 ? x.CurrentHumidity_Format : sensorValue.MinimumTemp_Format,
-                        P = x.Type == 2 ? x.CurrentProbe_Format : sensorValue.AverageTemp_Format,
+                        T = x.Type == 2 ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
+                        H = x.Type == 2 ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
+                        P = x.Type == 2 ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
                         T_String = x.Type == 2 ? "T:" : "Max:",
                         H_String = x.Type == 2 ? "H:" : "Min:",
                         P_String = x.Type == 2 ? "P:" : "Avg:",
@@ -2756,6 +2762,15 @@ namespace go_nfc_bt.ViewModels
 
                     var option = await DialogService.SelectActionAsync(Resources.Alert_, "", new List<string>() { SeePreviousDownload, OverwritePrevious, PreservePrevious });
 
+                    // A dismissed dialog starts no connection, so its watchdog stops here.
+                    if (option == null)
+                    {
+                        Download_timer.Stop();
+                        Download_timer.Close();
+                        Download_timer.Dispose();
+                        attemptCount = 0;
+                    }
+
                     if (option == OverwritePrevious || option == PreservePrevious)
                     {
                         bool overwrite_Previous = false;
@@ -2857,7 +2872,8 @@ namespace go_nfc_bt.ViewModels
         public async void CloseAndCreateRawCSCFiles()
         {
             // Disconnecting comes first, before the timer is stopped and any file is written.
-            await adapter.DisconnectDeviceAsync(connectToDevice);
+            if (DeviceDataCompression.connectToDevice != null)
+                await adapter.DisconnectDeviceAsync(DeviceDataCompression.connectToDevice);
             try
             {
                 Download_timer.Stop();
@@ -3306,6 +3322,7 @@ namespace go_nfc_bt.ViewModels
             bluetoothBLE = CrossBluetoothLE.Current;
             adapter = CrossBluetoothLE.Current.Adapter;
             bluetoothBLE.StateChanged += BluetoothBLE_StateChanged;
+            adapter.DeviceDisconnected -= Adapter_DeviceDisconnected;
             adapter.DeviceDisconnected += Adapter_DeviceDisconnected;
 
             if (bluetoothBLE.State == BluetoothState.Off)
@@ -3411,8 +3428,7 @@ namespace go_nfc_bt.ViewModels
             // Readings start at the no-data sentinel, so a logger without a usable record shows as
             // having no data rather than zero.
             double currentTemp = Constants.noDataBogusValue, currentHumidity = Constants.noDataBogusValue, currentProbe = Constants.noDataBogusValue;
-            // Holds the most recently discovered device. CloseAndCreateRawCSCFiles and
-            // disconnectDevice disconnect this one.
+            // Holds the most recently discovered device. disconnectDevice disconnects this one.
             connectToDevice = a.Device;
 
             int _dataSize = 0;
