@@ -89,6 +89,7 @@ namespace go_nfc_bt.ViewModels
         string message = string.Empty;
         string storeURL = string.Empty;
         bool forceUpdate;
+        static EventHandler<AppThemeChangedEventArgs> themeChanged;
         private readonly IAuthenticationService authenticationService;
         bool isEnabledNFC = true;
         /// <summary>
@@ -1138,7 +1139,10 @@ namespace go_nfc_bt.ViewModels
 
         private void HandleDarkmode()
         {
-            Application.Current.RequestedThemeChanged += async (s, a) =>
+            // Each navigation makes a new page and view model; only the newest one's handler stays.
+            if (themeChanged != null)
+                Application.Current.RequestedThemeChanged -= themeChanged;
+            themeChanged = async (s, a) =>
             {
 
                 Console.WriteLine("Theme changed" + string.Format($"default reader is {SettingsPreference.DefaultReader}"));
@@ -1173,6 +1177,7 @@ namespace go_nfc_bt.ViewModels
                         break;
                 }
             };
+            Application.Current.RequestedThemeChanged += themeChanged;
         }
 
 

@@ -186,7 +186,7 @@ namespace go_nfc_bt.Views.GoReader
             };
             siteLabel.SetBinding(VisualElement.IsVisibleProperty, "SiteNameVisible");
             siteLabel.SetBinding(Label.TextProperty, "SelectedSiteTxt");
-            AbsoluteLayout.SetLayoutBounds(siteLabel, OnPlatform(new Rectangle(70, 65, 10, 60), new Rectangle(65, 73, 0.9, 60)));
+            AbsoluteLayout.SetLayoutBounds(siteLabel, OnPlatform(new Rectangle(70, 65, 0.9, 60), new Rectangle(65, 73, 0.9, 60)));
             AbsoluteLayout.SetLayoutFlags(siteLabel, AbsoluteLayoutFlags.WidthProportional);
             var siteTap = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
             siteTap.SetBinding(TapGestureRecognizer.CommandProperty, "SiteNameTappedCommand");
