@@ -35,6 +35,16 @@ namespace Cargo.MELMENO.Tests
         static string After(string output, string command, int nth = 1) =>
             output.Split("\n> ").Where(part => part.StartsWith(command + "\n")).ElementAt(nth - 1);
 
+        /// <summary>The server stand-in's data file with a change, as a new temporary file.</summary>
+        static string ServerData(Action<JObject> change)
+        {
+            var data = JObject.Parse(File.ReadAllText(Path.Combine(Phone.Root, "stubs/OversightServer/oversight-data.json")));
+            change(data);
+            var dataFile = Path.Combine(Path.GetTempPath(), "cargo-data-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(dataFile, data.ToString());
+            return dataFile;
+        }
+
         [Fact]
         public async Task SettingsChangeTheUnitClearTheHistoryAndSwitchToBluetoothAsHomeShowsOnReturn()
         {
@@ -100,12 +110,8 @@ namespace Cargo.MELMENO.Tests
         [Fact]
         public void SignInOffersEverySiteOfACompany()
         {
-            var data = JObject.Parse(File.ReadAllText(Path.Combine(Phone.Root, "stubs/OversightServer/oversight-data.json")));
-            data["users"][0]["sites"][1]["companyId"] = 11;
-            var dataFile = Path.Combine(Path.GetTempPath(), "cargo-one-company-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(dataFile, data.ToString());
             string output;
-            using (new OversightServerFixture(dataFile))
+            using (new OversightServerFixture(ServerData(data => data["users"][0]["sites"][1]["companyId"] = 11)))
                 output = AgreedPhone().Run("answer Close", "tap X", "tap 4", "tap switch", "tap Select a Site",
                     "type Email driver@example.com", "type Password Cargo#2024", "tap Sign in", "quit");
 
@@ -133,11 +139,11 @@ namespace Cargo.MELMENO.Tests
         [InlineData(false)]
         public void ANewerVersionAsksForTheUpdateAndOpensTheStore(bool forced)
         {
-            var data = JObject.Parse(File.ReadAllText(Path.Combine(Phone.Root, "stubs/OversightServer/oversight-data.json")));
-            data["appVersion"]["newVersion"] = "2.0.0";
-            data["appVersion"]["forceUpdate"] = forced;
-            var dataFile = Path.Combine(Path.GetTempPath(), "cargo-forced-" + Guid.NewGuid().ToString("N") + ".json");
-            File.WriteAllText(dataFile, data.ToString());
+            var dataFile = ServerData(data =>
+            {
+                data["appVersion"]["newVersion"] = "2.0.0";
+                data["appVersion"]["forceUpdate"] = forced;
+            });
             var phone = AgreedPhone();
             string output;
             using (new OversightServerFixture(dataFile))
