@@ -781,7 +781,8 @@ namespace go_nfc_bt.Impl.Bluetooth
                     deviceRead.SerialNumber = Device.SerialNumber;
                     deviceRead.ShipmentName = Device.ShipmentName;
                     // Min and Max throw on an empty sequence. If no valid readings remain, the
-                    // exception is caught below and the later saves for this run are skipped.
+                    // exception is caught below, the later saves for this run are skipped and
+                    // SaveSuccess stays false.
                     deviceRead.StartTS = deviceReadings.Min(x => x.TS);
                     deviceRead.EndTS = deviceReadings.Max(x => x.TS);
                     deviceRead.DeviceId = Device.Id;
@@ -841,14 +842,12 @@ namespace go_nfc_bt.Impl.Bluetooth
                         alert.DeviceReadId = deviceRead.Id;
                     }
                     await localDBSvc.SaveAsync<DeviceAlert>(FinalAlertArray.ToArray());
+                    SaveSuccess = true;
                 }
                 catch (Exception ex)
                 {
                     Console.WriteLine("DeviceException..." + ex.StackTrace);
                 }
-                // SaveSuccess becomes true even when the catch block ran, so it marks that the
-                // save finished rather than that it succeeded.
-                SaveSuccess = true;
             }).Wait();
         }
         private static int inRangeorOutRange()
