@@ -21,10 +21,7 @@ namespace Cargo.MELMENO.Tests
         /// <summary>With a data file of users, sites and app version other than the stand-in's own.</summary>
         internal OversightServerFixture(string dataFile)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            var port = FreePort();
             var root = Path.GetDirectoryName(typeof(OversightServerFixture).Assembly.Location);
             while (!File.Exists(Path.Combine(root, "CargoMELMENO.sln")))
                 root = Path.GetDirectoryName(root);
@@ -43,6 +40,16 @@ namespace Cargo.MELMENO.Tests
                 throw new InvalidOperationException("the server stand-in did not start");
             server.StandardOutput.ReadToEndAsync();
             Environment.SetEnvironmentVariable("OVERSIGHT_API_URL", url);
+        }
+
+        /// <summary>A loopback port that nothing listens on.</summary>
+        internal static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         public void Dispose()

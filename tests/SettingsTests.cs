@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Cargo.MELMENO.Model.Enum;
 using Cargo.MELMENO.Model.SqliteEntities;
@@ -157,10 +155,7 @@ namespace Cargo.MELMENO.Tests
         [Fact]
         public void AnUpdateCheckThatCannotReachTheServerHidesTheLoadingIndicator()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var closed = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/api/";
-            listener.Stop();
+            var closed = $"http://127.0.0.1:{OversightServerFixture.FreePort()}/api/";
             var url = Environment.GetEnvironmentVariable("OVERSIGHT_API_URL");
             Environment.SetEnvironmentVariable("OVERSIGHT_API_URL", closed);
             string output;
