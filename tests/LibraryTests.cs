@@ -84,8 +84,8 @@ namespace Cargo.MELMENO.Tests
             Assert.Null(await db.GetPreviousRecordTSByDeviceId(device.Id));
             Assert.Empty(await db.QueryAsync<DeviceReading>(x => x.DeviceReadId == last.Id));
 
-            Assert.True(await db.DeleteDeivceDetailByReadId(first.Id));
-            Assert.True(await db.DeleteDeivceDetailByReadId(first.Id));
+            Assert.True(await db.DeleteDeviceDetailByReadId(first.Id));
+            Assert.True(await db.DeleteDeviceDetailByReadId(first.Id));
             Assert.Null(await db.GetLastRecordTSByDeviceId(device.Id));
             Assert.Empty(await db.QueryAsync<DeviceSensorValue>());
             Assert.NotNull(await db.QueryAsync<Device>(device.Id));

@@ -18,18 +18,16 @@ namespace Cargo.MELMENO.Services {
 
         public async Task<LoginResponse> Login (LoginRequest logInfo) {
             APIHelper api = new APIHelper ();
-            var result = await api.PostAsync<LoginResponse> (OversightAPI.Login_BaseAddress, OversightAPI.LoginURL, logInfo);
-            return result;
+            return await api.PostAsync<LoginResponse> (OversightAPI.Login_BaseAddress, OversightAPI.LoginURL, logInfo);
         }
         /// <summary>
         /// Posts to a different base address than login, so the two hosts are configured separately
         /// in OversightAPI.
         /// </summary>
-        public async Task<AppUpdateResponse> CheckAppUpdate(AppUpdateRequest logInfo)
+        public async Task<AppUpdateResponse> CheckAppUpdate(AppUpdateRequest updateInfo)
         {
-            APIHelper oversignapi = new APIHelper();
-            var result = await oversignapi.PostAsync<AppUpdateResponse>(OversightAPI.ForceUpdate_BaseAddress, OversightAPI.appUpdateURL, logInfo);
-            return result;
+            APIHelper api = new APIHelper();
+            return await api.PostAsync<AppUpdateResponse>(OversightAPI.ForceUpdate_BaseAddress, OversightAPI.appUpdateURL, updateInfo);
         }
 
         /// <summary>
@@ -40,8 +38,7 @@ namespace Cargo.MELMENO.Services {
         {
             APIHelper api = new APIHelper();
             var token = SettingsPreference.AuthToken;
-            var result = await api.GetAsyncCallForSites<List<Dictionary<string, object>>>(OversightAPI.userSiteBaseaddress,OversightAPI.userSiteURL_ByUserName+"?username="+Uri.EscapeDataString(username),token);
-            return result;
+            return await api.GetAsyncCallForSites<List<Dictionary<string, object>>>(OversightAPI.userSiteBaseaddress,OversightAPI.userSiteURL_ByUserName+"?username="+Uri.EscapeDataString(username),token);
         }
     }
 }

@@ -48,83 +48,74 @@ namespace Cargo.MELMENO.Services
         public async Task<List<T>> QueryAsync<T>()
             where T : SqliteEntityBase, new()
         {
-            var result = await SqliteHelper.QueryAsync<T>(this._db);
-            return result;
+            return await SqliteHelper.QueryAsync<T>(this._db);
         }
 
         public async Task<T> QueryAsync<T>(int primaryId)
             where T : SqliteEntityBase, new()
         {
-            var result = await SqliteHelper.QueryAsync<T>(this._db, primaryId);
-            return result;
+            return await SqliteHelper.QueryAsync<T>(this._db, primaryId);
         }
 
         public async Task<List<T>> QueryAsync<T>(Expression<Func<T, bool>> predicate)
             where T : new()
         {
-            var result = await SqliteHelper.QueryAsync<T>(this._db, predicate);
-            return result;
+            return await SqliteHelper.QueryAsync<T>(this._db, predicate);
         }
 
         public async Task<List<T>> QueryAsync<T>(string query, params object[] args)
             where T : new()
         {
-            var result = await SqliteHelper.QueryAsync<T>(this._db, query, args);
-            return result;
+            return await SqliteHelper.QueryAsync<T>(this._db, query, args);
         }
 
         public async Task<int> SaveAsync<T>(params T[] items)
             where T : SqliteEntityBase, new()
         {
-            var result = await SqliteHelper.SaveAsync(this._db, items);
-            return result;
+            return await SqliteHelper.SaveAsync(this._db, items);
         }
 
         public async Task<int> SaveAndUpdateAsync<T>(params T[] items)
             where T : SqliteEntityBase, new()
         {
-            var result = await SqliteHelper.SaveAndUpdateAsync(this._db, items);
-            return result;
+            return await SqliteHelper.SaveAndUpdateAsync(this._db, items);
         }
 
         public async Task<int> DeleteAsync<T>()
             where T : SqliteEntityBase, new()
         {
-            var result = await SqliteHelper.DeleteAsync<T>(this._db);
-            return result;
+            return await SqliteHelper.DeleteAsync<T>(this._db);
         }
 
         public async Task<int> DeleteAsync<T>(params int[] primaryIds)
             where T : SqliteEntityBase, new()
         {
-            var result = await SqliteHelper.DeleteAsync<T>(this._db, primaryIds);
-            return result;
+            return await SqliteHelper.DeleteAsync<T>(this._db, primaryIds);
         }
 
         public async Task<int> DeleteAsync<T>(Expression<Func<T, bool>> predicate)
             where T : SqliteEntityBase, new()
         {
-            var result = await SqliteHelper.DeleteAsync<T>(this._db, predicate);
-            return result;
+            return await SqliteHelper.DeleteAsync<T>(this._db, predicate);
         }
         #endregion
 
         #region Advanced API
 
-        public async Task<bool> DeleteAllBySerialNumber(string serialNumber, string parNumber, DeviceTypeEnum deviceTypeEnum)
+        public async Task<bool> DeleteAllBySerialNumber(string serialNumber, string partNumber, DeviceTypeEnum deviceTypeEnum)
         {
             bool result = false;
             try
             {
                 // A device matches only when serial number, part number and type all agree; the
                 // enum is stored as its int value.
-                var devicelist = await Table<Device>().Where(x => x.SerialNumber == serialNumber && x.PartNumber==parNumber && x.Type == (int)deviceTypeEnum).ToListAsync();
+                var devicelist = await Table<Device>().Where(x => x.SerialNumber == serialNumber && x.PartNumber==partNumber && x.Type == (int)deviceTypeEnum).ToListAsync();
                 if (devicelist.Any())
                 {
                     var deviceIDS = devicelist.Select(x => x.Id).ToList();
                     // Child rows go first so no read, reading, alert or sensor value is left
                     // pointing at a removed device.
-                    await DeleteDeivceInfo(deviceIDS);
+                    await DeleteDeviceInfo(deviceIDS);
 
                     await DeleteAsync<Device>(x => deviceIDS.Contains(x.Id));
                 }
@@ -141,7 +132,7 @@ namespace Cargo.MELMENO.Services
         /// <summary>
         /// Deletes one read and its details. A missing read id still returns true.
         /// </summary>
-        public async Task<bool> DeleteDeivceDetailByReadId(int readId)
+        public async Task<bool> DeleteDeviceDetailByReadId(int readId)
         {
             bool result = false;
             try
@@ -150,9 +141,9 @@ namespace Cargo.MELMENO.Services
                 if (readInfo != null)
                 {
                     var readIDS = new List<int>() { readInfo.Id };
-                    // DeleteDeivecDetail already removes the DeviceRead row, so the following
+                    // DeleteDeviceDetail already removes the DeviceRead row, so the following
                     // delete finds nothing left to remove.
-                    await DeleteDeivecDetail(readIDS);
+                    await DeleteDeviceDetail(readIDS);
 
                     await DeleteAsync<DeviceRead>(readId);
                 }
@@ -174,7 +165,7 @@ namespace Cargo.MELMENO.Services
                 if (device != null)
                 {
                     var deviceIDS = new List<int>() { device.Id };
-                    await DeleteDeivceInfo(deviceIDS);
+                    await DeleteDeviceInfo(deviceIDS);
 
                     await DeleteAsync<Device>(device.Id);
                 }
@@ -294,7 +285,7 @@ namespace Cargo.MELMENO.Services
                 {
                     var theLast = list.FirstOrDefault();
                     var readIDS = new List<int>() { theLast.Id };
-                    await DeleteDeivecDetail(readIDS);
+                    await DeleteDeviceDetail(readIDS);
                 }
                 result = true;
             }
@@ -309,13 +300,13 @@ namespace Cargo.MELMENO.Services
         /// Collects every read of the given devices and removes their details; the Device rows
         /// themselves are left to the caller.
         /// </summary>
-        private async Task DeleteDeivceInfo(List<int> deviceIDS)
+        private async Task DeleteDeviceInfo(List<int> deviceIDS)
         {
             var readlist = await Table<DeviceRead>().Where(x => deviceIDS.Contains(x.DeviceId)).ToListAsync();
             if (readlist.Any())
             {
                 var readIDS = readlist.Select(x => x.Id).ToList();
-                await DeleteDeivecDetail(readIDS);
+                await DeleteDeviceDetail(readIDS);
             }
         }
 
@@ -323,7 +314,7 @@ namespace Cargo.MELMENO.Services
         /// Alerts, sensor values and readings are removed before the reads they reference. Nothing
         /// wraps the four deletes together, so a failure partway leaves the earlier ones done.
         /// </summary>
-        public async Task DeleteDeivecDetail(List<int> readIDS)
+        public async Task DeleteDeviceDetail(List<int> readIDS)
         {
             await DeleteAsync<DeviceAlert>(x => readIDS.Contains(x.DeviceReadId));
             await DeleteAsync<DeviceSensorValue>(x => readIDS.Contains(x.DeviceReadId));

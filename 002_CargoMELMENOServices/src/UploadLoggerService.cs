@@ -22,10 +22,7 @@ namespace Cargo.MELMENO.Services {
             }
              // Posts to the cloud reads endpoint; the response is returned unchanged with no
              // status checks here.
-             var result = await api.PostAsync<UploadLoggerResponse> ( OversightAPI.CloudUploadUrl,  OversightAPI.CloudUploadEndPoint, loggerInfo, token);
-           
-
-            return result;
+             return await api.PostAsync<UploadLoggerResponse> ( OversightAPI.CloudUploadUrl,  OversightAPI.CloudUploadEndPoint, loggerInfo, token);
         }
     }
 }

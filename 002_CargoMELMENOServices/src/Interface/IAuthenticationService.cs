@@ -11,7 +11,7 @@ namespace Cargo.MELMENO.Services.Interface
     public interface IAuthenticationService
     {
         Task<LoginResponse> Login(LoginRequest logInfo);
-        Task<AppUpdateResponse> CheckAppUpdate(AppUpdateRequest logInfo);
+        Task<AppUpdateResponse> CheckAppUpdate(AppUpdateRequest updateInfo);
 
         /// <summary>
         /// Each site comes back as a loose key/value map, not a typed model.

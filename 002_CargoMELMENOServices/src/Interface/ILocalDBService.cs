@@ -48,13 +48,13 @@ namespace Cargo.MELMENO.Services.Interface
         /// Deletes matching devices with all their reads and details; true unless an exception
         /// occurred.
         /// </summary>
-        Task<bool> DeleteAllBySerialNumber(string serialNumber, string parNumber, DeviceTypeEnum deviceTypeEnum);
+        Task<bool> DeleteAllBySerialNumber(string serialNumber, string partNumber, DeviceTypeEnum deviceTypeEnum);
         Task<bool> DeleteAllByDeviceId(int deviceId);
 
         /// <summary>
         /// Delete a detail under a device
         /// </summary>
-        Task<bool> DeleteDeivceDetailByReadId(int readId);
+        Task<bool> DeleteDeviceDetailByReadId(int readId);
         /// <summary>
         /// Deletes the newest read by RecordTS with its details, keeping the device.
         /// </summary>
@@ -69,7 +69,7 @@ namespace Cargo.MELMENO.Services.Interface
         /// <summary>
         /// Also removes the DeviceRead rows themselves.
         /// </summary>
-        Task DeleteDeivecDetail(List<int> readIDS);
+        Task DeleteDeviceDetail(List<int> readIDS);
         Task<DateTime?> GetPreviousRecordTSByDeviceId(int deviceId);
         Task<bool> DeleteHistory();
 

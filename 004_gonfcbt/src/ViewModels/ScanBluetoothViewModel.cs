@@ -501,7 +501,7 @@ namespace go_nfc_bt.ViewModels
                     {
                         if (is_overwrite_Previous)
                         {
-                            await _localDBSvc.DeleteDeivecDetail(new List<int> { lastItemId });
+                            await _localDBSvc.DeleteDeviceDetail(new List<int> { lastItemId });
                         }
                         ClosePopup();
                         Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
@@ -795,7 +795,7 @@ namespace go_nfc_bt.ViewModels
                 PercentageValue = 100;
                 if (is_overwrite_Previous)
                 {
-                    await _localDBSvc.DeleteDeivecDetail(new List<int> { lastItemId });
+                    await _localDBSvc.DeleteDeviceDetail(new List<int> { lastItemId });
                 }
                 ClosePopup();
                 Xamarin.Forms.Device.BeginInvokeOnMainThread(async () =>
@@ -859,7 +859,7 @@ namespace go_nfc_bt.ViewModels
                 PercentageValue = 100;
                 if (is_overwrite_Previous)
                 {
-                    await _localDBSvc.DeleteDeivecDetail(new List<int> { lastItemId });
+                    await _localDBSvc.DeleteDeviceDetail(new List<int> { lastItemId });
                 }
                 // ClosePopup is not awaited, so navigation can begin before the popups are gone.
                 ClosePopup();
