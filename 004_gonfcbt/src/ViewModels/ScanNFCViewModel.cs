@@ -446,12 +446,12 @@ namespace go_nfc_bt.ViewModels
                         var locstatus = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
                         // The storage-write result decides StoragePermission. On refusal, the
                         // native request is tried as well.
-                        var backlocstatus = await Permissions.RequestAsync<Permissions.StorageWrite>();
+                        var storageStatus = await Permissions.RequestAsync<Permissions.StorageWrite>();
                         if (_nativeService.CheckAndroid12())
                         {
                             CheckBluetoothPermissions();
                         }
-                        if (backlocstatus != PermissionStatus.Granted)
+                        if (storageStatus != PermissionStatus.Granted)
                         {
                             _nativeService.RequestStoreageWrite();
                             SettingsPreference.StoragePermission = false;
@@ -616,29 +616,29 @@ namespace go_nfc_bt.ViewModels
                                 OperationText = Resources.Pleasekeepthedistance;
                                 ReadStatus = StepStatus.InProgress;
                                 string bytecode = "";
-                                // count1 is shared by all dictionary entries, so the comma and
+                                // byteCount is shared by all dictionary entries, so the comma and
                                 // line-break pattern continues across entries instead of starting
                                 // over for each one.
-                                int count1 = 0;
+                                int byteCount = 0;
                                 List<DeviceTemperature> finalreading = null;
                                 // Every entry with readings is saved as its own device. Only the
                                 // last saved device is used for the upload or navigation below.
                                 foreach (var item in CrossNFCEx.Dictionaries)
                                 {
-                                    bytecode = bytecode + parseString(item.Key);
+                                    bytecode = bytecode + ToSpacedHex(item.Key);
 
                                     NFCLable lableinfo = new NFCLable(item.Key, item.Value);
-                                    var readings33 = lableinfo.GetReadings();
-                                    finalreading = readings33;
+                                    var readings = lableinfo.GetReadings();
+                                    finalreading = readings;
                                     // An entry without readings counts as a failed read. The
                                     // session is torn down and the user is offered a rescan.
-                                    if (readings33.Count > 0)
+                                    if (readings.Count > 0)
                                     {
                                         StringBuilder result = new StringBuilder(item.Key.Length * 2);
 
                                         foreach (byte b in item.Key)
                                         {
-                                            if (count1 != 0)
+                                            if (byteCount != 0)
                                             {
                                                 result.Append(",");
                                             }
@@ -646,18 +646,18 @@ namespace go_nfc_bt.ViewModels
                                             // the first. For example, 0A,0B,... gives a newline,
                                             // then 20 two-digit lowercase hex bytes joined by
                                             // commas, then a newline before byte 21.
-                                            if (count1 % 20 == 0)
+                                            if (byteCount % 20 == 0)
                                             {
                                                 result.Append(Environment.NewLine);
                                             }
-                                            count1++;
+                                            byteCount++;
                                             result.AppendFormat("{0:x2}", b);
 
                                         }
 
-                                        System.Console.WriteLine("Android readings.Count..." + readings33.Count());
+                                        System.Console.WriteLine("Android readings.Count..." + readings.Count());
                                         System.Console.WriteLine("saving data to DB...");
-                                        device = await saveDeviceDataAsync(lableinfo, item.Key, result, readings33.Count());
+                                        device = await saveDeviceDataAsync(lableinfo, item.Key, result, readings.Count());
                                         System.Console.WriteLine("saved data in DB...");
 
                                         Global.Instance().androidScanStarted = true;
@@ -807,21 +807,21 @@ namespace go_nfc_bt.ViewModels
             {
                 Console.WriteLine(device.Id);
                 var deviceId = device.Id;
-                // Newest read first, so deviceData[0] is the read that was just saved.
-                var deviceData = await _localDBSvc.Table<DeviceRead>().Where(x => x.DeviceId == deviceId).OrderByDescending(x => x.RecordTS).ToListAsync();
+                // Newest read first, so deviceReads[0] is the read that was just saved.
+                var deviceReads = await _localDBSvc.Table<DeviceRead>().Where(x => x.DeviceId == deviceId).OrderByDescending(x => x.RecordTS).ToListAsync();
 
-                var deviceDevice = await _localDBSvc.Table<Cargo.MELMENO.Model.SqliteEntities.Device>().ToListAsync();
+                var devices = await _localDBSvc.Table<Cargo.MELMENO.Model.SqliteEntities.Device>().ToListAsync();
                 Cargo.MELMENO.Model.SqliteEntities.Device device_Selected = new Cargo.MELMENO.Model.SqliteEntities.Device();
                 // Type 2 devices are matched by serial number only. Other types also need
                 // LastReadTs equal to the read's RecordTS. saveDeviceRead copies LastReadTs into
                 // RecordTS, so the two values match for the read just saved.
                 if (device.Type == 2)
                 {
-                    device_Selected = deviceDevice.FirstOrDefault(x => (x).SerialNumber == deviceData[0].SerialNumber);
+                    device_Selected = devices.FirstOrDefault(x => (x).SerialNumber == deviceReads[0].SerialNumber);
                 }
                 else
                 {
-                    device_Selected = deviceDevice.FirstOrDefault(x => (x).SerialNumber == deviceData[0].SerialNumber && (x).LastReadTs == deviceData[0].RecordTS);
+                    device_Selected = devices.FirstOrDefault(x => (x).SerialNumber == deviceReads[0].SerialNumber && (x).LastReadTs == deviceReads[0].RecordTS);
                 }
 
                 if (!device_Selected.IsUpload)
@@ -868,7 +868,7 @@ namespace go_nfc_bt.ViewModels
                         readerType = readerType,
                         readTime = DateTime.SpecifyKind(device_Selected.LastReadTs.Value, DateTimeKind.Utc),
                         frasIgnore = true,
-                        serialNumber = deviceData[0].SerialNumber,
+                        serialNumber = deviceReads[0].SerialNumber,
                         reader = reader,
                         referenceNumber = "",
                         siteId = SettingsPreference.SelectedSiteID,
@@ -876,10 +876,9 @@ namespace go_nfc_bt.ViewModels
                     };
 
 
-                    var request = Newtonsoft.Json.JsonConvert.SerializeObject(uploadLoggerRequest);
-                    Console.WriteLine("upload request " + request);
+                    Console.WriteLine("upload request " + Newtonsoft.Json.JsonConvert.SerializeObject(uploadLoggerRequest));
                     Dictionary<string, string> additionalLogParameters = new Dictionary<string, string>();
-                    additionalLogParameters.Add("LoggerSerialNumber", deviceData[0].SerialNumber);
+                    additionalLogParameters.Add("LoggerSerialNumber", deviceReads[0].SerialNumber);
                     LogService.Log("UploadNfcData", "Request", SettingsPreference.DeviceName, uploadLoggerRequest);
 
                     var uploadResponse = await _uploadService.UploadLogger(uploadLoggerRequest);
@@ -930,8 +929,8 @@ namespace go_nfc_bt.ViewModels
                         IsBusy = false;
                         // Builds a brace-wrapped text of the server's id, blob type, error code
                         // and description to show to the user.
-                        var request1 = string.Format("{{ id:{0},blobType:{1},errorCode:{2},errorDescription:{3} }}", uploadResponse.id, uploadResponse.blobType, uploadResponse.ErrorCode, uploadResponse.ErrorDescription);
-                        await DialogService.ShowAlertAsync("Uploaded Failed", request1, Resources.Ok);
+                        var errorDetails = string.Format("{{ id:{0},blobType:{1},errorCode:{2},errorDescription:{3} }}", uploadResponse.id, uploadResponse.blobType, uploadResponse.ErrorCode, uploadResponse.ErrorDescription);
+                        await DialogService.ShowAlertAsync("Uploaded Failed", errorDetails, Resources.Ok);
                         await NavigationService.NavigateToAsync<TabbedViewModel>(device);
                     }
                 }
@@ -942,9 +941,9 @@ namespace go_nfc_bt.ViewModels
                 
 
             }
-            catch (Exception up)
+            catch (Exception ex)
             {
-                LogService.Log("UploadNfcData", "Failure ", SettingsPreference.DeviceName, up.Message);
+                LogService.Log("UploadNfcData", "Failure ", SettingsPreference.DeviceName, ex.Message);
                 var evenparams3 = new Dictionary<string, string>
                         {
                             {
@@ -952,7 +951,7 @@ namespace go_nfc_bt.ViewModels
                             {
                                "page", "ScanNFCViewModel" },
                             {
-                               "Exception message",  up.Message },
+                               "Exception message",  ex.Message },
                             {
                                "serialNumber", CrossNFCEx.deviceID },
                             {
@@ -1068,27 +1067,28 @@ namespace go_nfc_bt.ViewModels
             return null;
         }
         /// <summary>
-        /// Parse  the byte code 
+        /// Uppercase hex with a space after each byte, also written to the log. For example,
+        /// {0x0A, 0xFF} gives "0A FF ".
         /// </summary>
         /// <param name="data"></param>
         /// <returns></returns>
-        private string parseString(byte[] data)
+        private string ToSpacedHex(byte[] data)
         {
-            string ok = "";
+            string hex = "";
             try
             {
 
                 foreach (var v in data)
                 {
                     sbyte si = (sbyte)v;
-                    ok += string.Format("{0:X2} ", si);
+                    hex += string.Format("{0:X2} ", si);
                 }
-                System.Console.WriteLine(ok);
-                return ok;
+                System.Console.WriteLine(hex);
+                return hex;
             }
             catch (Exception)
             {
-                return ok;
+                return hex;
             }
         }
         /// <summary>
@@ -1167,14 +1167,13 @@ namespace go_nfc_bt.ViewModels
         /// </summary>
         private async Task<Cargo.MELMENO.Model.SqliteEntities.Device> saveDeviceDataAsync(NFCLable lableData, byte[] blobData, StringBuilder hex_RAW, int ReadingCount)
         {
-            string tempResult = ByteArrayToString(blobData);
-            System.Console.WriteLine("RawData in Hex String " + tempResult);
-            StringBuilder result1 = new StringBuilder();
+            System.Console.WriteLine("RawData in Hex String " + ByteArrayToString(blobData));
+            StringBuilder decimalBytes = new StringBuilder();
             foreach (byte b in blobData)
             {
-                result1.Append(b.ToString() + ",");
+                decimalBytes.Append(b.ToString() + ",");
             }
-            System.Console.WriteLine("Raw bytes " + result1.ToString() + " ");
+            System.Console.WriteLine("Raw bytes " + decimalBytes.ToString() + " ");
             OperationText = Resources.Thereaddataisbeingsorted;
             ReadStatus = StepStatus.Completed;
             CompressionStatus = StepStatus.InProgress;
@@ -1210,8 +1209,8 @@ namespace go_nfc_bt.ViewModels
                 if (readings != null && readings.Count > 0)
                 {
                     // The latest reading time becomes the end of the read.
-                    var dateTimes = readings.Max(x => x.TS);
-                    var deviceReadId = await saveDeviceRead(deviceData, lableData, dateTimes);
+                    var lastReadingTs = readings.Max(x => x.TS);
+                    var deviceReadId = await saveDeviceRead(deviceData, lableData, lastReadingTs);
                     // An id of 0 means the device had no id, and then no sensor or alert rows are
                     // written.
                     if (deviceReadId > 0)
