@@ -46,7 +46,7 @@ namespace go_nfc_bt.ViewModels
         private StringBuilder sb_rawData = new StringBuilder();
 
         public bool isDispose = false;
-        public int counttttt = 0;
+        public int packetCount = 0;
         bool cameFirstTimeMissmatch = false;
         public bool IsDispose {
             get => isDispose;
@@ -280,10 +280,10 @@ namespace go_nfc_bt.ViewModels
                             // 'A','B',0,0 gives "AB".
                             if (byteArrayOfSerialNumber.Length >= 10)
                             {
-                                var byteArrayOfSerialNumberNew2 = new byte[byteArrayOfSerialNumber.Length];
-                                Array.Copy(byteArrayOfSerialNumber, 0, byteArrayOfSerialNumberNew2, 0, byteArrayOfSerialNumber.Length);
+                                var byteArrayOfSerialNumberCopy = new byte[byteArrayOfSerialNumber.Length];
+                                Array.Copy(byteArrayOfSerialNumber, 0, byteArrayOfSerialNumberCopy, 0, byteArrayOfSerialNumber.Length);
 
-                                var serial = byteArrayOfSerialNumberNew2.Where(b => b != 0x00).ToArray();
+                                var serial = byteArrayOfSerialNumberCopy.Where(b => b != 0x00).ToArray();
                                 shipmetName = System.Text.Encoding.UTF8.GetString(serial);
                                 DeviceDataCompression.Device.ShipmentName = shipmetName;
                             }
@@ -328,10 +328,10 @@ namespace go_nfc_bt.ViewModels
                                 // 300000.
                                 DeviceDataCompression.ReverseTimePeriod = DeviceDataCompression.ActualRecord * DeviceDataCompression.SamplingTimePeriod;
                             }
-                            var loopc = 0;
+                            var notificationCount = 0;
                             // The handler is attached before StartUpdatesAsync so the first
-                            // notification is not missed. loopc is captured by the handler and
-                            // counts notifications across calls.
+                            // notification is not missed. notificationCount is captured by the
+                            // handler and counts notifications across calls.
                             characteristics[8].ValueUpdated += (o, args) =>
                             {
                                 try
@@ -339,7 +339,7 @@ namespace go_nfc_bt.ViewModels
                                     Console.WriteLine("ValueUpdated called");
                                     // Only the first notification stops the download timer; later
                                     // packets leave it alone.
-                                    if (loopc == 0)
+                                    if (notificationCount == 0)
                                     {
                                         if (GoReaderViewModel.Download_timer != null)
                                         {
@@ -365,9 +365,9 @@ namespace go_nfc_bt.ViewModels
                                     var percentage = (Convert.ToDouble(DeviceDataCompression.TemperatureArray.Count) / DeviceDataCompression.ActualRecord) * 100;
                                     PercentageValue = percentage;
                                     Percentage = percentage.ToString("0");
-                                    var bytess = BitConverter.ToString(bytes).Replace("-", "");
-                                    // Despite the name hexStr, each byte is written in decimal and
-                                    // separated by commas: bytes 0x0A and 0xFF become "10,255".
+                                    var hex = BitConverter.ToString(bytes).Replace("-", "");
+                                    // Each byte is written in decimal, not hex, and separated by
+                                    // commas: bytes 0x0A and 0xFF become "10,255".
                                     // This text is what gets collected into rawData_str.
                                     var sb = new StringBuilder(bytes.Length * 2);
                                     int len = 0;
@@ -380,10 +380,10 @@ namespace go_nfc_bt.ViewModels
                                         len++;
                                         sb.Append((b).ToString());
                                     }
-                                    string hexStr = sb.ToString();
-                                    Console.WriteLine("Bytes in Hex is " + hexStr);
-                                    GetLoggerData(bytes, hexStr, loopc);
-                                    loopc++;
+                                    string byteText = sb.ToString();
+                                    Console.WriteLine("Bytes in Hex is " + byteText);
+                                    GetLoggerData(bytes, byteText, notificationCount);
+                                    notificationCount++;
                                 }
                                 catch (Exception ex)
                                 {
@@ -405,7 +405,7 @@ namespace go_nfc_bt.ViewModels
         /// A variant of GetLoggerData without the idle timer: duplicate packets are simply skipped,
         /// and on completion it saves and navigates directly.
         /// </summary>
-        public async void GetLoggerData_testEnv(byte[] RawData, string rawHex, int loopCount)
+        public async void GetLoggerData_testEnv(byte[] RawData, string byteText, int loopCount)
         {
 
             if (loopCount != 0)
@@ -415,7 +415,7 @@ namespace go_nfc_bt.ViewModels
 
             }
             sb_rawData.Append("\"");
-            sb_rawData.Append(rawHex);
+            sb_rawData.Append(byteText);
             sb_rawData.Append("\"");
             GoReaderViewModel.rawDataCount += 1;
 
@@ -521,7 +521,7 @@ namespace go_nfc_bt.ViewModels
             }
         }
 
-        public async void GetLoggerData(byte[] RawData, string rawHex, int loopCount)
+        public async void GetLoggerData(byte[] RawData, string byteText, int loopCount)
         {
 
             // Each arriving packet cancels the pending idle timer, and a branch below starts a
@@ -531,9 +531,9 @@ namespace go_nfc_bt.ViewModels
             decompressionTimer.Close();
             decompressionTimer.Stop();
             decompressionTimer.Dispose();
-            counttttt++;
+            packetCount++;
             Console.WriteLine("DeviceDataCompression.TemperatureArray.Count" + DeviceDataCompression.TemperatureArray.Count);
-            Console.WriteLine("Counttttt" + counttttt);
+            Console.WriteLine("Counttttt" + packetCount);
 
 
             if (loopCount != 0)
@@ -543,7 +543,7 @@ namespace go_nfc_bt.ViewModels
 
             }
             sb_rawData.Append("\"");
-            sb_rawData.Append(rawHex);
+            sb_rawData.Append(byteText);
             sb_rawData.Append("\"");
             GoReaderViewModel.rawDataCount += 1;
 
