@@ -122,7 +122,7 @@ namespace go_nfc_bt.ViewModels
 
         public ICommand BackCommand => new Command(async () =>
         {
-            Cargo.MELMENO.Setting.SettingsPreference.LastAction = 1;
+            Cargo.MELMENO.Setting.SettingsPreference.LastAction = (int)Cargo.MELMENO.Model.Enum.ActionTypeEnum.DownloadedList;
             await NavigationService.NavigateToAsync<GoReaderViewModel>();
         });
     }

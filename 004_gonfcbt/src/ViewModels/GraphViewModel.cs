@@ -9,6 +9,7 @@ using System.Linq;
 using Cargo.MELMENO.Core.ViewModel;
 using Cargo.MELMENO.Services.Interface;
 using Cargo.MELMENO.Model;
+using Cargo.MELMENO.Model.Enum;
 using Syncfusion.SfChart.XForms;
 using System.IO;
 using Cargo.MELMENO.Setting;
@@ -144,7 +145,7 @@ namespace go_nfc_bt.ViewModels
 
         public ICommand BackCommand => new Command(async () =>
         {
-            SettingsPreference.LastAction = 1;
+            SettingsPreference.LastAction = (int)ActionTypeEnum.DownloadedList;
             await NavigationService.NavigateToAsync<GoReaderViewModel>();
         });
 

@@ -4,6 +4,7 @@ using Cargo.MELMENO.Core.ViewModel;
 using System;
 using System.Threading.Tasks;
 using System.Timers;
+using Cargo.MELMENO.Model.Enum;
 using Cargo.MELMENO.Model.SqliteEntities;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.Exceptions;
@@ -216,7 +217,7 @@ namespace go_nfc_bt.ViewModels
             DeviceDataCompression.Device = selectedDevice;
             DeviceDataCompression.LastTS = lastRecordTS;
 
-            DeviceDataCompression.Device.Type = 2;
+            DeviceDataCompression.Device.Type = (int)DeviceTypeEnum.BT;
             DeviceDataCompression.Device.IsUpload = false;
             DeviceDataCompression.connectToDevice = device;
             DeviceDataCompression.adapter = adapter;

@@ -475,7 +475,7 @@ namespace go_nfc_bt.ViewModels
                     {
                         // Reader type 5 shows a Bluetooth scanning notice when location is
                         // refused.
-                        if (SettingsPreference.DefaultReader == 5)
+                        if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT)
                         {
                             DialogService.ShowToast(Resources.ScanningfornearbyBluetoothdevicesisrestricted, 5000);
                         }
@@ -507,7 +507,7 @@ namespace go_nfc_bt.ViewModels
                 }
 
             }
-            else if (SettingsPreference.DefaultReader == 5)
+            else if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT)
             {
                 DialogService.ShowToast(Resources.ScanningfornearbyBluetoothloggers, 5000);
             }
@@ -582,7 +582,7 @@ namespace go_nfc_bt.ViewModels
                             // Automatic upload runs only when it is enabled, the default reader
                             // type is 4, and a site is selected (SelectedSiteID is not -1).
                             // Otherwise the device view opens directly.
-                            if (SettingsPreference.AutoUpload && SettingsPreference.DefaultReader == 4 && SettingsPreference.SelectedSiteID != -1)
+                            if (SettingsPreference.AutoUpload && SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC && SettingsPreference.SelectedSiteID != -1)
                             {
                                 AutomaticLoggerUpload(device);
                             }
@@ -730,7 +730,7 @@ namespace go_nfc_bt.ViewModels
 
                                     LogService.Log("NFCScan", "CurrentOnMessageReceived Success Called ", SettingsPreference.DeviceName, new { method = "Current_OnMessageReceived", Action = "ScanNFCViewModel", PartNumber = device.PartNumber, LastReadTS = device.LastReadTs });
 
-                                    if (SettingsPreference.AutoUpload && SettingsPreference.DefaultReader == 4 && SettingsPreference.SelectedSiteID != -1)
+                                    if (SettingsPreference.AutoUpload && SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC && SettingsPreference.SelectedSiteID != -1)
                                     {
                                         AutomaticLoggerUpload(device);
                                     }
@@ -815,7 +815,7 @@ namespace go_nfc_bt.ViewModels
                 // Type 2 devices are matched by serial number only. Other types also need
                 // LastReadTs equal to the read's RecordTS. saveDeviceRead copies LastReadTs into
                 // RecordTS, so the two values match for the read just saved.
-                if (device.Type == 2)
+                if (device.Type == (int)DeviceTypeEnum.BT)
                 {
                     device_Selected = devices.FirstOrDefault(x => (x).SerialNumber == deviceReads[0].SerialNumber);
                 }
@@ -829,7 +829,7 @@ namespace go_nfc_bt.ViewModels
                     var readerType = "";
                     // Type 1 is recorded as NFC by saveDeviceDataAsync. Any other type is sent as
                     // BT.
-                    if (device_Selected.Type == 1)
+                    if (device_Selected.Type == (int)DeviceTypeEnum.NFC)
                     {
                         readerType = "NFC";
                     }
@@ -1194,7 +1194,7 @@ namespace go_nfc_bt.ViewModels
                     SerialNumber = SerialNumber,
                     BatteryPower = "0",
                     ModelNumber = CrossNFCEx.DeviceName,
-                    Type = 1,
+                    Type = (int)DeviceTypeEnum.NFC,
                     LastReadTs = DateTime.UtcNow,
                     IsUpload = false,
                     ReadCount = 1,

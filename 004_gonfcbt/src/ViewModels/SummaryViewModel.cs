@@ -49,7 +49,7 @@ namespace go_nfc_bt.ViewModels
             Device = await _localDBSvc.QueryAsync<DeviceEntity>(deviceId);
             var read = await _localDBSvc.QueryAsync<DeviceRead>(deviceReadId);
             SensorValue = (await _localDBSvc.QueryAsync<DeviceSensorValue>(x => x.DeviceReadId == deviceReadId)).FirstOrDefault();
-            IsBT = Device?.Type == 2;
+            IsBT = Device?.Type == (int)DeviceTypeEnum.BT;
 
             // Bluetooth reads store the duration in days, hours and minutes; NFC reads only their
             // first and last sample times.

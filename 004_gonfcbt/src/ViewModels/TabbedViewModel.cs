@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Cargo.MELMENO.Core.ViewModel;
+using Cargo.MELMENO.Model.Enum;
 using Cargo.MELMENO.Model.SqliteEntities;
 using Cargo.MELMENO.Services.Interface;
 
@@ -47,7 +48,7 @@ namespace go_nfc_bt.ViewModels
 
             int deviceReadId = await _localDBSvc.GetTheLastRecordByDeviceId(device.Id);
             tabData = (device.Id, deviceReadId, device.SerialNumber);
-            GraphVM.IsBT = TableVM.IsBT = device.Type == 2;
+            GraphVM.IsBT = TableVM.IsBT = device.Type == (int)DeviceTypeEnum.BT;
             TableVM.AllTemperatureChanged += GraphVM.AllTemperatureChanged;
 
             await SummaryVM.InitializeAsync(tabData);
