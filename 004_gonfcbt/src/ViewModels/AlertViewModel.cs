@@ -50,9 +50,9 @@ namespace go_nfc_bt.ViewModels
             {
                 DialogService.ShowLoading("loading...");
                 DependencyService.Get<INativeService>().ScreenOrientationPortrait();
-                (int deviceId, int device_read_id, string _serialNumber) = ((int, int, string))navigationData;
+                (int deviceId, int device_read_id, string serialNumber) = ((int, int, string))navigationData;
                 deviceID = deviceId;
-                SerialNumber = _serialNumber;
+                SerialNumber = serialNumber;
             }
             catch (Exception ex)
             {
@@ -69,10 +69,10 @@ namespace go_nfc_bt.ViewModels
             IsBusy = true;
             // The list is cleared first, so each call shows only the alerts of the given read.
             Alerts.Clear();
-            var DeviceAlertsData_obj = await _localDBSvc.QueryAsync<DeviceAlert>(p => p.DeviceReadId == deviceReadId);
-            foreach (var item in DeviceAlertsData_obj)
+            var deviceAlerts = await _localDBSvc.QueryAsync<DeviceAlert>(p => p.DeviceReadId == deviceReadId);
+            foreach (var item in deviceAlerts)
             {
-                var alert_obj = new OneAlert
+                var alert = new OneAlert
                 {
                     MaxDateTime_Local = item.MaxDateTime_Local,
                     MinDateTime_Local = item.MinDateTime_Local,
@@ -81,12 +81,12 @@ namespace go_nfc_bt.ViewModels
                     IconName = item.LowHighImage
                 };
                 // DueTime stays unset unless both the start and the end time are present.
-                if (alert_obj.MaxDateTime.HasValue)
+                if (alert.MaxDateTime.HasValue)
                 {
-                    if (alert_obj.MinDateTime.HasValue)
+                    if (alert.MinDateTime.HasValue)
                     {
-                        var max_timespan = new TimeSpan(alert_obj.MaxDateTime.Value.Ticks);
-                        var min_timespan = new TimeSpan(alert_obj.MinDateTime.Value.Ticks);
+                        var max_timespan = new TimeSpan(alert.MaxDateTime.Value.Ticks);
+                        var min_timespan = new TimeSpan(alert.MinDateTime.Value.Ticks);
                         // Duration() makes the result positive, so it does not matter which of the
                         // two times is earlier.
                         var difference = max_timespan.Subtract(min_timespan).Duration();
@@ -96,10 +96,10 @@ namespace go_nfc_bt.ViewModels
                         var days = difference.Days != 0 ? $"{difference.Days} {Resources.Day}" : "";
                         var hours = difference.Hours != 0 ? $"{difference.Hours} {Resources.Hour} " : "";
                         var minutes = difference.Minutes != 0 ? $"{difference.Minutes}{Resources.Minute} " : "";
-                        alert_obj.DueTime = $"{days}{hours}{minutes}";
+                        alert.DueTime = $"{days}{hours}{minutes}";
                     }
                 }
-                Alerts.Add(alert_obj);
+                Alerts.Add(alert);
             }
             IsBusy = false;
         }

@@ -69,7 +69,7 @@ namespace go_nfc_bt.ViewModels
 
         }
 
-        public async Task InitializeAsync(List<DeviceTemperature> _deviceReadings)
+        public async Task InitializeAsync(List<DeviceTemperature> deviceReadings)
         {
             // This is a label format string for the temperature axis, chosen from the Celsius
             // setting.
@@ -86,11 +86,11 @@ namespace go_nfc_bt.ViewModels
 
             // A null or empty list leaves every series empty, but the loading indicator is still
             // hidden.
-            if (_deviceReadings != null && _deviceReadings.Any())
+            if (deviceReadings != null && deviceReadings.Any())
             {
                 // The series are only appended to, never cleared, so a second call adds the same
                 // readings again.
-                _deviceReadings.ForEach(x =>
+                deviceReadings.ForEach(x =>
                 {
                     
                     // Readings of any other type are ignored. Only an exactly empty Temp_Format is

@@ -206,10 +206,10 @@ namespace go_nfc_bt.ViewModels
             // For example, terms in English resolve to
             // "go_nfc_bt.Assets.TermsAndPrivacy.Terms_of_use_english.html"; the name must match
             // the embedded resource exactly.
-            string strContent = @"go_nfc_bt.Assets.TermsAndPrivacy." + (isTerms ? "Terms_of_use" : "PrivacyNotice") + "_" + CCulture + ".html";
+            string resourceName = @"go_nfc_bt.Assets.TermsAndPrivacy." + (isTerms ? "Terms_of_use" : "PrivacyNotice") + "_" + CCulture + ".html";
             // If no resource has this name, the stream is null and the StreamReader constructor
             // throws ArgumentNullException.
-            Stream stream = assembly.GetManifestResourceStream(strContent);
+            Stream stream = assembly.GetManifestResourceStream(resourceName);
             string contentHtml = string.Empty;
 
             using (var reader = new System.IO.StreamReader(stream))

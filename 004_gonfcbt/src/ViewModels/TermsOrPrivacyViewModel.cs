@@ -57,8 +57,8 @@ namespace go_nfc_bt.ViewModels
             // china file. TermsAndPrivacyViewModel maps cultures the other way round.
             var CCulture = System.Globalization.CultureInfo.CurrentCulture.Name.ToLower() == "en-us" ? "english" : "china";
             var assembly = typeof(go_nfc_bt.ViewModels.TermsViewModel).GetTypeInfo().Assembly;
-            string strContent = @"go_nfc_bt.Assets.TermsAndPrivacy." + (isTerms ? "Terms_of_use" : "PrivacyNotice") + "_" + CCulture + ".html";
-            Stream stream = assembly.GetManifestResourceStream(strContent);
+            string resourceName = @"go_nfc_bt.Assets.TermsAndPrivacy." + (isTerms ? "Terms_of_use" : "PrivacyNotice") + "_" + CCulture + ".html";
+            Stream stream = assembly.GetManifestResourceStream(resourceName);
             string contentHtml = string.Empty;
 
             using (var reader = new System.IO.StreamReader(stream))
