@@ -126,37 +126,34 @@ namespace go_nfc_bt.ViewModels
             {
                 if (SettingsPreference.SelectedSite.Equals(""))
                 {
-                    UserSiteResponse site = new UserSiteResponse
+                    SelectedSite = new UserSiteResponse
                     {
                         companyName = "Select a Site",
                         siteName = "Select a Site",
                         siteId = -1,
                         companyId = -1
                     };
-                    SelectedSite = site;
                 }
                 else
                 {
-                    UserSiteResponse site = new UserSiteResponse
+                    SelectedSite = new UserSiteResponse
                     {
                         companyName = SettingsPreference.companyName,
                         siteName = SettingsPreference.SelectedSite,
                         siteId = SettingsPreference.SelectedSiteID,
                         companyId = SettingsPreference.companyId
                     };
-                    SelectedSite = site;
                 }
             }
             else
             {
-                UserSiteResponse site = new UserSiteResponse
+                SelectedSite = new UserSiteResponse
                 {
                     companyName = "",
                     siteName = "Select a Site",
                     siteId = -1,
                     companyId = -1
                 };
-                SelectedSite = site;
             }
         }
 
@@ -172,7 +169,7 @@ namespace go_nfc_bt.ViewModels
             {
                 DialogService.ShowLoading("Loading Sites");
                 System.Console.WriteLine("User name at loginview " + UserName.Value);
-                var list = await (Task<List<Dictionary<string, object>>>)authenticationService.GetSites(UserName.Value);
+                var list = await authenticationService.GetSites(UserName.Value);
                 DialogService.HideLoading();
                 ObservableCollection<UserSiteResponse> systemList = new ObservableCollection<UserSiteResponse>();
                 if (list.Count > 0)

@@ -1313,10 +1313,10 @@ namespace go_nfc_bt.ViewModels
 
                 // Banker's rounding to two decimals. For example, 3.125 becomes 3.12 and 3.135
                 // becomes 3.14.
-                sensorValue.MaximumTemp = Math.Round((double)labelstatistics.Max_degC(), 2, MidpointRounding.ToEven);
-                sensorValue.MinimumTemp = Math.Round((double)labelstatistics.Min_degC(), 2, MidpointRounding.ToEven);
-                sensorValue.AverageTemp = Math.Round((double)labelstatistics.Average_degC(), 2, MidpointRounding.ToEven);
-                sensorValue.MKT = Math.Round((double)labelstatistics.mkt_degC(), 2, MidpointRounding.ToEven);
+                sensorValue.MaximumTemp = Math.Round(labelstatistics.Max_degC(), 2, MidpointRounding.ToEven);
+                sensorValue.MinimumTemp = Math.Round(labelstatistics.Min_degC(), 2, MidpointRounding.ToEven);
+                sensorValue.AverageTemp = Math.Round(labelstatistics.Average_degC(), 2, MidpointRounding.ToEven);
+                sensorValue.MKT = Math.Round(labelstatistics.mkt_degC(), 2, MidpointRounding.ToEven);
                 sensorValue.HightAmbientRange = labelstatistics.over_temp_degC_min();
                 sensorValue.LowAmbientRange = labelstatistics.under_temp_degC_min();
 
