@@ -31,8 +31,7 @@ namespace go_nfc_bt.ViewModels
         {
             return Task.Run(() =>
             {
-                var device = navigationData as Device;
-                Device = device;
+                Device = navigationData as Device;
                 // Device is an auto-property without change notification, so the binding is told
                 // here.
                 OnPropertyChanged(nameof(Device));

@@ -139,8 +139,7 @@ namespace go_nfc_bt.ViewModels
         {
             var chart = NavigationService.GetCurrentView().FindByName<SfChart>("Chart");
 
-            var myStream = chart.GetStreamAsync();
-            return myStream;
+            return chart.GetStreamAsync();
         }
 
         public ICommand BackCommand => new Command(async () =>

@@ -14,8 +14,7 @@ namespace go_nfc_bt.ViewModels
 
         public async void callDailog()
         {
-            var result = await DialogService.ShowConfirmAsync("Velledex GoReader", "Do you want to read data from logger re-tap it.", Resx.Resources.Ok, Resx.Resources.Cancel);
-            if (result)
+            if (await DialogService.ShowConfirmAsync("Velledex GoReader", "Do you want to read data from logger re-tap it.", Resx.Resources.Ok, Resx.Resources.Cancel))
             {
                 // Only a confirmed answer opens the NFC scan popup; cancelling leaves the screen
                 // as it is.

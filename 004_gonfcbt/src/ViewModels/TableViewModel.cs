@@ -199,8 +199,7 @@ namespace go_nfc_bt.ViewModels
 
         public ICommand SortList => new Command((args) =>
         {
-            bool currentIsAscend = Convert.ToBoolean(args);
-            CurrentIsAscend = currentIsAscend;
+            CurrentIsAscend = Convert.ToBoolean(args);
         });
 
         public ICommand ShareImageCommand => new Command(async (sender) =>
