@@ -10,15 +10,15 @@ namespace go_nfc_bt.Impl.Bluetooth
     static class DeviceDataCalculate
     {
         /// <summary>
-        /// Reads bytes 2 and 3, so data1 needs at least 4 bytes. Byte 3 is the integer part, and a
+        /// Reads bytes 2 and 3, so rangeData needs at least 4 bytes. Byte 3 is the integer part, and a
         /// set top bit makes it negative with the low 7 bits as magnitude. Byte 2 is appended as
         /// decimal digits, not as a binary fraction: 0x05 and 0x19 give "5.25", and 0x85 and 0x19
         /// give -5.25.
         /// </summary>
-        internal static double CalculateHighTemperature(byte[] data1)
+        internal static double CalculateHighTemperature(byte[] rangeData)
         {
             byte[] HighTemppValue = new byte[2];
-            Array.Copy(data1, 2, HighTemppValue, 0, 2);
+            Array.Copy(rangeData, 2, HighTemppValue, 0, 2);
             byte[] byteArray = new byte[1];
             Array.Copy(HighTemppValue, 1, byteArray, 0, 1);
             // Convert.ToString drops leading zeros, so the string is shorter than 8 characters
@@ -34,8 +34,7 @@ namespace go_nfc_bt.Impl.Bluetooth
             else if (signbit.ToString() == "1")
             {
                 var intpart = Convert.ToInt32(Binary.Remove(0, 1), 2);
-                var intvalue = intpart.ToString();
-                finalTemp = finalTemp + "-" + intvalue;
+                finalTemp = finalTemp + "-" + intpart.ToString();
             }
             else
             {
@@ -45,8 +44,7 @@ namespace go_nfc_bt.Impl.Bluetooth
 
             byte[] decimalpart = new byte[1];
             Array.Copy(HighTemppValue, 0, decimalpart, 0, 1);
-            var decimalpartvalue = decimalpart[0].ToString();
-            finalTemp = finalTemp + "." + decimalpartvalue;
+            finalTemp = finalTemp + "." + decimalpart[0].ToString();
             // Parsing with the invariant culture keeps the '.' built above working on devices
             // whose decimal separator is a comma.
             return double.Parse(finalTemp, CultureInfo.InvariantCulture);
@@ -55,12 +53,12 @@ namespace go_nfc_bt.Impl.Bluetooth
         /// <summary>
         /// Same format as the high temperature, but reads bytes 0 and 1.
         /// </summary>
-        internal static double CalculateLowTemperature(byte[] data1)
+        internal static double CalculateLowTemperature(byte[] rangeData)
         {
-            byte[] HighTemppValue = new byte[2];
-            Array.Copy(data1, 0, HighTemppValue, 0, 2);
+            byte[] LowTempValue = new byte[2];
+            Array.Copy(rangeData, 0, LowTempValue, 0, 2);
             byte[] byteArray = new byte[1];
-            Array.Copy(HighTemppValue, 1, byteArray, 0, 1);
+            Array.Copy(LowTempValue, 1, byteArray, 0, 1);
             string Binary = Convert.ToString(byteArray[0], 2);
             var signbit = Binary[0];
             string finalTemp = "";
@@ -72,8 +70,7 @@ namespace go_nfc_bt.Impl.Bluetooth
             else if (signbit.ToString() == "1")
             {
                 var intpart = Convert.ToInt32(Binary.Remove(0, 1), 2);
-                var intvalue = intpart.ToString();
-                finalTemp = finalTemp + "-" + intvalue;
+                finalTemp = finalTemp + "-" + intpart.ToString();
             }
             else
             {
@@ -82,9 +79,8 @@ namespace go_nfc_bt.Impl.Bluetooth
             }
 
             byte[] decimalpart = new byte[1];
-            Array.Copy(HighTemppValue, 0, decimalpart, 0, 1);
-            var decimalpartvalue = decimalpart[0].ToString();
-            finalTemp = finalTemp + "." + decimalpartvalue;
+            Array.Copy(LowTempValue, 0, decimalpart, 0, 1);
+            finalTemp = finalTemp + "." + decimalpart[0].ToString();
             return double.Parse(finalTemp, CultureInfo.InvariantCulture);
         }
 
@@ -92,20 +88,20 @@ namespace go_nfc_bt.Impl.Bluetooth
         /// Byte 1 is the signed integer part and byte 0 the decimal digits, the same format as the
         /// high and low temperatures.
         /// </summary>
-        internal static double CalculateCurrentAmbientTemperature(byte[] dataToSend, bool forProbe)
+        internal static double CalculateCurrentAmbientTemperature(byte[] currentValue, bool forProbe)
         {
             if (forProbe)
             {
                 // BitConverter gives uppercase hex, and only a two-byte array 00 FD matches. That
                 // marks a probe with no reading and returns the no-data constant.
-                string error_value = BitConverter.ToString(dataToSend).Replace("-", string.Empty);
+                string error_value = BitConverter.ToString(currentValue).Replace("-", string.Empty);
                 if (error_value == "00fd" || error_value == "00FD")
                 {
                     return Constants.noDataBogusValue;
                 }
             }
             byte[] SignedIntegerByte = new byte[1];
-            Array.Copy(dataToSend, 1, SignedIntegerByte, 0, 1);
+            Array.Copy(currentValue, 1, SignedIntegerByte, 0, 1);
             var Binaryvalue = Convert.ToString(SignedIntegerByte[0], 2);
             var Sign = Binaryvalue[0];
             string finalvalue = "";
@@ -117,8 +113,7 @@ namespace go_nfc_bt.Impl.Bluetooth
             else if (Sign.ToString() == "1")
             {
                 var intpart = Convert.ToInt32(Binaryvalue.Remove(0, 1), 2);
-                var inttemp = intpart.ToString();
-                finalvalue = finalvalue + "-" + inttemp;
+                finalvalue = finalvalue + "-" + intpart.ToString();
             }
             else
             {
@@ -126,9 +121,8 @@ namespace go_nfc_bt.Impl.Bluetooth
                 finalvalue = finalvalue + "." + intpart;
             }
             byte[] DecimalByte = new byte[1];
-            Array.Copy(dataToSend, 0, DecimalByte, 0, 1);
-            var decimalvalue = DecimalByte[0].ToString();
-            finalvalue = finalvalue + "." + decimalvalue;
+            Array.Copy(currentValue, 0, DecimalByte, 0, 1);
+            finalvalue = finalvalue + "." + DecimalByte[0].ToString();
             return double.Parse(finalvalue, CultureInfo.InvariantCulture);
         }
 
@@ -148,7 +142,7 @@ namespace go_nfc_bt.Impl.Bluetooth
             }
             else
             {
-                result = Convert.ToInt32(Convert.ToString(Convert.ToInt32(hexvalue, 16), 2), 2);
+                result = Convert.ToInt32(hexvalue, 16);
             }
 
             return result;
@@ -163,7 +157,7 @@ namespace go_nfc_bt.Impl.Bluetooth
             byte[] intarray = recordData;
             Array.Reverse(intarray, 0, intarray.Length);
             var hexvalue = BitConverter.ToString(intarray).Replace("-", "");
-            return Convert.ToInt32(Convert.ToString(Convert.ToInt32(hexvalue, 16), 2), 2);
+            return Convert.ToInt32(hexvalue, 16);
         }
 
         /// <summary>
@@ -181,7 +175,7 @@ namespace go_nfc_bt.Impl.Bluetooth
             }
             else
             {
-                result = Convert.ToInt32(Convert.ToString(Convert.ToInt32(hexvalue, 16), 2), 2);
+                result = Convert.ToInt32(hexvalue, 16);
             }
 
             return result;
@@ -190,13 +184,13 @@ namespace go_nfc_bt.Impl.Bluetooth
         /// <summary>
         /// Bytes 0 and 1 form a little-endian 16-bit word, and the schema decides how to read it.
         /// </summary>
-        internal static float CalculateTemperature(byte[] dataToSend)
+        internal static float CalculateTemperature(byte[] temperatureBytes)
         {
             double finalTemperature;
             int intDegree;
             double decimalDegree;
-            int temperature = dataToSend[0];
-            temperature += (dataToSend[1] << 8);
+            int temperature = temperatureBytes[0];
+            temperature += (temperatureBytes[1] << 8);
 
             if (DeviceDataCompression.SchemaInfo == 2)
             {
@@ -233,33 +227,32 @@ namespace go_nfc_bt.Impl.Bluetooth
             return (float)finalTemperature;
         }
 
-        internal static float CalculateHumidity(byte[] dataToSend)
+        internal static float CalculateHumidity(byte[] humidityByte)
         {
             // The shift and trim to 8 bits clear bit 7, so only the low 7 bits count. 0xB2 gives
             // 50.
-            string binaryvalue = Convert.ToString(dataToSend[0] << 1, 2);
+            string binaryvalue = Convert.ToString(humidityByte[0] << 1, 2);
             if (binaryvalue.Length > 8)
             {
                 binaryvalue = binaryvalue.Substring(binaryvalue.Length - 8);
             }
-            var inttemp = Convert.ToByte(binaryvalue, 2) >> 1;
-            return inttemp;
+            return Convert.ToByte(binaryvalue, 2) >> 1;
         }
 
         /// <summary>
         /// Decodes one compressed byte as a change from the previous temperature.
         /// </summary>
-        public static float CalculateTemperatureFromPreviousTemperature(float PreviuosTemp, byte[] dataToSend)
+        public static float CalculateTemperatureFromPreviousTemperature(float PreviuosTemp, byte[] differenceByte)
         {
-            var tempString = dataToSend[0];
-            var isMinus = tempString & 0x80;
+            var difference = differenceByte[0];
+            var isMinus = difference & 0x80;
             double decimalPart;
             float finalTemperature;
             if (DeviceDataCompression.SchemaInfo == 2)
             {
                 // Schema 2 uses bit 7 for the sign and the low 7 bits for the change in
                 // sixteenths. 0x88 gives the previous value minus 0.5.
-                decimalPart = ((tempString) & 0x7F) * 0.0625;       //0.0625
+                decimalPart = ((difference) & 0x7F) * 0.0625;       //0.0625
                 if (isMinus == 0x80)
                 {
                     finalTemperature = PreviuosTemp - (float)decimalPart;
@@ -276,8 +269,8 @@ namespace go_nfc_bt.Impl.Bluetooth
                 // here, the opposite of schema 2. The previous fraction is truncated and replaced
                 // by the low nibble, moved away from zero. Previous 20.7 and 0x92 give int(21.7) =
                 // 21, then 21.125.
-                var intDifference = ((tempString) & 0x70) >> 4;
-                decimalPart = (((tempString) & 0x0f) * 0.0625);
+                var intDifference = ((difference) & 0x70) >> 4;
+                decimalPart = (((difference) & 0x0f) * 0.0625);
                 int intPart;
                 if (isMinus == 0x80)
                 {
@@ -381,8 +374,7 @@ namespace go_nfc_bt.Impl.Bluetooth
             // The divisor is the count of readings in the sum. A list with none returns 0.
             if (readingsCount > 0)
             {
-                double dividedValue = Convert.ToDouble(readingsCount);
-                double value = Math.Log(exponentialSum / dividedValue);
+                double value = Math.Log(exponentialSum / readingsCount);
                 meanKineticTemperature = ((activationEnergy / universalGasConstant) / -value) - 273.15;
             }
 
@@ -419,49 +411,49 @@ namespace go_nfc_bt.Impl.Bluetooth
         public static (string, string, string, string) SecondsToHoursMinutesSecondsCombine(double seconds)
         {
             string days = Math.Truncate(seconds / (24 * 3600)).ToString();
-            string value1 = Math.Truncate((seconds % (24 * 3600)) / 3600).ToString();
-            string value2 = Math.Truncate((seconds % (24 * 3600)) % 3600 / 60).ToString();
-            string value3 = ((seconds % (24 * 3600)) % 3600 % 60).ToString();
+            string hours = Math.Truncate((seconds % (24 * 3600)) / 3600).ToString();
+            string mins = Math.Truncate((seconds % (24 * 3600)) % 3600 / 60).ToString();
+            string secs = ((seconds % (24 * 3600)) % 3600 % 60).ToString();
             // Commas are turned into dots so that the truncation below also works in cultures that
             // use a comma decimal separator.
             if (days.Contains(","))
             {
                 days = days.Replace(",", ".");
             }
-            if (value2.Contains(","))
+            if (mins.Contains(","))
             {
-                value2 = value2.Replace(",", ".");
+                mins = mins.Replace(",", ".");
             }
-            if (value1.Contains(","))
+            if (hours.Contains(","))
             {
-                value1 = value1.Replace(",", ".");
+                hours = hours.Replace(",", ".");
             }
-            if (value3.Contains(","))
+            if (secs.Contains(","))
             {
-                value3 = value3.Replace(",", ".");
+                secs = secs.Replace(",", ".");
             }
 
             days = days.Contains(".") ? days.Substring(0, days.IndexOf(".")) : days;
-            value1 = value1.Contains(".") ? value1.Substring(0, value1.IndexOf(".")) : value1;
-            value2 = value2.Contains(".") ? value2.Substring(0, value2.IndexOf(".")) : value2;
-            value3 = value3.Contains(".") ? value3.Substring(0, value3.IndexOf(".")) : value3;
+            hours = hours.Contains(".") ? hours.Substring(0, hours.IndexOf(".")) : hours;
+            mins = mins.Contains(".") ? mins.Substring(0, mins.IndexOf(".")) : mins;
+            secs = secs.Contains(".") ? secs.Substring(0, secs.IndexOf(".")) : secs;
 
             // Padding to two digits makes the "00" comparisons hold for zero parts.
             if (days.Length == 1)
             {
                 days = "0" + days;
             }
-            if (value1.Length == 1)
+            if (hours.Length == 1)
             {
-                value1 = "0" + value1;
+                hours = "0" + hours;
             }
-            if (value2.Length == 1)
+            if (mins.Length == 1)
             {
-                value2 = "0" + value2;
+                mins = "0" + mins;
             }
-            if (value3.Length == 1)
+            if (secs.Length == 1)
             {
-                value3 = "0" + value3;
+                secs = "0" + secs;
             }
 
             string durationString = "";
@@ -469,25 +461,22 @@ namespace go_nfc_bt.Impl.Bluetooth
             {
                 durationString = durationString + days + " " + Resources.Days + " ";
             }
-            if (value1 != "00")
+            if (hours != "00")
             {
-                durationString = durationString + value1 + " " + Resources.Hours + " ";
+                durationString = durationString + hours + " " + Resources.Hours + " ";
             }
-            if (value2 != "00")
+            if (mins != "00")
             {
-                durationString = durationString + value2 + " " + Resources.Minutes + " ";
+                durationString = durationString + mins + " " + Resources.Minutes + " ";
             }
 
-            return (days, value1, value2, durationString);
+            return (days, hours, mins, durationString);
         }
 
         public static DateTime CalculateStartTime(double reverseTimePeriod)
         {
-            double timer_period = reverseTimePeriod;
             // The start time is in UTC: the current time minus the elapsed seconds.
-            DateTime newDateTime = DateTime.UtcNow.AddSeconds(-1 * timer_period);
-
-            return newDateTime;
+            return DateTime.UtcNow.AddSeconds(-1 * reverseTimePeriod);
         }
 
         private static bool IsTemperatureValueBogus(float temp, bool isAmbientTemp)
