@@ -233,7 +233,7 @@ namespace go_nfc_bt.Impl.Bluetooth
                 // value, so readings must be decoded in order.
                 DeviceReading reading_Zero = GetAmbientTemperature(RawData, initialByteAmbient);
                 reading_Zero.packetFormatCode = 4;
-                float finalTemprature_Rounded = reading_Zero.AmbientTemperature;
+                float previousAmbient = reading_Zero.AmbientTemperature;
                 reading_Zero.TimeStampOrder = PacketTimeStamp;
                 reading_Zero.PacketInnerOrder = 0;
                 PositionCounter++;
@@ -252,16 +252,16 @@ namespace go_nfc_bt.Impl.Bluetooth
                     // diff stays 1 after the first reading, because both cursors advance by one
                     // each time, so each later reading is decoded from a single delta byte.
                     int diff = finalByteAmbient - initialByteAmbient;
-                    DeviceReading deviceReading_Two = GetAmbientTemperatureByPreviousTemperature(RawData, initialByteAmbient, finalTemprature_Rounded, diff);
-                    deviceReading_Two.packetFormatCode = 4;
-                    finalTemprature_Rounded = deviceReading_Two.AmbientTemperature;
-                    deviceReading_Two.TimeStampOrder = PacketTimeStamp;
-                    deviceReading_Two.PacketInnerOrder = i + 1;
+                    DeviceReading deltaReading = GetAmbientTemperatureByPreviousTemperature(RawData, initialByteAmbient, previousAmbient, diff);
+                    deltaReading.packetFormatCode = 4;
+                    previousAmbient = deltaReading.AmbientTemperature;
+                    deltaReading.TimeStampOrder = PacketTimeStamp;
+                    deltaReading.PacketInnerOrder = i + 1;
                     initialByteAmbient = initialByteAmbient + 1;
                     finalByteAmbient = finalByteAmbient + 1;
                     PositionCounter++;
-                    deviceReading_Two.Position = PositionCounter;
-                    deviceReadings.Add(deviceReading_Two);
+                    deltaReading.Position = PositionCounter;
+                    deviceReadings.Add(deltaReading);
                     if (deviceReadings.Count == ActualRecord)
                     {
                         break;
@@ -299,8 +299,8 @@ namespace go_nfc_bt.Impl.Bluetooth
                 PositionCounter++;
                 reading_Zero.Position = PositionCounter;
                 deviceReadings.Add(reading_Zero);
-                float finalTemprature_Rounded = reading_Zero.AmbientTemperature;
-                float finalProbe = reading_Zero.ProbeTemprature;
+                float previousAmbient = reading_Zero.AmbientTemperature;
+                float previousProbe = reading_Zero.ProbeTemprature;
                 if (deviceReadings.Count == ActualRecord)
                 {
 
@@ -309,21 +309,21 @@ namespace go_nfc_bt.Impl.Bluetooth
                 for (int i = 0; i < 6; i++)
                 {
                     int diffAmb = finalByteAmbient - initialByteAmbient;
-                    DeviceReading deviceReading_Two = GetAmbientTemperatureByPreviousTemperature(RawData, initialByteAmbient, finalTemprature_Rounded, diffAmb);
-                    deviceReading_Two.packetFormatCode = 5;
-                    finalTemprature_Rounded = deviceReading_Two.AmbientTemperature;
+                    DeviceReading deltaReading = GetAmbientTemperatureByPreviousTemperature(RawData, initialByteAmbient, previousAmbient, diffAmb);
+                    deltaReading.packetFormatCode = 5;
+                    previousAmbient = deltaReading.AmbientTemperature;
                     int diffProb = finalByteProbe - initialByteProbe;
-                    SetProbeTempratureByPreviousTemperature(RawData, initialByteProbe, finalProbe, deviceReading_Two, diffProb);
-                    finalProbe = deviceReading_Two.ProbeTemprature;
-                    deviceReading_Two.TimeStampOrder = PacketTimeStamp;
-                    deviceReading_Two.PacketInnerOrder = i + 1;
+                    SetProbeTempratureByPreviousTemperature(RawData, initialByteProbe, previousProbe, deltaReading, diffProb);
+                    previousProbe = deltaReading.ProbeTemprature;
+                    deltaReading.TimeStampOrder = PacketTimeStamp;
+                    deltaReading.PacketInnerOrder = i + 1;
                     initialByteAmbient = initialByteAmbient + 2;
                     finalByteAmbient = finalByteAmbient + 2;
                     initialByteProbe = initialByteProbe + 2;
                     finalByteProbe = finalByteProbe + 2;
                     PositionCounter++;
-                    deviceReading_Two.Position = PositionCounter;
-                    deviceReadings.Add(deviceReading_Two);
+                    deltaReading.Position = PositionCounter;
+                    deviceReadings.Add(deltaReading);
                     if (deviceReadings.Count == ActualRecord)
                     {
                         break;
@@ -344,7 +344,7 @@ namespace go_nfc_bt.Impl.Bluetooth
             {
                 // Format 6 stores absolute ambient (4-5), probe (6-7) and humidity (8), then
                 // alternates two delta readings per humidity byte: the first uses one half of the
-                // humidity byte and the second the other half, tracked by ambientHumidity.
+                // humidity byte and the second the other half, tracked by isLowNibble.
                 DeviceReading reading_Zero = GetAmbientTemperature(RawData, initialByteAmbient);
                 reading_Zero.packetFormatCode = 6;
                 SetProbeTemprature(RawData, initialByteProbe, reading_Zero);
@@ -369,10 +369,10 @@ namespace go_nfc_bt.Impl.Bluetooth
                 initialHumidityByte = initialHumidityByte + 5;
                 finalHumiditByte = finalHumiditByte + 5;
 
-                float finalTemprature_Rounded = reading_Zero.AmbientTemperature;
-                float finalProbe = reading_Zero.ProbeTemprature;
-                float finalHumidity_Rounded = reading_Zero.Humidity;
-                bool ambientHumidity = true;
+                float previousAmbient = reading_Zero.AmbientTemperature;
+                float previousProbe = reading_Zero.ProbeTemprature;
+                float previousHumidity = reading_Zero.Humidity;
+                bool isLowNibble = true;
 
                 for (int i = 0; i < 2; i++)
                 {
@@ -387,36 +387,36 @@ namespace go_nfc_bt.Impl.Bluetooth
                     int diffAmb = finalByteAmbient - initialByteAmbient;
                     int diffProb = finalByteProbe - initialByteProbe;
                     int diffHumid = finalHumiditByte - initialHumidityByte;
-                    string byte_1 = hextConverterData(RawData, initialByteAmbient, diffAmb);
-                    string byte_2 = hextConverterData(RawData, initialByteProbe, diffProb);
-                    string byte_3 = hextConverterData(RawData, initialHumidityByte, diffHumid);
+                    string ambientHex = hextConverterData(RawData, initialByteAmbient, diffAmb);
+                    string probeHex = hextConverterData(RawData, initialByteProbe, diffProb);
+                    string humidityHex = hextConverterData(RawData, initialHumidityByte, diffHumid);
                     // A slot counts as empty only when all three fields read as all-ones strings.
                     // If any field holds data, a reading is produced.
                     if (
-                            (byte_1 != "ff" && byte_1 != "<ff>")
+                            (ambientHex != "ff" && ambientHex != "<ff>")
                             ||
-                            (byte_2 != "ff" && byte_2 != "<ff>")
+                            (probeHex != "ff" && probeHex != "<ff>")
                             ||
-                            (byte_3 != "ff" && byte_3 != "<ff>")
+                            (humidityHex != "ff" && humidityHex != "<ff>")
                         )
                     {
-                        DeviceReading deviceReading_Two = GetAmbientTemperatureByPreviousTemperature(RawData, initialByteAmbient, finalTemprature_Rounded, diffAmb);
-                        deviceReading_Two.packetFormatCode = 6;
-                        SetProbeTempratureByPreviousTemperature(RawData, initialByteProbe, finalProbe, deviceReading_Two, diffProb);
-                        // ambientHumidity is passed as isLowNibble. It is true for the first
-                        // reading of each pair and false for the second, so the two readings take
-                        // opposite halves of the same humidity byte.
-                        SetHumidityWithDifference(RawData, initialHumidityByte, diffHumid, finalHumidity_Rounded, ambientHumidity, deviceReading_Two);
-                        finalTemprature_Rounded = deviceReading_Two.AmbientTemperature;
-                        finalProbe = deviceReading_Two.ProbeTemprature;
-                        finalHumidity_Rounded = deviceReading_Two.Humidity;
-                        deviceReading_Two.TimeStampOrder = PacketTimeStamp;
+                        DeviceReading deltaReading = GetAmbientTemperatureByPreviousTemperature(RawData, initialByteAmbient, previousAmbient, diffAmb);
+                        deltaReading.packetFormatCode = 6;
+                        SetProbeTempratureByPreviousTemperature(RawData, initialByteProbe, previousProbe, deltaReading, diffProb);
+                        // isLowNibble is true for the first reading of each pair and false for
+                        // the second, so the two readings take opposite halves of the same
+                        // humidity byte.
+                        SetHumidityWithDifference(RawData, initialHumidityByte, diffHumid, previousHumidity, isLowNibble, deltaReading);
+                        previousAmbient = deltaReading.AmbientTemperature;
+                        previousProbe = deltaReading.ProbeTemprature;
+                        previousHumidity = deltaReading.Humidity;
+                        deltaReading.TimeStampOrder = PacketTimeStamp;
                         // Odd inner orders (1,3) are the first reading of each pair and even
                         // orders (2,4) the second, so sorting keeps the pair order.
-                        deviceReading_Two.PacketInnerOrder = i * 2 + 1;
+                        deltaReading.PacketInnerOrder = i * 2 + 1;
                         PositionCounter++;
-                        deviceReading_Two.Position = PositionCounter;
-                        deviceReadings.Add(deviceReading_Two);
+                        deltaReading.Position = PositionCounter;
+                        deviceReadings.Add(deltaReading);
                         if (deviceReadings.Count == ActualRecord)
                         {
 
@@ -424,7 +424,7 @@ namespace go_nfc_bt.Impl.Bluetooth
                         }
                         // The humidity cursor stays where it is so the second reading of the pair
                         // reuses the same byte.
-                        ambientHumidity = false;
+                        isLowNibble = false;
                         initialByteAmbient = initialByteAmbient + 2;
                         finalByteAmbient = finalByteAmbient + 2;
                         initialByteProbe = initialByteProbe + 2;
@@ -433,29 +433,29 @@ namespace go_nfc_bt.Impl.Bluetooth
                     int diffAmb_Take2 = finalByteAmbient - initialByteAmbient;
                     int diffProb_Take2 = finalByteProbe - initialByteProbe;
                     int diffHumid_Take2 = finalHumiditByte - initialHumidityByte;
-                    string byte_1_Take2 = hextConverterData(RawData, initialByteAmbient, diffAmb_Take2);
-                    string byte_2_Take2 = hextConverterData(RawData, initialByteProbe, diffProb_Take2);
-                    string byte_3_Take2 = hextConverterData(RawData, initialHumidityByte, diffHumid_Take2);
+                    string ambientHex_Take2 = hextConverterData(RawData, initialByteAmbient, diffAmb_Take2);
+                    string probeHex_Take2 = hextConverterData(RawData, initialByteProbe, diffProb_Take2);
+                    string humidityHex_Take2 = hextConverterData(RawData, initialHumidityByte, diffHumid_Take2);
                     if (
-                        (byte_1_Take2 != "ff" && byte_1_Take2 != "<ff>")
+                        (ambientHex_Take2 != "ff" && ambientHex_Take2 != "<ff>")
                         ||
-                        (byte_2_Take2 != "ff" && byte_2_Take2 != "<ff>")
+                        (probeHex_Take2 != "ff" && probeHex_Take2 != "<ff>")
                         ||
-                        (byte_3_Take2 != "ff" && byte_3_Take2 != "<ff>")
+                        (humidityHex_Take2 != "ff" && humidityHex_Take2 != "<ff>")
                     )
                     {
-                        DeviceReading deviceReading_Two = GetAmbientTemperatureByPreviousTemperature(RawData, initialByteAmbient, finalTemprature_Rounded, diffAmb_Take2);
-                        deviceReading_Two.packetFormatCode = 6;
-                        SetProbeTempratureByPreviousTemperature(RawData, initialByteProbe, finalProbe, deviceReading_Two, diffProb_Take2);
-                        SetHumidityWithDifference(RawData, initialHumidityByte, diffHumid_Take2, finalHumidity_Rounded, ambientHumidity, deviceReading_Two);
-                        finalTemprature_Rounded = deviceReading_Two.AmbientTemperature;
-                        finalProbe = deviceReading_Two.ProbeTemprature;
-                        finalHumidity_Rounded = deviceReading_Two.Humidity;
-                        deviceReading_Two.TimeStampOrder = PacketTimeStamp;
-                        deviceReading_Two.PacketInnerOrder = i * 2 + 2;
+                        DeviceReading deltaReading = GetAmbientTemperatureByPreviousTemperature(RawData, initialByteAmbient, previousAmbient, diffAmb_Take2);
+                        deltaReading.packetFormatCode = 6;
+                        SetProbeTempratureByPreviousTemperature(RawData, initialByteProbe, previousProbe, deltaReading, diffProb_Take2);
+                        SetHumidityWithDifference(RawData, initialHumidityByte, diffHumid_Take2, previousHumidity, isLowNibble, deltaReading);
+                        previousAmbient = deltaReading.AmbientTemperature;
+                        previousProbe = deltaReading.ProbeTemprature;
+                        previousHumidity = deltaReading.Humidity;
+                        deltaReading.TimeStampOrder = PacketTimeStamp;
+                        deltaReading.PacketInnerOrder = i * 2 + 2;
                         PositionCounter++;
-                        deviceReading_Two.Position = PositionCounter;
-                        deviceReadings.Add(deviceReading_Two);
+                        deltaReading.Position = PositionCounter;
+                        deviceReadings.Add(deltaReading);
                         if (deviceReadings.Count == ActualRecord)
                         {
                             return;
@@ -469,7 +469,7 @@ namespace go_nfc_bt.Impl.Bluetooth
                         finalByteProbe = finalByteProbe + 3;
                         initialHumidityByte = initialHumidityByte + 5;
                         finalHumiditByte = finalHumiditByte + 5;
-                        ambientHumidity = true;
+                        isLowNibble = true;
                     }
                 }
             }
@@ -486,7 +486,7 @@ namespace go_nfc_bt.Impl.Bluetooth
             {
                 // Format 7 stores absolute ambient (4-5) and humidity (6), then up to 4 groups of
                 // two one-byte ambient deltas that share one humidity byte, split into nibbles by
-                // ambientHumidity.
+                // isLowNibble.
                 DeviceReading reading_Zero = GetAmbientTemperature(RawData, initialByteAmbient);
                 reading_Zero.packetFormatCode = 7;
                 SetHumidity(RawData, initialHumidityByte, reading_Zero);
@@ -504,9 +504,9 @@ namespace go_nfc_bt.Impl.Bluetooth
                 initialHumidityByte = initialHumidityByte + 3;
                 finalHumidityByte = finalHumidityByte + 3;
 
-                float finalTemprature_Rounded = reading_Zero.AmbientTemperature;
-                float finalHumidity_Rounded = reading_Zero.Humidity;
-                bool ambientHumidity = true;
+                float previousAmbient = reading_Zero.AmbientTemperature;
+                float previousHumidity = reading_Zero.Humidity;
+                bool isLowNibble = true;
                 for (int i = 0; i < 4; i++)
                 {
                     if (deviceReadings.Count == ActualRecord)
@@ -516,34 +516,34 @@ namespace go_nfc_bt.Impl.Bluetooth
                     }
                     int diffAmb = finalByteAmbient - initialByteAmbient;
 
-                    string byte_1 = hextConverterData(RawData, initialByteAmbient, diffAmb);
+                    string ambientHex = hextConverterData(RawData, initialByteAmbient, diffAmb);
      
                     int diffHumid= finalHumidityByte - initialHumidityByte;
 
-                    string byte_2 = hextConverterData(RawData, initialHumidityByte, diffHumid);
+                    string humidityHex = hextConverterData(RawData, initialHumidityByte, diffHumid);
 
                     if (
-                        (byte_1 != "ff" && byte_1 != "<ff>")
+                        (ambientHex != "ff" && ambientHex != "<ff>")
                         ||
-                        (byte_2 != "ff" && byte_2 != "<ff>")
+                        (humidityHex != "ff" && humidityHex != "<ff>")
 
                     )
                     {
-                        DeviceReading deviceReading_Two = GetAmbientTemperatureByPreviousTemperature(RawData, initialByteAmbient, finalTemprature_Rounded, diffAmb);
-                        deviceReading_Two.packetFormatCode = 7;
-                        SetHumidityWithDifference(RawData, initialHumidityByte, diffHumid, finalHumidity_Rounded, ambientHumidity, deviceReading_Two);
-                        finalTemprature_Rounded = deviceReading_Two.AmbientTemperature;
-                        finalHumidity_Rounded = deviceReading_Two.Humidity;
-                        deviceReading_Two.TimeStampOrder = PacketTimeStamp;
-                        deviceReading_Two.PacketInnerOrder = i * 2 + 1;
+                        DeviceReading deltaReading = GetAmbientTemperatureByPreviousTemperature(RawData, initialByteAmbient, previousAmbient, diffAmb);
+                        deltaReading.packetFormatCode = 7;
+                        SetHumidityWithDifference(RawData, initialHumidityByte, diffHumid, previousHumidity, isLowNibble, deltaReading);
+                        previousAmbient = deltaReading.AmbientTemperature;
+                        previousHumidity = deltaReading.Humidity;
+                        deltaReading.TimeStampOrder = PacketTimeStamp;
+                        deltaReading.PacketInnerOrder = i * 2 + 1;
                         PositionCounter++;
-                        deviceReading_Two.Position = PositionCounter;
-                        deviceReadings.Add(deviceReading_Two);
+                        deltaReading.Position = PositionCounter;
+                        deviceReadings.Add(deltaReading);
                         if (deviceReadings.Count == ActualRecord)
                         {
                             return;
                         }
-                        ambientHumidity = false;
+                        isLowNibble = false;
                         // Ambient steps by 1 between the two readings of a pair. It then steps by
                         // 2 past the shared humidity byte, while humidity advances 3 to its next
                         // byte.
@@ -551,26 +551,26 @@ namespace go_nfc_bt.Impl.Bluetooth
                         finalByteAmbient = finalByteAmbient + 1;
                     }
                     int diffAmb_Take2 = finalByteAmbient - initialByteAmbient;
-                    string byte_1_Take2 = hextConverterData(RawData, initialByteAmbient, diffAmb_Take2);
+                    string ambientHex_Take2 = hextConverterData(RawData, initialByteAmbient, diffAmb_Take2);
                     int diffHumid_Take2 = finalHumidityByte - initialHumidityByte;
-                    string byte_2_Take2 = hextConverterData(RawData, initialHumidityByte, diffHumid_Take2);
+                    string humidityHex_Take2 = hextConverterData(RawData, initialHumidityByte, diffHumid_Take2);
                     if (
-                        (byte_1_Take2 != "ff" && byte_1_Take2 != "<ff>")
+                        (ambientHex_Take2 != "ff" && ambientHex_Take2 != "<ff>")
                         ||
-                        (byte_2_Take2 != "ff" && byte_2_Take2 != "<ff>")
+                        (humidityHex_Take2 != "ff" && humidityHex_Take2 != "<ff>")
 
                     )
                     {
-                        DeviceReading deviceReading_Two = GetAmbientTemperatureByPreviousTemperature(RawData, initialByteAmbient, finalTemprature_Rounded, diffAmb_Take2);
-                        deviceReading_Two.packetFormatCode = 7;
-                        SetHumidityWithDifference(RawData, initialHumidityByte, diffHumid_Take2, finalHumidity_Rounded, ambientHumidity, deviceReading_Two);
-                        finalTemprature_Rounded = deviceReading_Two.AmbientTemperature;
-                        finalHumidity_Rounded = deviceReading_Two.Humidity;
-                        deviceReading_Two.TimeStampOrder = PacketTimeStamp;
-                        deviceReading_Two.PacketInnerOrder = i * 2 + 2;
+                        DeviceReading deltaReading = GetAmbientTemperatureByPreviousTemperature(RawData, initialByteAmbient, previousAmbient, diffAmb_Take2);
+                        deltaReading.packetFormatCode = 7;
+                        SetHumidityWithDifference(RawData, initialHumidityByte, diffHumid_Take2, previousHumidity, isLowNibble, deltaReading);
+                        previousAmbient = deltaReading.AmbientTemperature;
+                        previousHumidity = deltaReading.Humidity;
+                        deltaReading.TimeStampOrder = PacketTimeStamp;
+                        deltaReading.PacketInnerOrder = i * 2 + 2;
                         PositionCounter++;
-                        deviceReading_Two.Position = PositionCounter;
-                        deviceReadings.Add(deviceReading_Two);
+                        deltaReading.Position = PositionCounter;
+                        deviceReadings.Add(deltaReading);
                         if (deviceReadings.Count == ActualRecord)
                         {
                             return;
@@ -580,7 +580,7 @@ namespace go_nfc_bt.Impl.Bluetooth
 
                         initialHumidityByte = initialHumidityByte + 3;
                         finalHumidityByte = finalHumidityByte + 3;
-                        ambientHumidity = true;
+                        isLowNibble = true;
                     }
                 }
             }
@@ -635,12 +635,12 @@ namespace go_nfc_bt.Impl.Bluetooth
                         {
                             // Fillers carry the earlier timestamp, so they go before the current
                             // reading; the list is not re-sorted after this point.
-                            int matis = currentTimeStampBal - count;
-                            if (matis > 0)
+                            int missingCount = currentTimeStampBal - count;
+                            if (missingCount > 0)
                             {
                                 int position = count;
 
-                                for (int j = 0; j < matis; j++)
+                                for (int j = 0; j < missingCount; j++)
                                 {
                                     DeviceReading reading = new DeviceReading();
                                     reading.TimeStampOrder = previousTimestamp;
@@ -795,13 +795,13 @@ namespace go_nfc_bt.Impl.Bluetooth
                         sensorValue.MaximumTemp = Math.Round(ambientArray.Max(), 1);
                         sensorValue.AverageTemp = Math.Round(ambientArray.Average(), 1);
                     }
-                    float[] prospArray = deviceReadings.Select(x => x.ProbeTemprature).ToArray();
-                    prospArray = prospArray.Where(e => e != noDataBogusValue).ToArray();
-                    if (prospArray != null && prospArray.Count() > 0)
+                    float[] probeArray = deviceReadings.Select(x => x.ProbeTemprature).ToArray();
+                    probeArray = probeArray.Where(e => e != noDataBogusValue).ToArray();
+                    if (probeArray != null && probeArray.Count() > 0)
                     {
-                        sensorValue.MinimumProbe = Math.Round(prospArray.Min(), 1);
-                        sensorValue.MaximumProbe = Math.Round(prospArray.Max(), 1);
-                        sensorValue.AverageProbe = Math.Round(prospArray.Average(), 1);
+                        sensorValue.MinimumProbe = Math.Round(probeArray.Min(), 1);
+                        sensorValue.MaximumProbe = Math.Round(probeArray.Max(), 1);
+                        sensorValue.AverageProbe = Math.Round(probeArray.Average(), 1);
                     }
 
 
@@ -822,8 +822,8 @@ namespace go_nfc_bt.Impl.Bluetooth
                     sensorValue.Humidity = Device.CurrentHumidity;
                     sensorValue.ProbeTemprature = Device.CurrentProbe;
                     sensorValue.Temprature = Device.CurrentTemp;
-                    var (days, hours, mins, seconds) = DeviceDataCalculate.SecondsToHoursMinutesSecondsCombine(ReverseTimePeriod);
-                    sensorValue.Days = days; sensorValue.Hours = hours; sensorValue.Minutes = mins; sensorValue.TotalDuration = seconds;
+                    var (days, hours, mins, totalDuration) = DeviceDataCalculate.SecondsToHoursMinutesSecondsCombine(ReverseTimePeriod);
+                    sensorValue.Days = days; sensorValue.Hours = hours; sensorValue.Minutes = mins; sensorValue.TotalDuration = totalDuration;
                     sensorValue.ActiveTS = DeviceDataCalculate.CalculateStartTime(ReverseTimePeriod);
                     await localDBSvc.SaveAndUpdateAsync<DeviceSensorValue>(sensorValue);
                     Console.WriteLine(sensorValue.TotalDuration + ">>>" + sensorValue.MKT.ToString() + ">>>" + sensorValue.ActiveTS.ToString());
@@ -870,21 +870,21 @@ namespace go_nfc_bt.Impl.Bluetooth
             }
             return result;
         }
-        private static string hextConverterData(byte[] RawData, int initialByteAmbient, int diff)
+        private static string hextConverterData(byte[] RawData, int initialByte, int diff)
         {
             // This returns the bytes as lowercase hex without dashes, the form the empty-slot
             // tests compare with. Example: one byte 0xFF gives "ff".
-            byte[] destAmbient = new byte[diff];
-            Array.Copy(RawData, initialByteAmbient, destAmbient, 0, diff);
-            return BitConverter.ToString(destAmbient).Replace("-", "").ToLowerInvariant();
+            byte[] destBytes = new byte[diff];
+            Array.Copy(RawData, initialByte, destBytes, 0, diff);
+            return BitConverter.ToString(destBytes).Replace("-", "").ToLowerInvariant();
         }
-        private static void SetProbeTempratureByPreviousTemperature(byte[] RawData, int initialByteAmbient, float finalProbe, DeviceReading deviceReading_Two,int diffProb)
+        private static void SetProbeTempratureByPreviousTemperature(byte[] RawData, int initialByteProbe, float previousProbe, DeviceReading deviceReading,int diffProb)
         {
-            byte[] destAmbient = new byte[diffProb];
-            Array.Copy(RawData, initialByteAmbient, destAmbient, 0, diffProb);
-            float finalTemprature_Un_Rounded = DeviceDataCalculate.CalculateTemperatureFromPreviousTemperature(finalProbe, destAmbient);
+            byte[] destProbe = new byte[diffProb];
+            Array.Copy(RawData, initialByteProbe, destProbe, 0, diffProb);
+            float finalTemprature_Un_Rounded = DeviceDataCalculate.CalculateTemperatureFromPreviousTemperature(previousProbe, destProbe);
 
-            deviceReading_Two.ProbeTemprature = finalTemprature_Un_Rounded;
+            deviceReading.ProbeTemprature = finalTemprature_Un_Rounded;
         }
         private static void SetProbeTemprature(byte[] RawDataProbe, int initialByteProbe, DeviceReading deviceReading)
         {
@@ -892,9 +892,9 @@ namespace go_nfc_bt.Impl.Bluetooth
             {
                 byte[] destProbe = new byte[2];
                 Array.Copy(RawDataProbe, initialByteProbe, destProbe, 0, 2);
-                float finalTemprature_Rounded = DeviceDataCalculate.CalculateTemperature(destProbe);
+                float probeTemprature = DeviceDataCalculate.CalculateTemperature(destProbe);
 
-                deviceReading.ProbeTemprature = finalTemprature_Rounded;
+                deviceReading.ProbeTemprature = probeTemprature;
                 deviceReading.TempProbeFailFlag = 0;
             }
             else
@@ -903,11 +903,11 @@ namespace go_nfc_bt.Impl.Bluetooth
                 deviceReading.TempProbeFailFlag = 1;
             }
         }
-        private static DeviceReading GetAmbientTemperatureByPreviousTemperature(byte[] RawData, int initialByteAmbient, float finalTemprature_Rounded, int diff)
+        private static DeviceReading GetAmbientTemperatureByPreviousTemperature(byte[] RawData, int initialByteAmbient, float previousAmbient, int diff)
         {
             byte[] destAmbient = new byte[diff];
             Array.Copy(RawData, initialByteAmbient, destAmbient, 0, diff);
-            float finalTemprature_Un_Rounded = DeviceDataCalculate.CalculateTemperatureFromPreviousTemperature(finalTemprature_Rounded, destAmbient);
+            float finalTemprature_Un_Rounded = DeviceDataCalculate.CalculateTemperatureFromPreviousTemperature(previousAmbient, destAmbient);
 
             TemperatureArray.Add(finalTemprature_Un_Rounded);
             return NewReading(finalTemprature_Un_Rounded);
@@ -947,15 +947,15 @@ namespace go_nfc_bt.Impl.Bluetooth
                 deviceReading.HumidityFailFlag = 1;
             }
         }
-        private static void SetHumidityWithDifference(byte[] RawData, int initialHumidityByte, int diff, float finalHumidity_Rounded, bool isLowNibble, DeviceReading deviceReading)
+        private static void SetHumidityWithDifference(byte[] RawData, int initialHumidityByte, int diff, float previousHumidity, bool isLowNibble, DeviceReading deviceReading)
         {
             // Once the previous humidity is above 100, later deltas are not applied and the value
             // is pinned at 100.
-            if (finalHumidity_Rounded <= 100)
+            if (previousHumidity <= 100)
             {
                 byte[] destHumidity = new byte[diff];
                 Array.Copy(RawData, initialHumidityByte, destHumidity, 0, diff);
-                deviceReading.Humidity = DeviceDataCalculate.CalculateHumidityWithDifference(finalHumidity_Rounded, destHumidity, isLowNibble);
+                deviceReading.Humidity = DeviceDataCalculate.CalculateHumidityWithDifference(previousHumidity, destHumidity, isLowNibble);
             }
             else
             {
