@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Cargo.MELMENO.Model.Enum;
 using Cargo.MELMENO.Model.SqliteEntities;
 using Cargo.MELMENO.Services;
 using Cargo.MELMENO.Services.Interface;
@@ -853,20 +854,20 @@ namespace go_nfc_bt.Impl.Bluetooth
         private static int inRangeorOutRange()
         {
             int result = 0;
-            // Returns 1 if MKT is outside the low/high ambient range and 0 otherwise. A missing
-            // MKT counts as 0.
+            // Returns OutOfRange if MKT is outside the low/high ambient range and InRange
+            // otherwise. A missing MKT counts as 0.
             double mkt = sensorValue.MKT.HasValue ? sensorValue.MKT.Value : 0;
             if (mkt > Convert.ToDouble(sensorValue.HightAmbientRange))
             {
-                result = 1;
+                result = (int)TripStatusEnum.OutOfRange;
             }
             else if (mkt < Convert.ToDouble(sensorValue.LowAmbientRange))
             {
-                result = 1;
+                result = (int)TripStatusEnum.OutOfRange;
             }
             else
             {
-                result = 0;
+                result = (int)TripStatusEnum.InRange;
             }
             return result;
         }
@@ -951,7 +952,7 @@ namespace go_nfc_bt.Impl.Bluetooth
         {
             // Once the previous humidity is above 100, later deltas are not applied and the value
             // is pinned at 100.
-            if (previousHumidity <= 100)
+            if (previousHumidity <= maxHumidityValue)
             {
                 byte[] destHumidity = new byte[diff];
                 Array.Copy(RawData, initialHumidityByte, destHumidity, 0, diff);
@@ -959,7 +960,7 @@ namespace go_nfc_bt.Impl.Bluetooth
             }
             else
             {
-                deviceReading.Humidity = 100;
+                deviceReading.Humidity = maxHumidityValue;
             }
 
         }
@@ -972,20 +973,20 @@ namespace go_nfc_bt.Impl.Bluetooth
             float humidty = DeviceDataCalculate.CalculateHumidity(destHumidity);
             // Values of 100 or less are stored as is. Any other value reaches the inner branch
             // that assigns it unchanged, because it must be above 100 there.
-            if (humidty <= 100)
+            if (humidty <= maxHumidityValue)
                 deviceReading.Humidity = humidty;
             else
             {
-                if (humidty < 0)
+                if (humidty < minHumidityValue)
                 {
                     deviceReading.Humidity = humidty;
                 }
-                else if (humidty > 100)
+                else if (humidty > maxHumidityValue)
                 {
                     deviceReading.Humidity = humidty;
                 }
                 else
-                    deviceReading.Humidity = 100;
+                    deviceReading.Humidity = maxHumidityValue;
             }
 
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Cargo.MELMENO.Model.Enum;
 using Cargo.MELMENO.Model.SqliteEntities;
 using Cargo.MELMENO.Services.Interface;
 
@@ -37,7 +38,7 @@ namespace go_nfc_bt.Impl.NFC
                 PartNumber = label.GetPartNumber(),
                 ShipmentName = "",
                 BatteryPower = "0",
-                Type = 1,
+                Type = (int)DeviceTypeEnum.NFC,
                 LastReadTs = DateTime.UtcNow,
                 ReadCount = 1,
                 RawDataCount = readings.Count,
