@@ -28,28 +28,28 @@ namespace go_nfc_bt
                 var properties = data.GetType().GetProperties(); 
                 foreach (var property in properties)
                 { 
-                    Object value = property.Name;
-                    Object i = property.GetValue(data, null);
+                    Object name = property.Name;
+                    Object value = property.GetValue(data, null);
 
-                    if (i != null)
+                    if (value != null)
                     {
                         // Reader and receiver objects are not sent whole. Each of their public
                         // properties becomes its own event, "Name : value", and null fields are
                         // still sent with an empty value.
-                        if (i is ReaderDic || i is RecieverDic)
+                        if (value is ReaderDic || value is RecieverDic)
                         {
-                            foreach (var j in i.GetType().GetProperties())
+                            foreach (var innerProperty in value.GetType().GetProperties())
                             {
-                                var s = j.Name;
-                                var l = j.GetValue(i, null);
-                                Console.WriteLine("Key_\u00A0" + " :- " + s);
-                                Console.WriteLine($"Value_\u00A0 :- {l}");
-                                Analytics.TrackEvent(key, new Dictionary<string, string> { { activity, s + " : " + l?.ToString() } });
+                                var innerName = innerProperty.Name;
+                                var innerValue = innerProperty.GetValue(value, null);
+                                Console.WriteLine("Key_\u00A0" + " :- " + innerName);
+                                Console.WriteLine($"Value_\u00A0 :- {innerValue}");
+                                Analytics.TrackEvent(key, new Dictionary<string, string> { { activity, innerName + " : " + innerValue?.ToString() } });
                             }
                         }
                         else
                         {
-                            Analytics.TrackEvent(key, new Dictionary<string, string> { { activity, value + " : " + i?.ToString() } });
+                            Analytics.TrackEvent(key, new Dictionary<string, string> { { activity, name + " : " + value?.ToString() } });
                         }
                     }
                 }
