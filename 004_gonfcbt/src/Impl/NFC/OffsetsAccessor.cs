@@ -11,9 +11,9 @@ namespace go_nfc_bt.Impl.NFC
     {
         private bool mIsST25DV64;
 
-        public OffsetsAccessor(bool _mIsST25DV64)
+        public OffsetsAccessor(bool isST25DV64)
         {
-            mIsST25DV64 = _mIsST25DV64;
+            mIsST25DV64 = isST25DV64;
         }
 
         public int getNextAddressOffset()
