@@ -120,7 +120,7 @@ namespace go_nfc_bt.Views
             BackImage = new ImageButton
             {
                 BackgroundColor = Color.Transparent,
-                Source = (ImageSource)((IMarkupExtension)new ImgExt { Source = "home_back" }).ProvideValue(null),
+                Source = new ImgExt { Source = "home_back" }.ProvideValue(null),
                 Aspect = Aspect.Fill,
                 WidthRequest = 24,
                 HeightRequest = 22,
@@ -145,7 +145,7 @@ namespace go_nfc_bt.Views
             ShareImage = new ImageButton
             {
                 BackgroundColor = Color.Transparent,
-                Source = (ImageSource)((IMarkupExtension)new ImgExt { Source = "share" }).ProvideValue(null),
+                Source = new ImgExt { Source = "share" }.ProvideValue(null),
                 Aspect = Aspect.AspectFit,
                 WidthRequest = 30,
                 HeightRequest = 30,

@@ -407,7 +407,7 @@ namespace go_nfc_bt.Views.GoReader
 
         private static ImageSource LoadImage(string name)
         {
-            return (ImageSource)((IMarkupExtension)new ImgExt { Source = name }).ProvideValue(null);
+            return new ImgExt { Source = name }.ProvideValue(null);
         }
 
         private static T OnPlatform<T>(T android, T iOS)
