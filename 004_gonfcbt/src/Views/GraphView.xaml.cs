@@ -175,7 +175,7 @@ namespace go_nfc_bt.Views
 
             Chart.ChartBehaviors.Add(new ChartTooltipBehavior
             {
-                BackgroundColor = Color.FromRgb(64, 64, 65)
+                BackgroundColor = MyGlobals.uiGun
             });
             Chart.ChartBehaviors.Add(new ChartZoomPanBehavior
             {
@@ -192,7 +192,7 @@ namespace go_nfc_bt.Views
                 AxisLineStyle = new ChartLineStyle
                 {
                     StrokeWidth = 1,
-                    StrokeColor = Color.FromRgb(64, 64, 65)
+                    StrokeColor = MyGlobals.uiGun
                 },
                 LabelStyle = new ChartAxisLabelStyle { LabelFormat = "yyyy-MM-dd HH:mm:ss" }
             };
@@ -317,7 +317,7 @@ namespace go_nfc_bt.Views
             /// One shade is shared by the outer and inner layouts so the header reads as a single
             /// dark block.
             /// </summary>
-            private static readonly Color HeaderBackground = Color.FromRgb(64, 64, 65);
+            private static readonly Color HeaderBackground = MyGlobals.uiGun;
 
             /// <summary>
             /// Builds the header: caption, separator, then timestamp and temperature stacked with
