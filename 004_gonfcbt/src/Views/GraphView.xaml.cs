@@ -217,7 +217,7 @@ namespace go_nfc_bt.Views
             Chart.Legend = chartLegend;
             Chart.ColorModel = new ChartColorModel { Palette = ChartColorPalette.Pineapple };
 
-            splineSeries1 = new FastLineSeries
+            ambientSeries = new FastLineSeries
             {
                 XBindingPath = "TS",
                 YBindingPath = "Temp",
@@ -229,10 +229,10 @@ namespace go_nfc_bt.Views
                 TooltipTemplate = ambientRangeTemplate,
                 ColorModel = new ChartColorModel { Palette = ChartColorPalette.Pineapple }
             };
-            splineSeries1.SetBinding(ChartSeries.ItemsSourceProperty, "AmbientRangeData");
-            Chart.Series.Add(splineSeries1);
+            ambientSeries.SetBinding(ChartSeries.ItemsSourceProperty, "AmbientRangeData");
+            Chart.Series.Add(ambientSeries);
 
-            splineSeries2 = new FastLineSeries
+            probeSeries = new FastLineSeries
             {
                 XBindingPath = "TS",
                 YBindingPath = "Temp",
@@ -243,11 +243,11 @@ namespace go_nfc_bt.Views
                 TooltipTemplate = probeRangeTemplate,
                 ColorModel = new ChartColorModel { Palette = ChartColorPalette.Pineapple }
             };
-            splineSeries2.SetBinding(ChartSeries.ItemsSourceProperty, "ProbeRangeData");
-            splineSeries2.SetAppThemeColor(ChartSeries.ColorProperty, Color.Black, Color.White);
-            splineSeries2.SetBinding(ChartSeries.IsVisibleOnLegendProperty, "IsVisibleOnLegend_P");
-            splineSeries2.SetBinding(ChartSeries.IsVisibleProperty, "IsVisible_P");
-            Chart.Series.Add(splineSeries2);
+            probeSeries.SetBinding(ChartSeries.ItemsSourceProperty, "ProbeRangeData");
+            probeSeries.SetAppThemeColor(ChartSeries.ColorProperty, Color.Black, Color.White);
+            probeSeries.SetBinding(ChartSeries.IsVisibleOnLegendProperty, "IsVisibleOnLegend_P");
+            probeSeries.SetBinding(ChartSeries.IsVisibleProperty, "IsVisible_P");
+            Chart.Series.Add(probeSeries);
 
             yxais = new NumericalAxis
             {
@@ -257,7 +257,7 @@ namespace go_nfc_bt.Views
             };
             yxais.SetBinding(ChartAxis.IsVisibleProperty, "IsVisible_YAXIS");
 
-            splineSeries3 = new FastLineSeries
+            humiditySeries = new FastLineSeries
             {
                 XBindingPath = "TS",
                 YBindingPath = "Temp",
@@ -270,10 +270,10 @@ namespace go_nfc_bt.Views
                 YAxis = yxais,
                 ColorModel = new ChartColorModel { Palette = ChartColorPalette.Pineapple }
             };
-            splineSeries3.SetBinding(ChartSeries.ItemsSourceProperty, "HumidityData");
-            splineSeries3.SetBinding(ChartSeries.IsVisibleOnLegendProperty, "IsVisibleOnLegend_H");
-            splineSeries3.SetBinding(ChartSeries.IsVisibleProperty, "IsVisible_H");
-            Chart.Series.Add(splineSeries3);
+            humiditySeries.SetBinding(ChartSeries.ItemsSourceProperty, "HumidityData");
+            humiditySeries.SetBinding(ChartSeries.IsVisibleOnLegendProperty, "IsVisibleOnLegend_H");
+            humiditySeries.SetBinding(ChartSeries.IsVisibleProperty, "IsVisible_H");
+            Chart.Series.Add(humiditySeries);
 
             stack.Children.Add(Chart);
 
@@ -290,7 +290,7 @@ namespace go_nfc_bt.Views
         private ImageButton BackImage, ShareImage;
         private SfChart Chart;
         private ChartLegend chartLegend;
-        private FastLineSeries splineSeries1, splineSeries2, splineSeries3;
+        private FastLineSeries ambientSeries, probeSeries, humiditySeries;
         private NumericalAxis yxais;
 
         // Loaders in the shape SetContent uses. Ambient and probe take the XAML templates from the
