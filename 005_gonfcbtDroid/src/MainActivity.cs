@@ -208,48 +208,48 @@ DataMimeType = "application/com.galvelia.goreader")]
                     // The tag is looked up under three keys, in the order ExtraTag, tech, NDEF.
                     // Every branch passes all three on, so the order only decides whether any of
                     // them is non-null.
-                    AndroidNfc.Tag techTag1 = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionTechDiscovered);
-                    AndroidNfc.Tag ndefTag1 = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionNdefDiscovered);
-                    AndroidNfc.Tag extraTag1 = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ExtraTag);
-                    if (extraTag1 != null)
+                    AndroidNfc.Tag techTag = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionTechDiscovered);
+                    AndroidNfc.Tag ndefTag = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionNdefDiscovered);
+                    AndroidNfc.Tag extraTag = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ExtraTag);
+                    if (extraTag != null)
                     {
-                        redirect_NfcpageAsync(extraTag1, techTag1, ndefTag1);
+                        redirect_NfcpageAsync(extraTag, techTag, ndefTag);
                     }
-                    else if (techTag1 != null)
+                    else if (techTag != null)
                     {
-                        redirect_NfcpageAsync(extraTag1, techTag1, ndefTag1);
+                        redirect_NfcpageAsync(extraTag, techTag, ndefTag);
                     }
-                    else if (ndefTag1 != null)
+                    else if (ndefTag != null)
                     {
-                        redirect_NfcpageAsync(extraTag1, techTag1, ndefTag1);
+                        redirect_NfcpageAsync(extraTag, techTag, ndefTag);
                     }
                 }
                 else if (globalData.normalReading_bool == true)
                 {
                     if (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC)
                     {
-                        AndroidNfc.Tag techTag1 = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionTechDiscovered);
-                        AndroidNfc.Tag ndefTag1 = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionNdefDiscovered);
-                        AndroidNfc.Tag extraTag1 = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ExtraTag);
+                        AndroidNfc.Tag techTag = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionTechDiscovered);
+                        AndroidNfc.Tag ndefTag = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionNdefDiscovered);
+                        AndroidNfc.Tag extraTag = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ExtraTag);
 
 
-                        if (extraTag1 != null)
+                        if (extraTag != null)
                         {
                             // Clean comes before the new Dictionaries and StartTime are set. The
                             // intent is forwarded after them, so the shared code sees only this
                             // reading. Both flags are then reset, so the next tap goes back
                             // through the prompt.
                             Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Clean();
-                            Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Dictionaries = new go_nfc_bt.Droid.Impl.M24LR().ReadBlob(extraTag1);
+                            Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Dictionaries = new go_nfc_bt.Droid.Impl.M24LR().ReadBlob(extraTag);
                             Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.StartTime = DateTime.UtcNow;
                             CrossNFC.OnNewIntent(dataIntent);
                             globalData.normalReading_bool = false;
                             globalData.openedFromLoger = false;
                         }
-                        else if (techTag1 != null)
+                        else if (techTag != null)
                         {
                             Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Clean();
-                            Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Dictionaries = new go_nfc_bt.Droid.Impl.M24LR().ReadBlob(techTag1);
+                            Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Dictionaries = new go_nfc_bt.Droid.Impl.M24LR().ReadBlob(techTag);
                             Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.StartTime = DateTime.UtcNow;
                             CrossNFC.OnNewIntent(dataIntent);
                             globalData.normalReading_bool = false;
@@ -257,10 +257,10 @@ DataMimeType = "application/com.galvelia.goreader")]
 
                             globalData.openedFromLoger = false;
                         }
-                        else if (ndefTag1 != null)
+                        else if (ndefTag != null)
                         {
                             Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Clean();
-                            Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Dictionaries = new go_nfc_bt.Droid.Impl.M24LR().ReadBlob(ndefTag1);
+                            Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Dictionaries = new go_nfc_bt.Droid.Impl.M24LR().ReadBlob(ndefTag);
                             Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.StartTime = DateTime.UtcNow;
                             CrossNFC.OnNewIntent(dataIntent);
                             globalData.normalReading_bool = false;
