@@ -145,8 +145,7 @@ DataMimeType = "application/com.galvelia.goreader")]
         // prompt a second time for the same tap. CANCEL clears it, so the next tap is read.
         public void showAlert(AndroidNfc.Tag extraTag, AndroidNfc.Tag techTag, AndroidNfc.Tag ndefTag)
         {
-            AlertDialog.Builder dialog = new AlertDialog.Builder(this);
-            AlertDialog alert = dialog.Create();
+            AlertDialog alert = new AlertDialog.Builder(this).Create();
             alert.SetTitle("Velledex GoReader");
             globalData.openedFromLoger = true;
             alert.SetMessage("Do you want to read data from logger re-tap it.");
@@ -373,7 +372,7 @@ DataMimeType = "application/com.galvelia.goreader")]
         // tags in the order extra, tech, NDEF.
         private async void CheckStoragePermission(AndroidNfc.Tag extraTag, AndroidNfc.Tag techTag, AndroidNfc.Tag ndefTag)
         {
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 var result = await Permissions.RequestAsync<Permissions.StorageWrite>();
                 if (result == PermissionStatus.Denied)
