@@ -145,8 +145,7 @@ DataMimeType = "application/com.galvelia.goreader")]
         // prompt a second time for the same tap. CANCEL clears it, so the next tap is read.
         public void showAlert(AndroidNfc.Tag extraTag, AndroidNfc.Tag techTag, AndroidNfc.Tag ndefTag)
         {
-            AlertDialog.Builder dialog = new AlertDialog.Builder(this);
-            AlertDialog alert = dialog.Create();
+            AlertDialog alert = new AlertDialog.Builder(this).Create();
             alert.SetTitle("Velledex GoReader");
             globalData.openedFromLoger = true;
             alert.SetMessage("Do you want to read data from logger re-tap it.");
@@ -208,48 +207,48 @@ DataMimeType = "application/com.galvelia.goreader")]
                     // The tag is looked up under three keys, in the order ExtraTag, tech, NDEF.
                     // Every branch passes all three on, so the order only decides whether any of
                     // them is non-null.
-                    AndroidNfc.Tag techTag1 = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionTechDiscovered);
-                    AndroidNfc.Tag ndefTag1 = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionNdefDiscovered);
-                    AndroidNfc.Tag extraTag1 = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ExtraTag);
-                    if (extraTag1 != null)
+                    AndroidNfc.Tag techTag = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionTechDiscovered);
+                    AndroidNfc.Tag ndefTag = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionNdefDiscovered);
+                    AndroidNfc.Tag extraTag = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ExtraTag);
+                    if (extraTag != null)
                     {
-                        redirect_NfcpageAsync(extraTag1, techTag1, ndefTag1);
+                        redirect_NfcpageAsync(extraTag, techTag, ndefTag);
                     }
-                    else if (techTag1 != null)
+                    else if (techTag != null)
                     {
-                        redirect_NfcpageAsync(extraTag1, techTag1, ndefTag1);
+                        redirect_NfcpageAsync(extraTag, techTag, ndefTag);
                     }
-                    else if (ndefTag1 != null)
+                    else if (ndefTag != null)
                     {
-                        redirect_NfcpageAsync(extraTag1, techTag1, ndefTag1);
+                        redirect_NfcpageAsync(extraTag, techTag, ndefTag);
                     }
                 }
                 else if (globalData.normalReading_bool == true)
                 {
                     if (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC)
                     {
-                        AndroidNfc.Tag techTag1 = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionTechDiscovered);
-                        AndroidNfc.Tag ndefTag1 = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionNdefDiscovered);
-                        AndroidNfc.Tag extraTag1 = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ExtraTag);
+                        AndroidNfc.Tag techTag = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionTechDiscovered);
+                        AndroidNfc.Tag ndefTag = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ActionNdefDiscovered);
+                        AndroidNfc.Tag extraTag = (AndroidNfc.Tag)dataIntent.GetParcelableExtra(AndroidNfc.NfcAdapter.ExtraTag);
 
 
-                        if (extraTag1 != null)
+                        if (extraTag != null)
                         {
                             // Clean comes before the new Dictionaries and StartTime are set. The
                             // intent is forwarded after them, so the shared code sees only this
                             // reading. Both flags are then reset, so the next tap goes back
                             // through the prompt.
                             Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Clean();
-                            Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Dictionaries = new go_nfc_bt.Droid.Impl.M24LR().ReadBlob(extraTag1);
+                            Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Dictionaries = new go_nfc_bt.Droid.Impl.M24LR().ReadBlob(extraTag);
                             Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.StartTime = DateTime.UtcNow;
                             CrossNFC.OnNewIntent(dataIntent);
                             globalData.normalReading_bool = false;
                             globalData.openedFromLoger = false;
                         }
-                        else if (techTag1 != null)
+                        else if (techTag != null)
                         {
                             Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Clean();
-                            Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Dictionaries = new go_nfc_bt.Droid.Impl.M24LR().ReadBlob(techTag1);
+                            Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Dictionaries = new go_nfc_bt.Droid.Impl.M24LR().ReadBlob(techTag);
                             Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.StartTime = DateTime.UtcNow;
                             CrossNFC.OnNewIntent(dataIntent);
                             globalData.normalReading_bool = false;
@@ -257,10 +256,10 @@ DataMimeType = "application/com.galvelia.goreader")]
 
                             globalData.openedFromLoger = false;
                         }
-                        else if (ndefTag1 != null)
+                        else if (ndefTag != null)
                         {
                             Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Clean();
-                            Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Dictionaries = new go_nfc_bt.Droid.Impl.M24LR().ReadBlob(ndefTag1);
+                            Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.Dictionaries = new go_nfc_bt.Droid.Impl.M24LR().ReadBlob(ndefTag);
                             Cargo.MELMENO.Core.CrossNFC.CrossNFCEx.StartTime = DateTime.UtcNow;
                             CrossNFC.OnNewIntent(dataIntent);
                             globalData.normalReading_bool = false;
@@ -373,7 +372,7 @@ DataMimeType = "application/com.galvelia.goreader")]
         // tags in the order extra, tech, NDEF.
         private async void CheckStoragePermission(AndroidNfc.Tag extraTag, AndroidNfc.Tag techTag, AndroidNfc.Tag ndefTag)
         {
-            if (Device.RuntimePlatform == "Android")
+            if (Device.RuntimePlatform == Device.Android)
             {
                 var result = await Permissions.RequestAsync<Permissions.StorageWrite>();
                 if (result == PermissionStatus.Denied)
