@@ -793,23 +793,23 @@ namespace go_nfc_bt.ViewModels
                 Console.WriteLine(phoneWidth);
                 if (phoneWidth > 100 && phoneWidth < 500)
                 {
-                    _fontSize = Convert.ToDouble(10);
+                    _fontSize = 10;
                 }
                 else if (phoneWidth > 500 && phoneWidth < 900)
                 {
-                    _fontSize = Convert.ToDouble(13);
+                    _fontSize = 13;
                 }
                 else if (phoneWidth > 900 && phoneWidth < 1500)
                 {
-                    _fontSize = Convert.ToDouble(14);
+                    _fontSize = 14;
                 }
                 else if (phoneWidth > 1500)
                 {
-                    _fontSize = Convert.ToDouble(16);
+                    _fontSize = 16;
                 }
                 else
                 {
-                    _fontSize = Convert.ToDouble(10);
+                    _fontSize = 10;
                 }
                 Console.WriteLine(_fontSize);
 
@@ -3440,7 +3440,7 @@ namespace go_nfc_bt.ViewModels
 
             for (int i = 0; i < _scannedList.Count(); i++)
             {
-                AdvertisementRecord _adRecord = (AdvertisementRecord)_scannedList[i];
+                AdvertisementRecord _adRecord = _scannedList[i];
                 // Only manufacturer-specific data records (AD type 0xFF) carry the logger
                 // readings. Every other record type is skipped.
                 if ((int)_adRecord.Type == 255)
