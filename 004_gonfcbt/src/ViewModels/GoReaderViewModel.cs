@@ -3443,7 +3443,7 @@ namespace go_nfc_bt.ViewModels
                 AdvertisementRecord _adRecord = _scannedList[i];
                 // Only manufacturer-specific data records (AD type 0xFF) carry the logger
                 // readings. Every other record type is skipped.
-                if ((int)_adRecord.Type == 255)
+                if (_adRecord.Type == AdvertisementRecordType.ManufacturerSpecificData)
                 {
 
 
