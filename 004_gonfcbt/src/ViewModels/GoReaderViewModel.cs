@@ -1206,7 +1206,7 @@ namespace go_nfc_bt.ViewModels
                             DialogService.ShowToast(Resources.Automaticupdatingdatatothecloud);
                             DialogService.ShowLoading("loading...");
                         }
-                        int k = index++;
+                        index++;
                         base.IsBusy = true;
                         string _readType = "";
                         if (x.Type == 1)
@@ -1237,7 +1237,7 @@ namespace go_nfc_bt.ViewModels
                                 siteId = SettingsPreference.SelectedSiteID
                             });
 
-                            k = index--;
+                            index--;
 
                             if (response.ErrorCode == 0)
                             {
@@ -1332,9 +1332,7 @@ namespace go_nfc_bt.ViewModels
 
                 //Bluetooth
                 case 5:
-                    string bluetoothstr = Resources.ResourceManager.GetString("InRange_");
-
-                    InRangeText = bluetoothstr;
+                    InRangeText = Resources.ResourceManager.GetString("InRange_");
 
                     await SetGoReaderDownloaded(BothStyleEnum.BT);
 
@@ -3463,9 +3461,8 @@ namespace go_nfc_bt.ViewModels
                         Array.Copy(_adRecord.Data, 16, _shipmentID, 0, 12);
 
                         var _shipID = _shipmentID.Where(b => b != 0x00).ToArray();
-                        var encoding = Encoding.UTF8;
 
-                        currentShipment = encoding.GetString(_shipID);
+                        currentShipment = Encoding.UTF8.GetString(_shipID);
                     }
                     Console.WriteLine(currentShipment);
 
