@@ -1090,16 +1090,16 @@ namespace go_nfc_bt.ViewModels
 
             // The store type differs by platform (3 for iOS, 4 otherwise) and is passed to
             // CheckAppUpdate as it is.
-            int appStoreException = 0;
+            int appStoreType = 0;
             if (Device.RuntimePlatform == Device.iOS)
-                appStoreException = 3;
+                appStoreType = 3;
             else
-                appStoreException = 4;
+                appStoreType = 4;
 
             var response = await authenticationService.CheckAppUpdate(new AppUpdateRequest
             {
                 AppName = 6,
-                AppStoreType = appStoreException,
+                AppStoreType = appStoreType,
                 currentVersion = appVersion ?? ""
             });
             DialogService.HideLoading();
@@ -2477,28 +2477,28 @@ namespace go_nfc_bt.ViewModels
 
 
             GoReaderDownloaded.Clear();
-            List<DeviceEntity> _device = new List<DeviceEntity>();
-            if (_device != null)
+            List<DeviceEntity> devices = new List<DeviceEntity>();
+            if (devices != null)
             {
                 if (string.IsNullOrEmpty(SearchText))
                 {
                     if (SettingsPreference.DefaultReader == 5)
                     {
-                        _device = allDownloadedBluetooths.Where(x => x.Type == 2).ToList();
+                        devices = allDownloadedBluetooths.Where(x => x.Type == 2).ToList();
                     }
                     else
                     {
-                        _device = allDownloadedBluetooths.Where(x => x.Type == 1).ToList();
+                        devices = allDownloadedBluetooths.Where(x => x.Type == 1).ToList();
 
                     }
                 }
                 else
                 {
-                    _device = allDownloadedBluetooths.Where(x => x.SerialNumber.ToUpper().Contains(SearchText.ToUpper())).ToList();
+                    devices = allDownloadedBluetooths.Where(x => x.SerialNumber.ToUpper().Contains(SearchText.ToUpper())).ToList();
                 }
                 // The list keeps the database order reversed; it is not sorted by LastReadTs.
-                _device.Reverse();
-                _device.ForEach(x =>
+                devices.Reverse();
+                devices.ForEach(x =>
                 {
                     bool inRange = inRangeSerialNo.Where(n => n == x.SerialNumber).Any();
 
@@ -2962,24 +2962,24 @@ namespace go_nfc_bt.ViewModels
         {
 
             // Path where you wish to save .csv file
-            string CsvFileFormat = Path.Combine(
+            string csvFilePath = Path.Combine(
                           Environment.GetFolderPath(
                                 Environment.SpecialFolder.MyDocuments),
                                  "_Attempt" + attemptCount + "_Raw.csv");
 
 
             // Deleting file if already exists
-            if (File.Exists(CsvFileFormat))
+            if (File.Exists(csvFilePath))
             {
-                File.Delete(CsvFileFormat);
+                File.Delete(csvFilePath);
             }
 
 
             // The expected record count is read from DeviceDataCompression.ActualRecord at write
             // time. Blank lines separate the header from the raw data.
-            string enterSTR = "\n" + Resources.LoggerName + tappedDevice.SerialNumber + "\n" + Resources.ExpectedRecords + Impl.Bluetooth.DeviceDataCompression.ActualRecord.ToString() + "\n\n\n\n" + csvContentRaw;
-            File.WriteAllText(CsvFileFormat, enterSTR);
-            return CsvFileFormat;
+            string fileText = "\n" + Resources.LoggerName + tappedDevice.SerialNumber + "\n" + Resources.ExpectedRecords + Impl.Bluetooth.DeviceDataCompression.ActualRecord.ToString() + "\n\n\n\n" + csvContentRaw;
+            File.WriteAllText(csvFilePath, fileText);
+            return csvFilePath;
         }
 
         public void closePopUp()
