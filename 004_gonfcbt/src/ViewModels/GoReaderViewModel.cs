@@ -3400,7 +3400,7 @@ namespace go_nfc_bt.ViewModels
         /// Handler called when a logger advertisement is found by the scanner;
         /// updates the in-range and downloaded lists.
         /// </summary>
-        private async void Device_Discovered(object obj, DeviceEventArgs a)
+        private async void Device_Discovered(object sender, DeviceEventArgs e)
         {
 
             Console.WriteLine("Device discovered calleddd.......");
@@ -3425,20 +3425,20 @@ namespace go_nfc_bt.ViewModels
 
 
 
-            IList<AdvertisementRecord> _scannedList = (IList<AdvertisementRecord>)a.Device.AdvertisementRecords;
+            IList<AdvertisementRecord> advertisementRecords = (IList<AdvertisementRecord>)e.Device.AdvertisementRecords;
             string currentShipment = "";
             int currentBattery = 0, currentSchemeaInfo = 0;
             // Readings start at the no-data sentinel, so a logger without a usable record shows as
             // having no data rather than zero.
             double currentTemp = Constants.noDataBogusValue, currentHumidity = Constants.noDataBogusValue, currentProbe = Constants.noDataBogusValue;
             // Holds the most recently discovered device. disconnectDevice disconnects this one.
-            connectToDevice = a.Device;
+            connectToDevice = e.Device;
 
             int _dataSize = 0;
 
-            for (int i = 0; i < _scannedList.Count(); i++)
+            for (int i = 0; i < advertisementRecords.Count(); i++)
             {
-                AdvertisementRecord _adRecord = _scannedList[i];
+                AdvertisementRecord _adRecord = advertisementRecords[i];
                 // Only manufacturer-specific data records (AD type 0xFF) carry the logger
                 // readings. Every other record type is skipped.
                 if (_adRecord.Type == AdvertisementRecordType.ManufacturerSpecificData)
@@ -3522,19 +3522,19 @@ namespace go_nfc_bt.ViewModels
                     // The serial number is the advertised name with every "Go" removed; for
                     // example, "Go123456" gives "123456". It keys deviceMap and is matched against
                     // SerialNo in both lists.
-                    string SerialNo = a.Device.Name.Replace("Go", "");
+                    string SerialNo = e.Device.Name.Replace("Go", "");
 
                     // Each serial is handled once per scan. Repeat advertisements are ignored
                     // until the next scan start clears deviceMap.
                     if (!deviceMap.Any(x => x.Key == SerialNo))
                     {
-                        deviceMap.Add(SerialNo, a.Device);
-                        var ODDevice = GoReaderDownloaded.Where(x => x.SerialNo == SerialNo).ToList();
+                        deviceMap.Add(SerialNo, e.Device);
+                        var downloadedDevices = GoReaderDownloaded.Where(x => x.SerialNo == SerialNo).ToList();
                         // A logger already in the downloaded list is only flagged in range and
                         // given the sort icon. It is not added to the in-range list.
-                        if (ODDevice.Any())
+                        if (downloadedDevices.Any())
                         {
-                            var updateDevice = ODDevice.FirstOrDefault();
+                            var updateDevice = downloadedDevices.FirstOrDefault();
                             updateDevice.InRange = true;
 
 
@@ -3557,7 +3557,7 @@ namespace go_nfc_bt.ViewModels
                             // SelectedInRangeCommand searches by serial, and to the bound
                             // ScannedBluetooths list.
                             DeviceEntity _device = new DeviceEntity() { SerialNumber = SerialNo, ShipmentName = currentShipment, BatteryPower = currentBattery.ToString(), Type = 2, CurrentTemp = currentTemp, CurrentProbe = currentProbe, CurrentHumidity = currentHumidity, SchemeaInfo = currentSchemeaInfo };
-                            var _isLightTheme = Application.Current.RequestedTheme;
+                            var requestedTheme = Application.Current.RequestedTheme;
                             allScannedBluetooths.Add(_device);
 
                             ScannedBluetooths.Add(new GoReaderModel()
@@ -3571,7 +3571,7 @@ namespace go_nfc_bt.ViewModels
                                 BatteryImage = BatteryImageResource(_device.BatteryPower),
                                 StatusImage = StatusImage,
                                 FontSize = _fontSize,
-                                ICONImage = _isLightTheme == OSAppTheme.Dark ? "bluetooth_white" : "bluetooth",
+                                ICONImage = requestedTheme == OSAppTheme.Dark ? "bluetooth_white" : "bluetooth",
                                 SchemaInfo = _device.SchemeaInfo
                             });
                         }
@@ -3582,18 +3582,18 @@ namespace go_nfc_bt.ViewModels
             {
                 // On Android the entry is added even when no manufacturer record was found,
                 // carrying the no-data readings.
-                string SerialNo = a.Device.Name.Replace("Go", "");
+                string SerialNo = e.Device.Name.Replace("Go", "");
 
                 if (!deviceMap.Any(x => x.Key == SerialNo))
                 {
 
-                    deviceMap.Add(SerialNo, a.Device);
-                    var ODDevice =  GoReaderDownloaded.Where(x => x.SerialNo == SerialNo).ToList();
+                    deviceMap.Add(SerialNo, e.Device);
+                    var downloadedDevices =  GoReaderDownloaded.Where(x => x.SerialNo == SerialNo).ToList();
                     
 
-                    if (ODDevice.Any())
+                    if (downloadedDevices.Any())
                     {
-                        var updateDevice = ODDevice.FirstOrDefault();
+                        var updateDevice = downloadedDevices.FirstOrDefault();
                         updateDevice.InRange = true;
                         updateDevice.ICONImage = "bluetooth_sort";
 
@@ -3611,7 +3611,7 @@ namespace go_nfc_bt.ViewModels
                     {
                         DeviceEntity _device = new DeviceEntity() { SerialNumber = SerialNo, ShipmentName = currentShipment, BatteryPower = currentBattery.ToString(), Type = 2, CurrentTemp = currentTemp, CurrentProbe = currentProbe, CurrentHumidity = currentHumidity, SchemeaInfo = currentSchemeaInfo };
                         allScannedBluetooths.Add(_device);
-                        var _isLightTheme = Application.Current.RequestedTheme;
+                        var requestedTheme = Application.Current.RequestedTheme;
                         ScannedBluetooths.Add(new GoReaderModel()
                         {
                             SerialNo = _device.SerialNumber,
@@ -3623,7 +3623,7 @@ namespace go_nfc_bt.ViewModels
                             BatteryImage = BatteryImageResource(_device.BatteryPower),
                             StatusImage = StatusImage,
                             FontSize = _fontSize,
-                            ICONImage = _isLightTheme == OSAppTheme.Dark ? "bluetooth_white" : "bluetooth",
+                            ICONImage = requestedTheme == OSAppTheme.Dark ? "bluetooth_white" : "bluetooth",
                             SchemaInfo = _device.SchemeaInfo
                         });
                     }
