@@ -1281,17 +1281,17 @@ namespace go_nfc_bt.ViewModels
         /// </summary>
         private async Task initView()
         {
-            bool settingView = false;
+            bool inRangeTab = false;
 
             TitleVisible = true;
             SearchVisible = false;
             switch (SettingsPreference.LastAction)
             {
                 case 0:
-                    settingView = true;
+                    inRangeTab = true;
                     break;
                 case 1:
-                    settingView = false;
+                    inRangeTab = false;
                     break;
             }
 
@@ -1323,7 +1323,7 @@ namespace go_nfc_bt.ViewModels
                     InRangeText = nfcstr;
 
                     // On the in-range tab the NFC scan popup opens straight away.
-                    if (settingView == true)
+                    if (inRangeTab == true)
                     {
                         DialogService.HideLoading();
                         callNFCAction();
@@ -1342,7 +1342,7 @@ namespace go_nfc_bt.ViewModels
                     break;
             }
 
-            await SettingView(settingView);
+            await SettingView(inRangeTab);
         }
 
         /// <summary>
@@ -2537,12 +2537,12 @@ namespace go_nfc_bt.ViewModels
         }
 
         /// <summary>
-        /// flag true selects the in-range tab and false the previously downloaded tab. The colour
-        /// values are resource keys.
+        /// inRangeTab true selects the in-range tab and false the previously downloaded tab. The
+        /// colour values are resource keys.
         /// </summary>
-        public Task SettingView(bool flag)
+        public Task SettingView(bool inRangeTab)
         {
-            if (flag == true)
+            if (inRangeTab == true)
             {
                 // The NFC reader never shows an in-range list, since NFC reads come through the
                 // scan popup.
@@ -2552,23 +2552,23 @@ namespace go_nfc_bt.ViewModels
                 }
                 else
                 {
-                    InRangeList = flag;
+                    InRangeList = inRangeTab;
                 }
             }
             else
             {
-                InRangeList = flag;
+                InRangeList = inRangeTab;
             }
 
-            InRangeTextColor = flag == true ? "AppPrimaryTextColor" : "DarkGrayColor";
-            InRangeLineColor = flag == true ? "LineColor" : "TranColor";
-            InRangeTabFrame = flag;
+            InRangeTextColor = inRangeTab == true ? "AppPrimaryTextColor" : "DarkGrayColor";
+            InRangeLineColor = inRangeTab == true ? "LineColor" : "TranColor";
+            InRangeTabFrame = inRangeTab;
 
-            PreviouslyDownloadedTextColor = flag == false ? "AppPrimaryTextColor" : "DarkGrayColor";
-            DownloadedLineColor = flag == false ? "LineColor" : "TranColor";
-            DownloadedList = !flag;
+            PreviouslyDownloadedTextColor = inRangeTab == false ? "AppPrimaryTextColor" : "DarkGrayColor";
+            DownloadedLineColor = inRangeTab == false ? "LineColor" : "TranColor";
+            DownloadedList = !inRangeTab;
 
-            BothTabFrame = !flag;
+            BothTabFrame = !inRangeTab;
 
 
 
