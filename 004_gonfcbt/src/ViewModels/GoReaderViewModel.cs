@@ -1759,7 +1759,7 @@ namespace go_nfc_bt.ViewModels
         {
             get
             {
-                return new Command(async (argsRefr) => {
+                return new Command(async (args) => {
 
                     await NavigationService.NavigateToAsync<LoginViewModel>();
                 });
@@ -1770,7 +1770,7 @@ namespace go_nfc_bt.ViewModels
         {
             get
             {
-                return new Command(async (argsRefr) => {
+                return new Command(async (args) => {
 
                     RefreshList();
                 });
@@ -1781,7 +1781,7 @@ namespace go_nfc_bt.ViewModels
         {
             get
             {
-                return new Command(async (argsRefr) => {
+                return new Command(async (args) => {
 
                     RefreshList();
                 });
@@ -2056,10 +2056,10 @@ namespace go_nfc_bt.ViewModels
 
         }
         /// <summary>
-        /// Schedules reopening the NFC scan after 700 ms when value is true, otherwise after 4000
-        /// ms. Nothing is scheduled once the user has cancelled.
+        /// Schedules reopening the NFC scan after 700 ms when shortDelay is true, otherwise after
+        /// 4000 ms. Nothing is scheduled once the user has cancelled.
         /// </summary>
-        public async Task RescanNFC(bool value = false)
+        public async Task RescanNFC(bool shortDelay = false)
         {
             ClosePopup();
 
@@ -2067,7 +2067,7 @@ namespace go_nfc_bt.ViewModels
                 return;
 
             CloseclcikTimer = new System.Timers.Timer();
-            if (value == true)
+            if (shortDelay == true)
             {
                 CloseclcikTimer.Interval = 700;
             }
