@@ -85,7 +85,7 @@ namespace go_nfc_bt.ViewModels
         DeviceEntity historyDevice;
         ImageSource uploadedImage = ImageSource.FromResource("go_nfc_bt.Resources.uploaded.png");
         ImageSource StatusImage = ImageSource.FromResource("go_nfc_bt.Resources.Icon.png");
-        string Title = string.Empty;
+        string updateTitle = string.Empty;
         string message = string.Empty;
         string storeURL = string.Empty;
         bool forceUpdate;
@@ -303,7 +303,7 @@ namespace go_nfc_bt.ViewModels
         {
             authenticationService = authentication;
 
-            Title = "GO READER";
+            updateTitle = "GO READER";
             _localDBSvc = localDBService;
             _uploadService = uploadService;
             _nativeService = DependencyService.Get<INativeService>();
@@ -843,7 +843,7 @@ namespace go_nfc_bt.ViewModels
                         {
                             try
                             {
-                                // GetUpdateResponseAsyn fills Title, message and storeURL before
+                                // GetUpdateResponseAsyn fills updateTitle, message and storeURL before
                                 // the prompt uses them.
                                 if (await GetUpdateResponseAsyn())
                                 {
@@ -852,12 +852,12 @@ namespace go_nfc_bt.ViewModels
                                     bool answer = false;
                                     if (forceUpdate)
                                     {
-                                        answer = await Application.Current.MainPage.DisplayAlert(Title ?? "", message ?? "", null, "Update");
+                                        answer = await Application.Current.MainPage.DisplayAlert(updateTitle ?? "", message ?? "", null, "Update");
                                         answer = true;
                                     }
                                     else
                                     {
-                                        answer = await Application.Current.MainPage.DisplayAlert(Title ?? "", message ?? "", "Update", "Later");
+                                        answer = await Application.Current.MainPage.DisplayAlert(updateTitle ?? "", message ?? "", "Update", "Later");
 
                                     }
 
@@ -1107,7 +1107,7 @@ namespace go_nfc_bt.ViewModels
             {
                 if (response.AppUpdateRequired == true)
                 {
-                    this.Title = response.Title;
+                    this.updateTitle = response.Title;
                     this.message = response.Message;
                     this.storeURL = response.StoreURL;
                     if (response.ForceUpdate == true)
