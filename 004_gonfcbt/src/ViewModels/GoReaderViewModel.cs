@@ -288,7 +288,7 @@ namespace go_nfc_bt.ViewModels
         /// The NFC reader (4) starts with the scan-NFC label; other readers start with the in-range
         /// label.
         /// </summary>
-        string _inRangeText = Cargo.MELMENO.Setting.SettingsPreference.DefaultReader == 4 ? Resources.ResourceManager.GetString("SCANNFC_") : Resources.ResourceManager.GetString("InRange_");
+        string _inRangeText = Cargo.MELMENO.Setting.SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC ? Resources.ResourceManager.GetString("SCANNFC_") : Resources.ResourceManager.GetString("InRange_");
 
         /// <summary>
         /// Three minutes in milliseconds. It serves as both the adapter scan timeout and the
@@ -732,7 +732,7 @@ namespace go_nfc_bt.ViewModels
         /// </summary>
         private void SetupSiteNameUI()
         {
-            if (SettingsPreference.AutoUpload && SettingsPreference.SelectedSiteID != -1 && SettingsPreference.DefaultReader == 4)
+            if (SettingsPreference.AutoUpload && SettingsPreference.SelectedSiteID != -1 && SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC)
             {
                 SiteNameVisible = true;
                 SelectedSiteTxt = SettingsPreference.SelectedSite;
@@ -1009,7 +1009,7 @@ namespace go_nfc_bt.ViewModels
                     }
                     else
                     {
-                        if (SettingsPreference.DefaultReader == 5)
+                        if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT)
                         {
                             DialogService.ShowToast(Resources.ScanningfornearbyBluetoothdevicesisrestricted);
 
@@ -1038,7 +1038,7 @@ namespace go_nfc_bt.ViewModels
             }
             else
             {
-                if (SettingsPreference.DefaultReader == 5)
+                if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT)
                 {
                     DialogService.ShowToast(Resources.ScanningfornearbyBluetoothloggers);
                 }
@@ -1152,7 +1152,7 @@ namespace go_nfc_bt.ViewModels
                     case 0:
                         SettingView(true);
 
-                        if (SettingsPreference.DefaultReader == 4)
+                        if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC)
                         {
                             Console.WriteLine("NFC");
                         }
@@ -1298,7 +1298,7 @@ namespace go_nfc_bt.ViewModels
             switch (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader)
             {
                 //InRange
-                case 3:
+                case (int)ActionTypeEnum.DownloadedBoth:
                     string str = Resources.ResourceManager.GetString("InRange_");
                     Console.WriteLine("resource string is - > " + str);
                     InRangeText = str;
@@ -1306,7 +1306,7 @@ namespace go_nfc_bt.ViewModels
                     break;
 
                 //NFC
-                case 4:
+                case (int)ActionTypeEnum.DonwloadedNFC:
                     // The NFC reader does not scan Bluetooth, so the scan timer and scan frame are
                     // turned off.
                     StopTimerScanner();
@@ -1331,7 +1331,7 @@ namespace go_nfc_bt.ViewModels
                     break;
 
                 //Bluetooth
-                case 5:
+                case (int)ActionTypeEnum.DonwloadedBT:
                     InRangeText = Resources.ResourceManager.GetString("InRange_");
 
                     await SetGoReaderDownloaded(BothStyleEnum.BT);
@@ -1825,7 +1825,7 @@ namespace go_nfc_bt.ViewModels
             }
             switch (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader)
             {
-                case 3:
+                case (int)ActionTypeEnum.DownloadedBoth:
                     if (adapter != null)
                     {
                         startScanning = false;
@@ -1844,13 +1844,13 @@ namespace go_nfc_bt.ViewModels
                     await scannedDevice();
 
                     break;
-                case 4:
+                case (int)ActionTypeEnum.DonwloadedNFC:
                     if (settingInRange == true)
                     {
                         callNFCAction();
                     }
                     break;
-                case 5:
+                case (int)ActionTypeEnum.DonwloadedBT:
                     if (adapter != null)
                     {
                         startScanning = false;
@@ -1951,7 +1951,7 @@ namespace go_nfc_bt.ViewModels
                     await SettingView(true);
                     switch (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader)
                     {
-                        case 3:
+                        case (int)ActionTypeEnum.DownloadedBoth:
                             // New collections and an empty map, so the scan starts from an empty
                             // in-range list.
                             ScannedBluetooths = new ObservableCollection<GoReaderModel>();
@@ -1961,12 +1961,12 @@ namespace go_nfc_bt.ViewModels
                             await startBT();
 
                             break;
-                        case 4:
+                        case (int)ActionTypeEnum.DonwloadedNFC:
                             await SettingInRangeStyle(BothStyleEnum.NFC);
 
                             callNFCAction();
                             break;
-                        case 5:
+                        case (int)ActionTypeEnum.DonwloadedBT:
 
                             ScannedBluetooths = new ObservableCollection<GoReaderModel>();
                             allScannedBluetooths = new List<DeviceEntity>();
@@ -2116,13 +2116,13 @@ namespace go_nfc_bt.ViewModels
                 BothStyleEnum bothStyleEnum = BothStyleEnum.Both;
                 switch (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader)
                 {
-                    case 3:
+                    case (int)ActionTypeEnum.DownloadedBoth:
                         bothStyleEnum = BothStyleEnum.Both;
                         break;
-                    case 4:
+                    case (int)ActionTypeEnum.DonwloadedNFC:
                         bothStyleEnum = BothStyleEnum.NFC;
                         break;
-                    case 5:
+                    case (int)ActionTypeEnum.DonwloadedBT:
                         bothStyleEnum = BothStyleEnum.BT;
                         break;
 
@@ -2149,7 +2149,7 @@ namespace go_nfc_bt.ViewModels
             {
                 backCalled = false;
 
-                if (NavigationService.GetCurrentView().BindingContext is GoReaderViewModel && SettingsPreference.DefaultReader == 5 && SettingsPreference.LastAction == 0)
+                if (NavigationService.GetCurrentView().BindingContext is GoReaderViewModel && SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT && SettingsPreference.LastAction == 0)
                 {
                     StopTimerScanner();
 
@@ -2172,7 +2172,7 @@ namespace go_nfc_bt.ViewModels
             Console.WriteLine("CheckScan Called...");
             try
             {
-                if (NavigationService.GetCurrentView().BindingContext is GoReaderViewModel && SettingsPreference.DefaultReader == 5 && SettingsPreference.LastAction == 0)
+                if (NavigationService.GetCurrentView().BindingContext is GoReaderViewModel && SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT && SettingsPreference.LastAction == 0)
                 {
                     Console.WriteLine("Re scan started from background to foreground");
                     await scannedDevice();
@@ -2207,7 +2207,7 @@ namespace go_nfc_bt.ViewModels
             SetupSiteNameUI();
             if (NavigationService.GetCurrentView() is TabbedView)
             {
-                if (SettingsPreference.DefaultReader == 5)
+                if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT)
                 {
                     await SetGoReaderDownloaded(BothStyleEnum.BT);
                 }
@@ -2226,7 +2226,7 @@ namespace go_nfc_bt.ViewModels
             {
                 Console.WriteLine("Reload started at GoreaderViewModel");
 
-                if (SettingsPreference.DefaultReader == 5 && SettingsPreference.LastAction == 0)
+                if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT && SettingsPreference.LastAction == 0)
                 {
                     Console.WriteLine("Re scan started from background to foreground");
                 }
@@ -2255,13 +2255,13 @@ namespace go_nfc_bt.ViewModels
                     BothStyleEnum bothStyleEnum = BothStyleEnum.Both;
                     switch (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader)
                     {
-                        case 3:
+                        case (int)ActionTypeEnum.DownloadedBoth:
                             bothStyleEnum = BothStyleEnum.Both;
                             break;
-                        case 4:
+                        case (int)ActionTypeEnum.DonwloadedNFC:
                             bothStyleEnum = BothStyleEnum.NFC;
                             break;
-                        case 5:
+                        case (int)ActionTypeEnum.DonwloadedBT:
                             bothStyleEnum = BothStyleEnum.BT;
                             break;
 
@@ -2407,7 +2407,7 @@ namespace go_nfc_bt.ViewModels
                     }
                     else
                     {
-                        if (SettingsPreference.DefaultReader == 5)
+                        if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT)
                         {
                             DialogService.ShowToast(Resources.ScanningfornearbyBluetoothdevicesisrestricted);
                         }
@@ -2482,7 +2482,7 @@ namespace go_nfc_bt.ViewModels
             {
                 if (string.IsNullOrEmpty(SearchText))
                 {
-                    if (SettingsPreference.DefaultReader == 5)
+                    if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT)
                     {
                         devices = allDownloadedBluetooths.Where(x => x.Type == 2).ToList();
                     }
@@ -2546,7 +2546,7 @@ namespace go_nfc_bt.ViewModels
             {
                 // The NFC reader never shows an in-range list, since NFC reads come through the
                 // scan popup.
-                if (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader == 4)
+                if (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC)
                 {
                     InRangeList = false;
                 }
@@ -2998,7 +2998,7 @@ namespace go_nfc_bt.ViewModels
                 await PopupNavigation.Instance.PopAllAsync();
                 if (!cancelClicked)
                 {
-                    if (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader == 4)
+                    if (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC)
                     {
                         DialogService.ShowLoading(Resources.ReinitializingScan);
                     }
