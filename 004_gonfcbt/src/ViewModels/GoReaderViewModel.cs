@@ -778,7 +778,7 @@ namespace go_nfc_bt.ViewModels
             if (CrossNFCEx.IsRunFirst)
             {
                 CrossNFCEx.IsRunFirst = false;
-                SettingsPreference.LastAction = 0;
+                SettingsPreference.LastAction = (int)ActionTypeEnum.InRangeList;
             }
             try
             {
@@ -1149,7 +1149,7 @@ namespace go_nfc_bt.ViewModels
 
                 switch (SettingsPreference.LastAction)
                 {
-                    case 0:
+                    case (int)ActionTypeEnum.InRangeList:
                         SettingView(true);
 
                         if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC)
@@ -1172,7 +1172,7 @@ namespace go_nfc_bt.ViewModels
 
                         }
                         break;
-                    case 1:
+                    case (int)ActionTypeEnum.DownloadedList:
                         SettingView(false);
                         break;
                 }
@@ -1287,10 +1287,10 @@ namespace go_nfc_bt.ViewModels
             SearchVisible = false;
             switch (SettingsPreference.LastAction)
             {
-                case 0:
+                case (int)ActionTypeEnum.InRangeList:
                     inRangeTab = true;
                     break;
-                case 1:
+                case (int)ActionTypeEnum.DownloadedList:
                     inRangeTab = false;
                     break;
             }
@@ -1795,7 +1795,7 @@ namespace go_nfc_bt.ViewModels
         /// </summary>
         private async Task RefreshList()
         {
-            if(SettingsPreference.LastAction == 1)
+            if(SettingsPreference.LastAction == (int)ActionTypeEnum.DownloadedList)
             {
                 StopTimerScanner();
 
@@ -1816,10 +1816,10 @@ namespace go_nfc_bt.ViewModels
             switch (SettingsPreference.LastAction)
             {
 
-                case 0:
+                case (int)ActionTypeEnum.InRangeList:
                     settingInRange = true;
                     break;
-                case 1:
+                case (int)ActionTypeEnum.DownloadedList:
                     settingInRange = false;
                     break;
             }
@@ -1947,7 +1947,7 @@ namespace go_nfc_bt.ViewModels
                 {
 
                     // LastAction 0 is saved first, so later handlers see the in-range tab.
-                    SettingsPreference.LastAction = 0;
+                    SettingsPreference.LastAction = (int)ActionTypeEnum.InRangeList;
                     await SettingView(true);
                     switch (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader)
                     {
@@ -2111,7 +2111,7 @@ namespace go_nfc_bt.ViewModels
             Device.BeginInvokeOnMainThread(async () =>
             {
                 ClosePopup();
-                SettingsPreference.LastAction = 1;
+                SettingsPreference.LastAction = (int)ActionTypeEnum.DownloadedList;
                 await SettingView(false);
                 BothStyleEnum bothStyleEnum = BothStyleEnum.Both;
                 switch (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader)
@@ -2149,7 +2149,7 @@ namespace go_nfc_bt.ViewModels
             {
                 backCalled = false;
 
-                if (NavigationService.GetCurrentView().BindingContext is GoReaderViewModel && SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT && SettingsPreference.LastAction == 0)
+                if (NavigationService.GetCurrentView().BindingContext is GoReaderViewModel && SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT && SettingsPreference.LastAction == (int)ActionTypeEnum.InRangeList)
                 {
                     StopTimerScanner();
 
@@ -2172,7 +2172,7 @@ namespace go_nfc_bt.ViewModels
             Console.WriteLine("CheckScan Called...");
             try
             {
-                if (NavigationService.GetCurrentView().BindingContext is GoReaderViewModel && SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT && SettingsPreference.LastAction == 0)
+                if (NavigationService.GetCurrentView().BindingContext is GoReaderViewModel && SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT && SettingsPreference.LastAction == (int)ActionTypeEnum.InRangeList)
                 {
                     Console.WriteLine("Re scan started from background to foreground");
                     await scannedDevice();
@@ -2193,7 +2193,7 @@ namespace go_nfc_bt.ViewModels
         {
             Console.WriteLine("Reloade Called...");
 
-            if(SettingsPreference.LastAction == 1)
+            if(SettingsPreference.LastAction == (int)ActionTypeEnum.DownloadedList)
             {
                 StopTimerScanner();
 
@@ -2226,7 +2226,7 @@ namespace go_nfc_bt.ViewModels
             {
                 Console.WriteLine("Reload started at GoreaderViewModel");
 
-                if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT && SettingsPreference.LastAction == 0)
+                if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT && SettingsPreference.LastAction == (int)ActionTypeEnum.InRangeList)
                 {
                     Console.WriteLine("Re scan started from background to foreground");
                 }
@@ -2250,7 +2250,7 @@ namespace go_nfc_bt.ViewModels
                     IsBTScanLabelVisible = false;
                     IsSpinngEnable = false;
 
-                    SettingsPreference.LastAction = 1;
+                    SettingsPreference.LastAction = (int)ActionTypeEnum.DownloadedList;
                     await SettingView(false);
                     BothStyleEnum bothStyleEnum = BothStyleEnum.Both;
                     switch (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader)
@@ -3174,7 +3174,7 @@ namespace go_nfc_bt.ViewModels
 
 
 
-            if (SettingsPreference.LastAction == 0)
+            if (SettingsPreference.LastAction == (int)ActionTypeEnum.InRangeList)
             {
                 if (Device.RuntimePlatform == Device.Android)
                 {
@@ -3358,7 +3358,7 @@ namespace go_nfc_bt.ViewModels
                     IsAvailableLabelTimer.Close();
                 }
 
-                if (Cargo.MELMENO.Setting.SettingsPreference.LastAction == 0)
+                if (Cargo.MELMENO.Setting.SettingsPreference.LastAction == (int)ActionTypeEnum.InRangeList)
                 {
                     IsAvailableLabelTimer = new System.Timers.Timer();
                     IsAvailableLabelTimer.Interval = BT_ScanInterval;
@@ -3407,7 +3407,7 @@ namespace go_nfc_bt.ViewModels
 
             // A sighting on the in-range tab cancels any pending BluetoonScanTimer restart. The
             // timer is stopped on the main thread.
-            if (Cargo.MELMENO.Setting.SettingsPreference.LastAction == 0)
+            if (Cargo.MELMENO.Setting.SettingsPreference.LastAction == (int)ActionTypeEnum.InRangeList)
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
