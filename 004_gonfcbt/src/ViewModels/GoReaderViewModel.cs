@@ -1197,7 +1197,7 @@ namespace go_nfc_bt.ViewModels
             {
                 if (x.IsUpload == false)
                 {
-                    if (x.Type == 1)
+                    if (x.Type == (int)DeviceTypeEnum.NFC)
                     {
                         // index counts uploads started and not yet answered. The toast and loading
                         // indicator appear only for the first one.
@@ -1209,7 +1209,7 @@ namespace go_nfc_bt.ViewModels
                         index++;
                         base.IsBusy = true;
                         string _readType = "";
-                        if (x.Type == 1)
+                        if (x.Type == (int)DeviceTypeEnum.NFC)
                         {
                             _readType = "NFC";
                         }
@@ -1444,7 +1444,7 @@ namespace go_nfc_bt.ViewModels
                 // The icon for the current theme is chosen when the row is built.
                 if (Application.Current.RequestedTheme == OSAppTheme.Dark)
                 {
-                    if (x.Type == 2)
+                    if (x.Type == (int)DeviceTypeEnum.BT)
                     {
                         iconImage = "bluetooth_white";
                     }
@@ -1455,7 +1455,7 @@ namespace go_nfc_bt.ViewModels
                 }
                 else
                 {
-                    if (x.Type == 2)
+                    if (x.Type == (int)DeviceTypeEnum.BT)
                     {
                         iconImage = "bluetooth";
                     }
@@ -1473,14 +1473,14 @@ namespace go_nfc_bt.ViewModels
                     ShipmentID = x.IsShipmentEdited ? x.PartNumber : "",
                     Values = "",
                     IsVisible = true,
-                    IsValue = x.Type == 1,
-                    T = x.Type == 2 ? x.CurrentTemp_Format : currentTempMax,
-                    H = x.Type == 2 ? x.CurrentHumidity_Format : currentTempMIN,
-                    P = x.Type == 2 ? x.CurrentProbe_Format : currentTempAVG,
-                    T_String = x.Type == 2 ? "T:" : "Max:",
-                    H_String = x.Type == 2 ? "H:" : "Min:",
-                    P_String = x.Type == 2 ? "P:" : "Avg:",
-                    BatteryImage = x.Type == 2 ? BatteryImageResource(x.BatteryPower) : "",
+                    IsValue = x.Type == (int)DeviceTypeEnum.NFC,
+                    T = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentTemp_Format : currentTempMax,
+                    H = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentHumidity_Format : currentTempMIN,
+                    P = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentProbe_Format : currentTempAVG,
+                    T_String = x.Type == (int)DeviceTypeEnum.BT ? "T:" : "Max:",
+                    H_String = x.Type == (int)DeviceTypeEnum.BT ? "H:" : "Min:",
+                    P_String = x.Type == (int)DeviceTypeEnum.BT ? "P:" : "Avg:",
+                    BatteryImage = x.Type == (int)DeviceTypeEnum.BT ? BatteryImageResource(x.BatteryPower) : "",
                     UploadedImage = x.IsUpload ? uploadedImage : "",
                     StatusImage = StatusImage,
                     ICONImage = iconImage,
@@ -1504,7 +1504,7 @@ namespace go_nfc_bt.ViewModels
             {
                 // In-range flags live only on the displayed rows. The serials flagged by the
                 // scanner are therefore captured before Clear and reapplied to the rebuilt rows.
-                List<string> inRangeSerialNo = GoReaderDownloaded.Where(x => x.Type == 2 && x.InRange == true).Select(x => x.SerialNo).ToList();
+                List<string> inRangeSerialNo = GoReaderDownloaded.Where(x => x.Type == (int)DeviceTypeEnum.BT && x.InRange == true).Select(x => x.SerialNo).ToList();
 
                 GoReaderDownloaded.Clear();
                 // With no cached entities the list stays empty.
@@ -1527,7 +1527,7 @@ namespace go_nfc_bt.ViewModels
 
                                     if (Application.Current.RequestedTheme == OSAppTheme.Dark)
                                     {
-                                        if (x.Type == 2)
+                                        if (x.Type == (int)DeviceTypeEnum.BT)
                                         {
                                             if (inRange)
                                             {
@@ -1545,7 +1545,7 @@ namespace go_nfc_bt.ViewModels
                                     }
                                     else
                                     {
-                                        if (x.Type == 2)
+                                        if (x.Type == (int)DeviceTypeEnum.BT)
                                         {
                                             if (inRange)
                                             {
@@ -1573,15 +1573,15 @@ namespace go_nfc_bt.ViewModels
                                         ShipmentID = x.IsShipmentEdited ? x.PartNumber : "",
                                         Values = "",
                                         IsVisible = true,
-                                        IsValue = x.Type == 1,
-                                        T = x.Type == 2 ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
-                                        H = x.Type == 2 ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
-                                        P = x.Type == 2 ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
-                                        T_String = x.Type == 2 ? "T:" : "Max:",
-                                        H_String = x.Type == 2 ? "H:" : "Min:",
-                                        P_String = x.Type == 2 ? "P:" : "Avg:",
+                                        IsValue = x.Type == (int)DeviceTypeEnum.NFC,
+                                        T = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
+                                        H = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
+                                        P = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
+                                        T_String = x.Type == (int)DeviceTypeEnum.BT ? "T:" : "Max:",
+                                        H_String = x.Type == (int)DeviceTypeEnum.BT ? "H:" : "Min:",
+                                        P_String = x.Type == (int)DeviceTypeEnum.BT ? "P:" : "Avg:",
 
-                                        BatteryImage = x.Type == 2 ? BatteryImageResource(x.BatteryPower) : "",
+                                        BatteryImage = x.Type == (int)DeviceTypeEnum.BT ? BatteryImageResource(x.BatteryPower) : "",
                                         UploadedImage = x.IsUpload ? uploadedImage : "",
                                         StatusImage = StatusImage,
                                         InRange = inRange,
@@ -1596,7 +1596,7 @@ namespace go_nfc_bt.ViewModels
                                 break;
 
                             case BothStyleEnum.BT:
-                                foreach (DeviceEntity x in allDownloadedBluetooths.Where(x => x.Type == 2).ToList().OrderByDescending(o => o.LastReadTs))
+                                foreach (DeviceEntity x in allDownloadedBluetooths.Where(x => x.Type == (int)DeviceTypeEnum.BT).ToList().OrderByDescending(o => o.LastReadTs))
                                 {
                                     DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
 
@@ -1606,7 +1606,7 @@ namespace go_nfc_bt.ViewModels
 
                                     if (Application.Current.RequestedTheme == OSAppTheme.Dark)
                                     {
-                                        if (x.Type == 2)
+                                        if (x.Type == (int)DeviceTypeEnum.BT)
                                         {
                                             if (inRange)
                                             {
@@ -1624,7 +1624,7 @@ namespace go_nfc_bt.ViewModels
                                     }
                                     else
                                     {
-                                        if (x.Type == 2)
+                                        if (x.Type == (int)DeviceTypeEnum.BT)
                                         {
                                             if (inRange)
                                             {
@@ -1653,13 +1653,13 @@ namespace go_nfc_bt.ViewModels
                                         ShipmentID = !string.IsNullOrEmpty(x.ShipmentName) ? x.ShipmentName : x.PartNumber,
                                         Values = "",
                                         IsVisible = true,
-                                        IsValue = x.Type == 1,
-                                        T = x.Type == 2 ? x.CurrentTemp_Format : sensorValue.MaximumTemp_Format,
-                                        H = x.Type == 2 ? x.CurrentHumidity_Format : sensorValue.MinimumTemp_Format,
-                                        P = x.Type == 2 ? x.CurrentProbe_Format : sensorValue.AverageTemp_Format,
-                                        T_String = x.Type == 2 ? "T:" : "Max:",
-                                        H_String = x.Type == 2 ? "H:" : "Min:",
-                                        P_String = x.Type == 2 ? "P:" : "Avg:",
+                                        IsValue = x.Type == (int)DeviceTypeEnum.NFC,
+                                        T = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentTemp_Format : sensorValue.MaximumTemp_Format,
+                                        H = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentHumidity_Format : sensorValue.MinimumTemp_Format,
+                                        P = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentProbe_Format : sensorValue.AverageTemp_Format,
+                                        T_String = x.Type == (int)DeviceTypeEnum.BT ? "T:" : "Max:",
+                                        H_String = x.Type == (int)DeviceTypeEnum.BT ? "H:" : "Min:",
+                                        P_String = x.Type == (int)DeviceTypeEnum.BT ? "P:" : "Avg:",
 
                                         BatteryImage = BatteryImageResource(x.BatteryPower),
                                         UploadedImage = "",
@@ -1677,7 +1677,7 @@ namespace go_nfc_bt.ViewModels
 
                             case BothStyleEnum.NFC:
                                 Console.WriteLine("NFCCCCC");
-                                foreach (DeviceEntity x in allDownloadedBluetooths.Where(x => x.Type == 1).ToList().OrderByDescending(o => o.LastReadTs))
+                                foreach (DeviceEntity x in allDownloadedBluetooths.Where(x => x.Type == (int)DeviceTypeEnum.NFC).ToList().OrderByDescending(o => o.LastReadTs))
                                 {
                                     DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
 
@@ -1694,7 +1694,7 @@ namespace go_nfc_bt.ViewModels
 
                                     if (Application.Current.RequestedTheme == OSAppTheme.Dark)
                                     {
-                                        if (x.Type == 2)
+                                        if (x.Type == (int)DeviceTypeEnum.BT)
                                         {
                                             iconImage = "bluetooth_white";
                                         }
@@ -1705,7 +1705,7 @@ namespace go_nfc_bt.ViewModels
                                     }
                                     else
                                     {
-                                        if (x.Type == 2)
+                                        if (x.Type == (int)DeviceTypeEnum.BT)
                                         {
                                             iconImage = "bluetooth";
                                         }
@@ -1723,13 +1723,13 @@ namespace go_nfc_bt.ViewModels
                                         ShipmentID = x.IsShipmentEdited ? x.PartNumber : "",
                                         Values = "",
                                         IsVisible = true,
-                                        IsValue = x.Type == 1,
-                                        T = x.Type == 2 ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
-                                        H = x.Type == 2 ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
-                                        P = x.Type == 2 ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
-                                        T_String = x.Type == 2 ? "T:" : "Max:",
-                                        H_String = x.Type == 2 ? "H:" : "Min:",
-                                        P_String = x.Type == 2 ? "P:" : "Avg:",
+                                        IsValue = x.Type == (int)DeviceTypeEnum.NFC,
+                                        T = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
+                                        H = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
+                                        P = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
+                                        T_String = x.Type == (int)DeviceTypeEnum.BT ? "T:" : "Max:",
+                                        H_String = x.Type == (int)DeviceTypeEnum.BT ? "H:" : "Min:",
+                                        P_String = x.Type == (int)DeviceTypeEnum.BT ? "P:" : "Avg:",
 
                                         BatteryImage = "",
                                         UploadedImage = x.IsUpload ? uploadedImage : "",
@@ -2473,7 +2473,7 @@ namespace go_nfc_bt.ViewModels
         private Task SearchDownloaded()
         {
             // In-range flags are captured before Clear, as in SetGoReaderDownloaded.
-            List<string> inRangeSerialNo = GoReaderDownloaded.Where(x => x.Type == 2 && x.InRange == true).Select(x => x.SerialNo).ToList();
+            List<string> inRangeSerialNo = GoReaderDownloaded.Where(x => x.Type == (int)DeviceTypeEnum.BT && x.InRange == true).Select(x => x.SerialNo).ToList();
 
 
             GoReaderDownloaded.Clear();
@@ -2484,11 +2484,11 @@ namespace go_nfc_bt.ViewModels
                 {
                     if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT)
                     {
-                        devices = allDownloadedBluetooths.Where(x => x.Type == 2).ToList();
+                        devices = allDownloadedBluetooths.Where(x => x.Type == (int)DeviceTypeEnum.BT).ToList();
                     }
                     else
                     {
-                        devices = allDownloadedBluetooths.Where(x => x.Type == 1).ToList();
+                        devices = allDownloadedBluetooths.Where(x => x.Type == (int)DeviceTypeEnum.NFC).ToList();
 
                     }
                 }
@@ -2511,19 +2511,19 @@ namespace go_nfc_bt.ViewModels
                         ShipmentID = x.IsShipmentEdited ? x.PartNumber : "",
                         Values = "",
                         IsVisible = true,
-                        IsValue = x.Type == 1,
-                        T = x.Type == 2 ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
-                        H = x.Type == 2 ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
-                        P = x.Type == 2 ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
-                        T_String = x.Type == 2 ? "T:" : "Max:",
-                        H_String = x.Type == 2 ? "H:" : "Min:",
-                        P_String = x.Type == 2 ? "P:" : "Avg:",
-                        BatteryImage = x.Type == 2 ? BatteryImageResource(x.BatteryPower) : "",
+                        IsValue = x.Type == (int)DeviceTypeEnum.NFC,
+                        T = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
+                        H = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
+                        P = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
+                        T_String = x.Type == (int)DeviceTypeEnum.BT ? "T:" : "Max:",
+                        H_String = x.Type == (int)DeviceTypeEnum.BT ? "H:" : "Min:",
+                        P_String = x.Type == (int)DeviceTypeEnum.BT ? "P:" : "Avg:",
+                        BatteryImage = x.Type == (int)DeviceTypeEnum.BT ? BatteryImageResource(x.BatteryPower) : "",
                         UploadedImage = x.IsUpload ? uploadedImage : "",
                         StatusImage = StatusImage,
                         InRange = inRange,
                         FontSize = _fontSize,
-                        ICONImage = x.Type == 2 ? "bluetooth" : "nfc",
+                        ICONImage = x.Type == (int)DeviceTypeEnum.BT ? "bluetooth" : "nfc",
                         IsUpload = x.IsUpload,
                         battery_visible = false,
                         status_visible = false,
@@ -2720,7 +2720,7 @@ namespace go_nfc_bt.ViewModels
             var bluetoothDevice = deviceMap.FirstOrDefault(x => x.Key == device.SerialNumber);
             // History is matched by serial and Bluetooth type (2) only, so an NFC record with the
             // same serial does not count.
-            List<DeviceEntity> _readDevice = allDownloadedBluetooths.Where(x => x.SerialNumber == device.SerialNumber && x.Type == 2).ToList();
+            List<DeviceEntity> _readDevice = allDownloadedBluetooths.Where(x => x.SerialNumber == device.SerialNumber && x.Type == (int)DeviceTypeEnum.BT).ToList();
             if (_readDevice.Any())
             {
                 // The logger is not advertising in this scan, so its stored data is opened instead
@@ -2937,7 +2937,7 @@ namespace go_nfc_bt.ViewModels
                 }
                 else
                 {
-                    if (tappedDevice.Type == 2)
+                    if (tappedDevice.Type == (int)DeviceTypeEnum.BT)
                     {
                         await OperationOptions(tappedDevice);
                     }
@@ -3556,7 +3556,7 @@ namespace go_nfc_bt.ViewModels
                             // A new logger goes both to allScannedBluetooths, which
                             // SelectedInRangeCommand searches by serial, and to the bound
                             // ScannedBluetooths list.
-                            DeviceEntity _device = new DeviceEntity() { SerialNumber = SerialNo, ShipmentName = currentShipment, BatteryPower = currentBattery.ToString(), Type = 2, CurrentTemp = currentTemp, CurrentProbe = currentProbe, CurrentHumidity = currentHumidity, SchemeaInfo = currentSchemeaInfo };
+                            DeviceEntity _device = new DeviceEntity() { SerialNumber = SerialNo, ShipmentName = currentShipment, BatteryPower = currentBattery.ToString(), Type = (int)DeviceTypeEnum.BT, CurrentTemp = currentTemp, CurrentProbe = currentProbe, CurrentHumidity = currentHumidity, SchemeaInfo = currentSchemeaInfo };
                             var requestedTheme = Application.Current.RequestedTheme;
                             allScannedBluetooths.Add(_device);
 
@@ -3609,7 +3609,7 @@ namespace go_nfc_bt.ViewModels
                     }
                     else
                     {
-                        DeviceEntity _device = new DeviceEntity() { SerialNumber = SerialNo, ShipmentName = currentShipment, BatteryPower = currentBattery.ToString(), Type = 2, CurrentTemp = currentTemp, CurrentProbe = currentProbe, CurrentHumidity = currentHumidity, SchemeaInfo = currentSchemeaInfo };
+                        DeviceEntity _device = new DeviceEntity() { SerialNumber = SerialNo, ShipmentName = currentShipment, BatteryPower = currentBattery.ToString(), Type = (int)DeviceTypeEnum.BT, CurrentTemp = currentTemp, CurrentProbe = currentProbe, CurrentHumidity = currentHumidity, SchemeaInfo = currentSchemeaInfo };
                         allScannedBluetooths.Add(_device);
                         var requestedTheme = Application.Current.RequestedTheme;
                         ScannedBluetooths.Add(new GoReaderModel()
