@@ -2720,8 +2720,8 @@ namespace go_nfc_bt.ViewModels
             var bluetoothDevice = deviceMap.FirstOrDefault(x => x.Key == device.SerialNumber);
             // History is matched by serial and Bluetooth type (2) only, so an NFC record with the
             // same serial does not count.
-            List<DeviceEntity> _readDevice = allDownloadedBluetooths.Where(x => x.SerialNumber == device.SerialNumber && x.Type == (int)DeviceTypeEnum.BT).ToList();
-            if (_readDevice.Any())
+            List<DeviceEntity> historyDevices = allDownloadedBluetooths.Where(x => x.SerialNumber == device.SerialNumber && x.Type == (int)DeviceTypeEnum.BT).ToList();
+            if (historyDevices.Any())
             {
                 // The logger is not advertising in this scan, so its stored data is opened instead
                 // of connecting.
@@ -2755,7 +2755,7 @@ namespace go_nfc_bt.ViewModels
                         attemptCount = 0;
                     }
 
-                    historyDevice = _readDevice.FirstOrDefault();
+                    historyDevice = historyDevices.FirstOrDefault();
 
                     // LastReadTs is set in UTC and ReadCount raised on the cached entity before
                     // the user picks an option. The change therefore stands even if the dialog is
