@@ -1052,8 +1052,8 @@ namespace go_nfc_bt.ViewModels
             {
                 if (Device.RuntimePlatform == Device.Android)
                 {
-                    IBLEPermission bluetoothLE = DependencyService.Get<IBLEPermission>();
-                    var status = await bluetoothLE.RequestAsync();
+                    IBLEPermission blePermission = DependencyService.Get<IBLEPermission>();
+                    var status = await blePermission.RequestAsync();
 
                     if (status == PermissionStatus.Granted)
                     {
@@ -1062,7 +1062,7 @@ namespace go_nfc_bt.ViewModels
                     else
                     {
                         SettingsPreference.BLEPermission = false;
-                        status = await bluetoothLE.RequestAsync();
+                        status = await blePermission.RequestAsync();
                     }
                 }
             }
@@ -1190,7 +1190,7 @@ namespace go_nfc_bt.ViewModels
         private async void AutomaticLoggerUpload()
         {
             Console.WriteLine(allDownloadedBluetooths.Count);
-            int index = 0;
+            int pendingUploads = 0;
             // The async lambda runs per entry without being awaited, so uploads run concurrently
             // and the method returns before they finish.
             allDownloadedBluetooths.ForEach(async x =>
@@ -1199,14 +1199,14 @@ namespace go_nfc_bt.ViewModels
                 {
                     if (x.Type == (int)DeviceTypeEnum.NFC)
                     {
-                        // index counts uploads started and not yet answered. The toast and loading
-                        // indicator appear only for the first one.
-                        if (index == 0)
+                        // pendingUploads counts uploads started and not yet answered. The toast and
+                        // loading indicator appear only for the first one.
+                        if (pendingUploads == 0)
                         {
                             DialogService.ShowToast(Resources.Automaticupdatingdatatothecloud);
                             DialogService.ShowLoading("loading...");
                         }
-                        index++;
+                        pendingUploads++;
                         base.IsBusy = true;
                         string _readType = "";
                         if (x.Type == (int)DeviceTypeEnum.NFC)
@@ -1237,7 +1237,7 @@ namespace go_nfc_bt.ViewModels
                                 siteId = SettingsPreference.SelectedSiteID
                             });
 
-                            index--;
+                            pendingUploads--;
 
                             if (response.ErrorCode == 0)
                             {
@@ -1254,7 +1254,7 @@ namespace go_nfc_bt.ViewModels
                                 base.IsBusy = false;
                             }
 
-                            if (index == 0)
+                            if (pendingUploads == 0)
                             {
                                 DialogService.HideLoading();
                             }
