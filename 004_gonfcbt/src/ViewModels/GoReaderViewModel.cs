@@ -249,8 +249,8 @@ namespace go_nfc_bt.ViewModels
         #region public variables
         ObservableCollection<GoReaderModel> goReaderDownloaded = new ObservableCollection<GoReaderModel>();
         List<DeviceEntity> allScannedBluetooths;
-        List<DeviceEntity> allDownloadedBluetooths;
-        List<DeviceSensorValue> allDownloadedBluetoothsSensorValues;
+        List<DeviceEntity> allDownloadedDevices;
+        List<DeviceSensorValue> allDownloadedSensorValues;
         Dictionary<int, int> lastReadIds;
 
         /// <summary>
@@ -819,7 +819,7 @@ namespace go_nfc_bt.ViewModels
                 allScannedBluetooths = new List<DeviceEntity>();
 
                 // The stored list is loaded before initView, which filters
-                // allDownloadedBluetooths.
+                // allDownloadedDevices.
                 await GetDownloadedGoReader();
 
                 // deviceMap must exist before any scan path runs, because handlers clear it.
@@ -1189,11 +1189,11 @@ namespace go_nfc_bt.ViewModels
         /// </summary>
         private async void AutomaticLoggerUpload()
         {
-            Console.WriteLine(allDownloadedBluetooths.Count);
+            Console.WriteLine(allDownloadedDevices.Count);
             int pendingUploads = 0;
             // The async lambda runs per entry without being awaited, so uploads run concurrently
             // and the method returns before they finish.
-            allDownloadedBluetooths.ForEach(async x =>
+            allDownloadedDevices.ForEach(async x =>
             {
                 if (x.IsUpload == false)
                 {
@@ -1419,13 +1419,13 @@ namespace go_nfc_bt.ViewModels
         private async Task GetDownloadedGoReader()
         {
             GoReaderDownloaded.Clear();
-            allDownloadedBluetooths = await _localDBSvc.QueryAsync<DeviceEntity>();
-            allDownloadedBluetoothsSensorValues = await _localDBSvc.QueryAsync<DeviceSensorValue>();
+            allDownloadedDevices = await _localDBSvc.QueryAsync<DeviceEntity>();
+            allDownloadedSensorValues = await _localDBSvc.QueryAsync<DeviceSensorValue>();
             lastReadIds = (await _localDBSvc.QueryAsync<DeviceRead>()).GroupBy(r => r.DeviceId).ToDictionary(g => g.Key, g => g.OrderByDescending(r => r.RecordTS).First().Id);
 
-            foreach (DeviceEntity x in allDownloadedBluetooths.OrderByDescending(o => o.LastReadTs))
+            foreach (DeviceEntity x in allDownloadedDevices.OrderByDescending(o => o.LastReadTs))
             {
-                DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
+                DeviceSensorValue sensorValue = allDownloadedSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
                 string currentTempMax = "";
                 string currentTempMIN = "";
                 string currentTempAVG = "";
@@ -1508,18 +1508,18 @@ namespace go_nfc_bt.ViewModels
 
                 GoReaderDownloaded.Clear();
                 // With no cached entities the list stays empty.
-                if (allDownloadedBluetooths != null)
+                if (allDownloadedDevices != null)
                 {
-                    if (allDownloadedBluetooths.Any())
+                    if (allDownloadedDevices.Any())
                     {
                         switch (bothStyleEnum)
                         {
                             case BothStyleEnum.Both:
                                 Console.WriteLine("Bothhhh");
-                                foreach (DeviceEntity x in allDownloadedBluetooths.OrderByDescending(o => o.LastReadTs))
+                                foreach (DeviceEntity x in allDownloadedDevices.OrderByDescending(o => o.LastReadTs))
                                 {
                                     Console.WriteLine(x.IsUpload);
-                                    DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
+                                    DeviceSensorValue sensorValue = allDownloadedSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
 
                                     bool inRange = inRangeSerialNo.Any(n => n == x.SerialNumber);
 
@@ -1596,9 +1596,9 @@ namespace go_nfc_bt.ViewModels
                                 break;
 
                             case BothStyleEnum.BT:
-                                foreach (DeviceEntity x in allDownloadedBluetooths.Where(x => x.Type == (int)DeviceTypeEnum.BT).ToList().OrderByDescending(o => o.LastReadTs))
+                                foreach (DeviceEntity x in allDownloadedDevices.Where(x => x.Type == (int)DeviceTypeEnum.BT).ToList().OrderByDescending(o => o.LastReadTs))
                                 {
-                                    DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
+                                    DeviceSensorValue sensorValue = allDownloadedSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
 
                                     bool inRange = inRangeSerialNo.Any(n => n == x.SerialNumber);
 
@@ -1677,9 +1677,9 @@ namespace go_nfc_bt.ViewModels
 
                             case BothStyleEnum.NFC:
                                 Console.WriteLine("NFCCCCC");
-                                foreach (DeviceEntity x in allDownloadedBluetooths.Where(x => x.Type == (int)DeviceTypeEnum.NFC).ToList().OrderByDescending(o => o.LastReadTs))
+                                foreach (DeviceEntity x in allDownloadedDevices.Where(x => x.Type == (int)DeviceTypeEnum.NFC).ToList().OrderByDescending(o => o.LastReadTs))
                                 {
-                                    DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
+                                    DeviceSensorValue sensorValue = allDownloadedSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
 
                                    if(sensorValue != null)
                                     {
@@ -1904,7 +1904,7 @@ namespace go_nfc_bt.ViewModels
 
                     // Scanning stops, the attempt counter resets, and the tapped stored entity is
                     // looked up by Id in the cache.
-                    DeviceEntity _readDevice = allDownloadedBluetooths.FirstOrDefault(x => x.Id == goReader.Id);
+                    DeviceEntity _readDevice = allDownloadedDevices.FirstOrDefault(x => x.Id == goReader.Id);
 
                     attemptCount = 0;
                     await NavigationService.NavigateToAsync<TabbedViewModel>(_readDevice);
@@ -2310,7 +2310,7 @@ namespace go_nfc_bt.ViewModels
 
                     GoReaderDownloaded.Remove(goReader);
 
-                    allDownloadedBluetooths.Remove(allDownloadedBluetooths.FirstOrDefault(z => z.Id == goReader.Id));
+                    allDownloadedDevices.Remove(allDownloadedDevices.FirstOrDefault(z => z.Id == goReader.Id));
 
                 });
             }
@@ -2484,17 +2484,17 @@ namespace go_nfc_bt.ViewModels
                 {
                     if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT)
                     {
-                        devices = allDownloadedBluetooths.Where(x => x.Type == (int)DeviceTypeEnum.BT).ToList();
+                        devices = allDownloadedDevices.Where(x => x.Type == (int)DeviceTypeEnum.BT).ToList();
                     }
                     else
                     {
-                        devices = allDownloadedBluetooths.Where(x => x.Type == (int)DeviceTypeEnum.NFC).ToList();
+                        devices = allDownloadedDevices.Where(x => x.Type == (int)DeviceTypeEnum.NFC).ToList();
 
                     }
                 }
                 else
                 {
-                    devices = allDownloadedBluetooths.Where(x => x.SerialNumber.ToUpper().Contains(SearchText.ToUpper())).ToList();
+                    devices = allDownloadedDevices.Where(x => x.SerialNumber.ToUpper().Contains(SearchText.ToUpper())).ToList();
                 }
                 // The list keeps the database order reversed; it is not sorted by LastReadTs.
                 devices.Reverse();
@@ -2502,7 +2502,7 @@ namespace go_nfc_bt.ViewModels
                 {
                     bool inRange = inRangeSerialNo.Where(n => n == x.SerialNumber).Any();
 
-                    var sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
+                    var sensorValue = allDownloadedSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
                     GoReaderDownloaded.Add(new GoReaderModel()
                     {
                         Id = x.Id,
@@ -2720,7 +2720,7 @@ namespace go_nfc_bt.ViewModels
             var bluetoothDevice = deviceMap.FirstOrDefault(x => x.Key == device.SerialNumber);
             // History is matched by serial and Bluetooth type (2) only, so an NFC record with the
             // same serial does not count.
-            List<DeviceEntity> historyDevices = allDownloadedBluetooths.Where(x => x.SerialNumber == device.SerialNumber && x.Type == (int)DeviceTypeEnum.BT).ToList();
+            List<DeviceEntity> historyDevices = allDownloadedDevices.Where(x => x.SerialNumber == device.SerialNumber && x.Type == (int)DeviceTypeEnum.BT).ToList();
             if (historyDevices.Any())
             {
                 // The logger is not advertising in this scan, so its stored data is opened instead
