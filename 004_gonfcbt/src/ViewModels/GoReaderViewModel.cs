@@ -1145,7 +1145,7 @@ namespace go_nfc_bt.ViewModels
             themeChanged = async (s, a) =>
             {
 
-                Console.WriteLine("Theme changed" + string.Format($"default reader is {SettingsPreference.DefaultReader}"));
+                Console.WriteLine("Theme changed" + $"default reader is {SettingsPreference.DefaultReader}");
 
                 switch (SettingsPreference.LastAction)
                 {
