@@ -85,7 +85,7 @@ namespace go_nfc_bt.ViewModels
         DeviceEntity historyDevice;
         ImageSource uploadedImage = ImageSource.FromResource("go_nfc_bt.Resources.uploaded.png");
         ImageSource StatusImage = ImageSource.FromResource("go_nfc_bt.Resources.Icon.png");
-        string Title = string.Empty;
+        string updateTitle = string.Empty;
         string message = string.Empty;
         string storeURL = string.Empty;
         bool forceUpdate;
@@ -249,8 +249,8 @@ namespace go_nfc_bt.ViewModels
         #region public variables
         ObservableCollection<GoReaderModel> goReaderDownloaded = new ObservableCollection<GoReaderModel>();
         List<DeviceEntity> allScannedBluetooths;
-        List<DeviceEntity> allDownloadedBluetooths;
-        List<DeviceSensorValue> allDownloadedBluetoothsSensorValues;
+        List<DeviceEntity> allDownloadedDevices;
+        List<DeviceSensorValue> allDownloadedSensorValues;
         Dictionary<int, int> lastReadIds;
 
         /// <summary>
@@ -288,7 +288,7 @@ namespace go_nfc_bt.ViewModels
         /// The NFC reader (4) starts with the scan-NFC label; other readers start with the in-range
         /// label.
         /// </summary>
-        string _inRangeText = Cargo.MELMENO.Setting.SettingsPreference.DefaultReader == 4 ? Resources.ResourceManager.GetString("SCANNFC_") : Resources.ResourceManager.GetString("InRange_");
+        string _inRangeText = Cargo.MELMENO.Setting.SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC ? Resources.ResourceManager.GetString("SCANNFC_") : Resources.ResourceManager.GetString("InRange_");
 
         /// <summary>
         /// Three minutes in milliseconds. It serves as both the adapter scan timeout and the
@@ -303,7 +303,7 @@ namespace go_nfc_bt.ViewModels
         {
             authenticationService = authentication;
 
-            Title = "GO READER";
+            updateTitle = "GO READER";
             _localDBSvc = localDBService;
             _uploadService = uploadService;
             _nativeService = DependencyService.Get<INativeService>();
@@ -732,7 +732,7 @@ namespace go_nfc_bt.ViewModels
         /// </summary>
         private void SetupSiteNameUI()
         {
-            if (SettingsPreference.AutoUpload && SettingsPreference.SelectedSiteID != -1 && SettingsPreference.DefaultReader == 4)
+            if (SettingsPreference.AutoUpload && SettingsPreference.SelectedSiteID != -1 && SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC)
             {
                 SiteNameVisible = true;
                 SelectedSiteTxt = SettingsPreference.SelectedSite;
@@ -778,7 +778,7 @@ namespace go_nfc_bt.ViewModels
             if (CrossNFCEx.IsRunFirst)
             {
                 CrossNFCEx.IsRunFirst = false;
-                SettingsPreference.LastAction = 0;
+                SettingsPreference.LastAction = (int)ActionTypeEnum.InRangeList;
             }
             try
             {
@@ -793,23 +793,23 @@ namespace go_nfc_bt.ViewModels
                 Console.WriteLine(phoneWidth);
                 if (phoneWidth > 100 && phoneWidth < 500)
                 {
-                    _fontSize = Convert.ToDouble(10);
+                    _fontSize = 10;
                 }
                 else if (phoneWidth > 500 && phoneWidth < 900)
                 {
-                    _fontSize = Convert.ToDouble(13);
+                    _fontSize = 13;
                 }
                 else if (phoneWidth > 900 && phoneWidth < 1500)
                 {
-                    _fontSize = Convert.ToDouble(14);
+                    _fontSize = 14;
                 }
                 else if (phoneWidth > 1500)
                 {
-                    _fontSize = Convert.ToDouble(16);
+                    _fontSize = 16;
                 }
                 else
                 {
-                    _fontSize = Convert.ToDouble(10);
+                    _fontSize = 10;
                 }
                 Console.WriteLine(_fontSize);
 
@@ -819,7 +819,7 @@ namespace go_nfc_bt.ViewModels
                 allScannedBluetooths = new List<DeviceEntity>();
 
                 // The stored list is loaded before initView, which filters
-                // allDownloadedBluetooths.
+                // allDownloadedDevices.
                 await GetDownloadedGoReader();
 
                 // deviceMap must exist before any scan path runs, because handlers clear it.
@@ -843,7 +843,7 @@ namespace go_nfc_bt.ViewModels
                         {
                             try
                             {
-                                // GetUpdateResponseAsyn fills Title, message and storeURL before
+                                // GetUpdateResponseAsyn fills updateTitle, message and storeURL before
                                 // the prompt uses them.
                                 if (await GetUpdateResponseAsyn())
                                 {
@@ -852,12 +852,12 @@ namespace go_nfc_bt.ViewModels
                                     bool answer = false;
                                     if (forceUpdate)
                                     {
-                                        answer = await Application.Current.MainPage.DisplayAlert(Title ?? "", message ?? "", null, "Update");
+                                        answer = await Application.Current.MainPage.DisplayAlert(updateTitle ?? "", message ?? "", null, "Update");
                                         answer = true;
                                     }
                                     else
                                     {
-                                        answer = await Application.Current.MainPage.DisplayAlert(Title ?? "", message ?? "", "Update", "Later");
+                                        answer = await Application.Current.MainPage.DisplayAlert(updateTitle ?? "", message ?? "", "Update", "Later");
 
                                     }
 
@@ -1009,7 +1009,7 @@ namespace go_nfc_bt.ViewModels
                     }
                     else
                     {
-                        if (SettingsPreference.DefaultReader == 5)
+                        if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT)
                         {
                             DialogService.ShowToast(Resources.ScanningfornearbyBluetoothdevicesisrestricted);
 
@@ -1038,7 +1038,7 @@ namespace go_nfc_bt.ViewModels
             }
             else
             {
-                if (SettingsPreference.DefaultReader == 5)
+                if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT)
                 {
                     DialogService.ShowToast(Resources.ScanningfornearbyBluetoothloggers);
                 }
@@ -1052,8 +1052,8 @@ namespace go_nfc_bt.ViewModels
             {
                 if (Device.RuntimePlatform == Device.Android)
                 {
-                    IBLEPermission bluetoothLE = DependencyService.Get<IBLEPermission>();
-                    var status = await bluetoothLE.RequestAsync();
+                    IBLEPermission blePermission = DependencyService.Get<IBLEPermission>();
+                    var status = await blePermission.RequestAsync();
 
                     if (status == PermissionStatus.Granted)
                     {
@@ -1062,7 +1062,7 @@ namespace go_nfc_bt.ViewModels
                     else
                     {
                         SettingsPreference.BLEPermission = false;
-                        status = await bluetoothLE.RequestAsync();
+                        status = await blePermission.RequestAsync();
                     }
                 }
             }
@@ -1090,16 +1090,16 @@ namespace go_nfc_bt.ViewModels
 
             // The store type differs by platform (3 for iOS, 4 otherwise) and is passed to
             // CheckAppUpdate as it is.
-            int appStoreException = 0;
+            int appStoreType = 0;
             if (Device.RuntimePlatform == Device.iOS)
-                appStoreException = 3;
+                appStoreType = 3;
             else
-                appStoreException = 4;
+                appStoreType = 4;
 
             var response = await authenticationService.CheckAppUpdate(new AppUpdateRequest
             {
                 AppName = 6,
-                AppStoreType = appStoreException,
+                AppStoreType = appStoreType,
                 currentVersion = appVersion ?? ""
             });
             DialogService.HideLoading();
@@ -1107,7 +1107,7 @@ namespace go_nfc_bt.ViewModels
             {
                 if (response.AppUpdateRequired == true)
                 {
-                    this.Title = response.Title;
+                    this.updateTitle = response.Title;
                     this.message = response.Message;
                     this.storeURL = response.StoreURL;
                     if (response.ForceUpdate == true)
@@ -1145,14 +1145,14 @@ namespace go_nfc_bt.ViewModels
             themeChanged = async (s, a) =>
             {
 
-                Console.WriteLine("Theme changed" + string.Format($"default reader is {SettingsPreference.DefaultReader}"));
+                Console.WriteLine("Theme changed" + $"default reader is {SettingsPreference.DefaultReader}");
 
                 switch (SettingsPreference.LastAction)
                 {
-                    case 0:
+                    case (int)ActionTypeEnum.InRangeList:
                         SettingView(true);
 
-                        if (SettingsPreference.DefaultReader == 4)
+                        if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC)
                         {
                             Console.WriteLine("NFC");
                         }
@@ -1172,7 +1172,7 @@ namespace go_nfc_bt.ViewModels
 
                         }
                         break;
-                    case 1:
+                    case (int)ActionTypeEnum.DownloadedList:
                         SettingView(false);
                         break;
                 }
@@ -1189,27 +1189,27 @@ namespace go_nfc_bt.ViewModels
         /// </summary>
         private async void AutomaticLoggerUpload()
         {
-            Console.WriteLine(allDownloadedBluetooths.Count);
-            int index = 0;
+            Console.WriteLine(allDownloadedDevices.Count);
+            int pendingUploads = 0;
             // The async lambda runs per entry without being awaited, so uploads run concurrently
             // and the method returns before they finish.
-            allDownloadedBluetooths.ForEach(async x =>
+            allDownloadedDevices.ForEach(async x =>
             {
                 if (x.IsUpload == false)
                 {
-                    if (x.Type == 1)
+                    if (x.Type == (int)DeviceTypeEnum.NFC)
                     {
-                        // index counts uploads started and not yet answered. The toast and loading
-                        // indicator appear only for the first one.
-                        if (index == 0)
+                        // pendingUploads counts uploads started and not yet answered. The toast and
+                        // loading indicator appear only for the first one.
+                        if (pendingUploads == 0)
                         {
                             DialogService.ShowToast(Resources.Automaticupdatingdatatothecloud);
                             DialogService.ShowLoading("loading...");
                         }
-                        int k = index++;
+                        pendingUploads++;
                         base.IsBusy = true;
                         string _readType = "";
-                        if (x.Type == 1)
+                        if (x.Type == (int)DeviceTypeEnum.NFC)
                         {
                             _readType = "NFC";
                         }
@@ -1237,7 +1237,7 @@ namespace go_nfc_bt.ViewModels
                                 siteId = SettingsPreference.SelectedSiteID
                             });
 
-                            k = index--;
+                            pendingUploads--;
 
                             if (response.ErrorCode == 0)
                             {
@@ -1254,7 +1254,7 @@ namespace go_nfc_bt.ViewModels
                                 base.IsBusy = false;
                             }
 
-                            if (index == 0)
+                            if (pendingUploads == 0)
                             {
                                 DialogService.HideLoading();
                             }
@@ -1281,24 +1281,24 @@ namespace go_nfc_bt.ViewModels
         /// </summary>
         private async Task initView()
         {
-            bool settingView = false;
+            bool inRangeTab = false;
 
             TitleVisible = true;
             SearchVisible = false;
             switch (SettingsPreference.LastAction)
             {
-                case 0:
-                    settingView = true;
+                case (int)ActionTypeEnum.InRangeList:
+                    inRangeTab = true;
                     break;
-                case 1:
-                    settingView = false;
+                case (int)ActionTypeEnum.DownloadedList:
+                    inRangeTab = false;
                     break;
             }
 
             switch (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader)
             {
                 //InRange
-                case 3:
+                case (int)ActionTypeEnum.DownloadedBoth:
                     string str = Resources.ResourceManager.GetString("InRange_");
                     Console.WriteLine("resource string is - > " + str);
                     InRangeText = str;
@@ -1306,7 +1306,7 @@ namespace go_nfc_bt.ViewModels
                     break;
 
                 //NFC
-                case 4:
+                case (int)ActionTypeEnum.DonwloadedNFC:
                     // The NFC reader does not scan Bluetooth, so the scan timer and scan frame are
                     // turned off.
                     StopTimerScanner();
@@ -1323,7 +1323,7 @@ namespace go_nfc_bt.ViewModels
                     InRangeText = nfcstr;
 
                     // On the in-range tab the NFC scan popup opens straight away.
-                    if (settingView == true)
+                    if (inRangeTab == true)
                     {
                         DialogService.HideLoading();
                         callNFCAction();
@@ -1331,10 +1331,8 @@ namespace go_nfc_bt.ViewModels
                     break;
 
                 //Bluetooth
-                case 5:
-                    string bluetoothstr = Resources.ResourceManager.GetString("InRange_");
-
-                    InRangeText = bluetoothstr;
+                case (int)ActionTypeEnum.DonwloadedBT:
+                    InRangeText = Resources.ResourceManager.GetString("InRange_");
 
                     await SetGoReaderDownloaded(BothStyleEnum.BT);
 
@@ -1344,7 +1342,7 @@ namespace go_nfc_bt.ViewModels
                     break;
             }
 
-            await SettingView(settingView);
+            await SettingView(inRangeTab);
         }
 
         /// <summary>
@@ -1421,13 +1419,13 @@ namespace go_nfc_bt.ViewModels
         private async Task GetDownloadedGoReader()
         {
             GoReaderDownloaded.Clear();
-            allDownloadedBluetooths = await _localDBSvc.QueryAsync<DeviceEntity>();
-            allDownloadedBluetoothsSensorValues = await _localDBSvc.QueryAsync<DeviceSensorValue>();
+            allDownloadedDevices = await _localDBSvc.QueryAsync<DeviceEntity>();
+            allDownloadedSensorValues = await _localDBSvc.QueryAsync<DeviceSensorValue>();
             lastReadIds = (await _localDBSvc.QueryAsync<DeviceRead>()).GroupBy(r => r.DeviceId).ToDictionary(g => g.Key, g => g.OrderByDescending(r => r.RecordTS).First().Id);
 
-            foreach (DeviceEntity x in allDownloadedBluetooths.OrderByDescending(o => o.LastReadTs))
+            foreach (DeviceEntity x in allDownloadedDevices.OrderByDescending(o => o.LastReadTs))
             {
-                DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
+                DeviceSensorValue sensorValue = allDownloadedSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
                 string currentTempMax = "";
                 string currentTempMIN = "";
                 string currentTempAVG = "";
@@ -1446,7 +1444,7 @@ namespace go_nfc_bt.ViewModels
                 // The icon for the current theme is chosen when the row is built.
                 if (Application.Current.RequestedTheme == OSAppTheme.Dark)
                 {
-                    if (x.Type == 2)
+                    if (x.Type == (int)DeviceTypeEnum.BT)
                     {
                         iconImage = "bluetooth_white";
                     }
@@ -1457,7 +1455,7 @@ namespace go_nfc_bt.ViewModels
                 }
                 else
                 {
-                    if (x.Type == 2)
+                    if (x.Type == (int)DeviceTypeEnum.BT)
                     {
                         iconImage = "bluetooth";
                     }
@@ -1475,14 +1473,14 @@ namespace go_nfc_bt.ViewModels
                     ShipmentID = x.IsShipmentEdited ? x.PartNumber : "",
                     Values = "",
                     IsVisible = true,
-                    IsValue = x.Type == 1,
-                    T = x.Type == 2 ? x.CurrentTemp_Format : currentTempMax,
-                    H = x.Type == 2 ? x.CurrentHumidity_Format : currentTempMIN,
-                    P = x.Type == 2 ? x.CurrentProbe_Format : currentTempAVG,
-                    T_String = x.Type == 2 ? "T:" : "Max:",
-                    H_String = x.Type == 2 ? "H:" : "Min:",
-                    P_String = x.Type == 2 ? "P:" : "Avg:",
-                    BatteryImage = x.Type == 2 ? BatteryImageResource(x.BatteryPower) : "",
+                    IsValue = x.Type == (int)DeviceTypeEnum.NFC,
+                    T = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentTemp_Format : currentTempMax,
+                    H = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentHumidity_Format : currentTempMIN,
+                    P = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentProbe_Format : currentTempAVG,
+                    T_String = x.Type == (int)DeviceTypeEnum.BT ? "T:" : "Max:",
+                    H_String = x.Type == (int)DeviceTypeEnum.BT ? "H:" : "Min:",
+                    P_String = x.Type == (int)DeviceTypeEnum.BT ? "P:" : "Avg:",
+                    BatteryImage = x.Type == (int)DeviceTypeEnum.BT ? BatteryImageResource(x.BatteryPower) : "",
                     UploadedImage = x.IsUpload ? uploadedImage : "",
                     StatusImage = StatusImage,
                     ICONImage = iconImage,
@@ -1506,22 +1504,22 @@ namespace go_nfc_bt.ViewModels
             {
                 // In-range flags live only on the displayed rows. The serials flagged by the
                 // scanner are therefore captured before Clear and reapplied to the rebuilt rows.
-                List<string> inRangeSerialNo = GoReaderDownloaded.Where(x => x.Type == 2 && x.InRange == true).Select(x => x.SerialNo).ToList();
+                List<string> inRangeSerialNo = GoReaderDownloaded.Where(x => x.Type == (int)DeviceTypeEnum.BT && x.InRange == true).Select(x => x.SerialNo).ToList();
 
                 GoReaderDownloaded.Clear();
                 // With no cached entities the list stays empty.
-                if (allDownloadedBluetooths != null)
+                if (allDownloadedDevices != null)
                 {
-                    if (allDownloadedBluetooths.Any())
+                    if (allDownloadedDevices.Any())
                     {
                         switch (bothStyleEnum)
                         {
                             case BothStyleEnum.Both:
                                 Console.WriteLine("Bothhhh");
-                                foreach (DeviceEntity x in allDownloadedBluetooths.OrderByDescending(o => o.LastReadTs))
+                                foreach (DeviceEntity x in allDownloadedDevices.OrderByDescending(o => o.LastReadTs))
                                 {
                                     Console.WriteLine(x.IsUpload);
-                                    DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
+                                    DeviceSensorValue sensorValue = allDownloadedSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
 
                                     bool inRange = inRangeSerialNo.Any(n => n == x.SerialNumber);
 
@@ -1529,7 +1527,7 @@ namespace go_nfc_bt.ViewModels
 
                                     if (Application.Current.RequestedTheme == OSAppTheme.Dark)
                                     {
-                                        if (x.Type == 2)
+                                        if (x.Type == (int)DeviceTypeEnum.BT)
                                         {
                                             if (inRange)
                                             {
@@ -1547,7 +1545,7 @@ namespace go_nfc_bt.ViewModels
                                     }
                                     else
                                     {
-                                        if (x.Type == 2)
+                                        if (x.Type == (int)DeviceTypeEnum.BT)
                                         {
                                             if (inRange)
                                             {
@@ -1575,15 +1573,15 @@ namespace go_nfc_bt.ViewModels
                                         ShipmentID = x.IsShipmentEdited ? x.PartNumber : "",
                                         Values = "",
                                         IsVisible = true,
-                                        IsValue = x.Type == 1,
-                                        T = x.Type == 2 ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
-                                        H = x.Type == 2 ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
-                                        P = x.Type == 2 ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
-                                        T_String = x.Type == 2 ? "T:" : "Max:",
-                                        H_String = x.Type == 2 ? "H:" : "Min:",
-                                        P_String = x.Type == 2 ? "P:" : "Avg:",
+                                        IsValue = x.Type == (int)DeviceTypeEnum.NFC,
+                                        T = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
+                                        H = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
+                                        P = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
+                                        T_String = x.Type == (int)DeviceTypeEnum.BT ? "T:" : "Max:",
+                                        H_String = x.Type == (int)DeviceTypeEnum.BT ? "H:" : "Min:",
+                                        P_String = x.Type == (int)DeviceTypeEnum.BT ? "P:" : "Avg:",
 
-                                        BatteryImage = x.Type == 2 ? BatteryImageResource(x.BatteryPower) : "",
+                                        BatteryImage = x.Type == (int)DeviceTypeEnum.BT ? BatteryImageResource(x.BatteryPower) : "",
                                         UploadedImage = x.IsUpload ? uploadedImage : "",
                                         StatusImage = StatusImage,
                                         InRange = inRange,
@@ -1598,9 +1596,9 @@ namespace go_nfc_bt.ViewModels
                                 break;
 
                             case BothStyleEnum.BT:
-                                foreach (DeviceEntity x in allDownloadedBluetooths.Where(x => x.Type == 2).ToList().OrderByDescending(o => o.LastReadTs))
+                                foreach (DeviceEntity x in allDownloadedDevices.Where(x => x.Type == (int)DeviceTypeEnum.BT).ToList().OrderByDescending(o => o.LastReadTs))
                                 {
-                                    DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
+                                    DeviceSensorValue sensorValue = allDownloadedSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
 
                                     bool inRange = inRangeSerialNo.Any(n => n == x.SerialNumber);
 
@@ -1608,7 +1606,7 @@ namespace go_nfc_bt.ViewModels
 
                                     if (Application.Current.RequestedTheme == OSAppTheme.Dark)
                                     {
-                                        if (x.Type == 2)
+                                        if (x.Type == (int)DeviceTypeEnum.BT)
                                         {
                                             if (inRange)
                                             {
@@ -1626,7 +1624,7 @@ namespace go_nfc_bt.ViewModels
                                     }
                                     else
                                     {
-                                        if (x.Type == 2)
+                                        if (x.Type == (int)DeviceTypeEnum.BT)
                                         {
                                             if (inRange)
                                             {
@@ -1655,13 +1653,13 @@ namespace go_nfc_bt.ViewModels
                                         ShipmentID = !string.IsNullOrEmpty(x.ShipmentName) ? x.ShipmentName : x.PartNumber,
                                         Values = "",
                                         IsVisible = true,
-                                        IsValue = x.Type == 1,
-                                        T = x.Type == 2 ? x.CurrentTemp_Format : sensorValue.MaximumTemp_Format,
-                                        H = x.Type == 2 ? x.CurrentHumidity_Format : sensorValue.MinimumTemp_Format,
-                                        P = x.Type == 2 ? x.CurrentProbe_Format : sensorValue.AverageTemp_Format,
-                                        T_String = x.Type == 2 ? "T:" : "Max:",
-                                        H_String = x.Type == 2 ? "H:" : "Min:",
-                                        P_String = x.Type == 2 ? "P:" : "Avg:",
+                                        IsValue = x.Type == (int)DeviceTypeEnum.NFC,
+                                        T = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentTemp_Format : sensorValue.MaximumTemp_Format,
+                                        H = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentHumidity_Format : sensorValue.MinimumTemp_Format,
+                                        P = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentProbe_Format : sensorValue.AverageTemp_Format,
+                                        T_String = x.Type == (int)DeviceTypeEnum.BT ? "T:" : "Max:",
+                                        H_String = x.Type == (int)DeviceTypeEnum.BT ? "H:" : "Min:",
+                                        P_String = x.Type == (int)DeviceTypeEnum.BT ? "P:" : "Avg:",
 
                                         BatteryImage = BatteryImageResource(x.BatteryPower),
                                         UploadedImage = "",
@@ -1679,9 +1677,9 @@ namespace go_nfc_bt.ViewModels
 
                             case BothStyleEnum.NFC:
                                 Console.WriteLine("NFCCCCC");
-                                foreach (DeviceEntity x in allDownloadedBluetooths.Where(x => x.Type == 1).ToList().OrderByDescending(o => o.LastReadTs))
+                                foreach (DeviceEntity x in allDownloadedDevices.Where(x => x.Type == (int)DeviceTypeEnum.NFC).ToList().OrderByDescending(o => o.LastReadTs))
                                 {
-                                    DeviceSensorValue sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
+                                    DeviceSensorValue sensorValue = allDownloadedSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
 
                                    if(sensorValue != null)
                                     {
@@ -1696,7 +1694,7 @@ namespace go_nfc_bt.ViewModels
 
                                     if (Application.Current.RequestedTheme == OSAppTheme.Dark)
                                     {
-                                        if (x.Type == 2)
+                                        if (x.Type == (int)DeviceTypeEnum.BT)
                                         {
                                             iconImage = "bluetooth_white";
                                         }
@@ -1707,7 +1705,7 @@ namespace go_nfc_bt.ViewModels
                                     }
                                     else
                                     {
-                                        if (x.Type == 2)
+                                        if (x.Type == (int)DeviceTypeEnum.BT)
                                         {
                                             iconImage = "bluetooth";
                                         }
@@ -1725,13 +1723,13 @@ namespace go_nfc_bt.ViewModels
                                         ShipmentID = x.IsShipmentEdited ? x.PartNumber : "",
                                         Values = "",
                                         IsVisible = true,
-                                        IsValue = x.Type == 1,
-                                        T = x.Type == 2 ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
-                                        H = x.Type == 2 ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
-                                        P = x.Type == 2 ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
-                                        T_String = x.Type == 2 ? "T:" : "Max:",
-                                        H_String = x.Type == 2 ? "H:" : "Min:",
-                                        P_String = x.Type == 2 ? "P:" : "Avg:",
+                                        IsValue = x.Type == (int)DeviceTypeEnum.NFC,
+                                        T = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
+                                        H = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
+                                        P = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
+                                        T_String = x.Type == (int)DeviceTypeEnum.BT ? "T:" : "Max:",
+                                        H_String = x.Type == (int)DeviceTypeEnum.BT ? "H:" : "Min:",
+                                        P_String = x.Type == (int)DeviceTypeEnum.BT ? "P:" : "Avg:",
 
                                         BatteryImage = "",
                                         UploadedImage = x.IsUpload ? uploadedImage : "",
@@ -1761,7 +1759,7 @@ namespace go_nfc_bt.ViewModels
         {
             get
             {
-                return new Command(async (argsRefr) => {
+                return new Command(async (args) => {
 
                     await NavigationService.NavigateToAsync<LoginViewModel>();
                 });
@@ -1772,7 +1770,7 @@ namespace go_nfc_bt.ViewModels
         {
             get
             {
-                return new Command(async (argsRefr) => {
+                return new Command(async (args) => {
 
                     RefreshList();
                 });
@@ -1783,7 +1781,7 @@ namespace go_nfc_bt.ViewModels
         {
             get
             {
-                return new Command(async (argsRefr) => {
+                return new Command(async (args) => {
 
                     RefreshList();
                 });
@@ -1797,7 +1795,7 @@ namespace go_nfc_bt.ViewModels
         /// </summary>
         private async Task RefreshList()
         {
-            if(SettingsPreference.LastAction == 1)
+            if(SettingsPreference.LastAction == (int)ActionTypeEnum.DownloadedList)
             {
                 StopTimerScanner();
 
@@ -1818,16 +1816,16 @@ namespace go_nfc_bt.ViewModels
             switch (SettingsPreference.LastAction)
             {
 
-                case 0:
+                case (int)ActionTypeEnum.InRangeList:
                     settingInRange = true;
                     break;
-                case 1:
+                case (int)ActionTypeEnum.DownloadedList:
                     settingInRange = false;
                     break;
             }
             switch (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader)
             {
-                case 3:
+                case (int)ActionTypeEnum.DownloadedBoth:
                     if (adapter != null)
                     {
                         startScanning = false;
@@ -1846,13 +1844,13 @@ namespace go_nfc_bt.ViewModels
                     await scannedDevice();
 
                     break;
-                case 4:
+                case (int)ActionTypeEnum.DonwloadedNFC:
                     if (settingInRange == true)
                     {
                         callNFCAction();
                     }
                     break;
-                case 5:
+                case (int)ActionTypeEnum.DonwloadedBT:
                     if (adapter != null)
                     {
                         startScanning = false;
@@ -1906,7 +1904,7 @@ namespace go_nfc_bt.ViewModels
 
                     // Scanning stops, the attempt counter resets, and the tapped stored entity is
                     // looked up by Id in the cache.
-                    DeviceEntity _readDevice = allDownloadedBluetooths.FirstOrDefault(x => x.Id == goReader.Id);
+                    DeviceEntity _readDevice = allDownloadedDevices.FirstOrDefault(x => x.Id == goReader.Id);
 
                     attemptCount = 0;
                     await NavigationService.NavigateToAsync<TabbedViewModel>(_readDevice);
@@ -1949,11 +1947,11 @@ namespace go_nfc_bt.ViewModels
                 {
 
                     // LastAction 0 is saved first, so later handlers see the in-range tab.
-                    SettingsPreference.LastAction = 0;
+                    SettingsPreference.LastAction = (int)ActionTypeEnum.InRangeList;
                     await SettingView(true);
                     switch (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader)
                     {
-                        case 3:
+                        case (int)ActionTypeEnum.DownloadedBoth:
                             // New collections and an empty map, so the scan starts from an empty
                             // in-range list.
                             ScannedBluetooths = new ObservableCollection<GoReaderModel>();
@@ -1963,12 +1961,12 @@ namespace go_nfc_bt.ViewModels
                             await startBT();
 
                             break;
-                        case 4:
+                        case (int)ActionTypeEnum.DonwloadedNFC:
                             await SettingInRangeStyle(BothStyleEnum.NFC);
 
                             callNFCAction();
                             break;
-                        case 5:
+                        case (int)ActionTypeEnum.DonwloadedBT:
 
                             ScannedBluetooths = new ObservableCollection<GoReaderModel>();
                             allScannedBluetooths = new List<DeviceEntity>();
@@ -2058,10 +2056,10 @@ namespace go_nfc_bt.ViewModels
 
         }
         /// <summary>
-        /// Schedules reopening the NFC scan after 700 ms when value is true, otherwise after 4000
-        /// ms. Nothing is scheduled once the user has cancelled.
+        /// Schedules reopening the NFC scan after 700 ms when shortDelay is true, otherwise after
+        /// 4000 ms. Nothing is scheduled once the user has cancelled.
         /// </summary>
-        public async Task RescanNFC(bool value = false)
+        public async Task RescanNFC(bool shortDelay = false)
         {
             ClosePopup();
 
@@ -2069,7 +2067,7 @@ namespace go_nfc_bt.ViewModels
                 return;
 
             CloseclcikTimer = new System.Timers.Timer();
-            if (value == true)
+            if (shortDelay == true)
             {
                 CloseclcikTimer.Interval = 700;
             }
@@ -2113,18 +2111,18 @@ namespace go_nfc_bt.ViewModels
             Device.BeginInvokeOnMainThread(async () =>
             {
                 ClosePopup();
-                SettingsPreference.LastAction = 1;
+                SettingsPreference.LastAction = (int)ActionTypeEnum.DownloadedList;
                 await SettingView(false);
                 BothStyleEnum bothStyleEnum = BothStyleEnum.Both;
                 switch (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader)
                 {
-                    case 3:
+                    case (int)ActionTypeEnum.DownloadedBoth:
                         bothStyleEnum = BothStyleEnum.Both;
                         break;
-                    case 4:
+                    case (int)ActionTypeEnum.DonwloadedNFC:
                         bothStyleEnum = BothStyleEnum.NFC;
                         break;
-                    case 5:
+                    case (int)ActionTypeEnum.DonwloadedBT:
                         bothStyleEnum = BothStyleEnum.BT;
                         break;
 
@@ -2151,7 +2149,7 @@ namespace go_nfc_bt.ViewModels
             {
                 backCalled = false;
 
-                if (NavigationService.GetCurrentView().BindingContext is GoReaderViewModel && SettingsPreference.DefaultReader == 5 && SettingsPreference.LastAction == 0)
+                if (NavigationService.GetCurrentView().BindingContext is GoReaderViewModel && SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT && SettingsPreference.LastAction == (int)ActionTypeEnum.InRangeList)
                 {
                     StopTimerScanner();
 
@@ -2174,7 +2172,7 @@ namespace go_nfc_bt.ViewModels
             Console.WriteLine("CheckScan Called...");
             try
             {
-                if (NavigationService.GetCurrentView().BindingContext is GoReaderViewModel && SettingsPreference.DefaultReader == 5 && SettingsPreference.LastAction == 0)
+                if (NavigationService.GetCurrentView().BindingContext is GoReaderViewModel && SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT && SettingsPreference.LastAction == (int)ActionTypeEnum.InRangeList)
                 {
                     Console.WriteLine("Re scan started from background to foreground");
                     await scannedDevice();
@@ -2195,7 +2193,7 @@ namespace go_nfc_bt.ViewModels
         {
             Console.WriteLine("Reloade Called...");
 
-            if(SettingsPreference.LastAction == 1)
+            if(SettingsPreference.LastAction == (int)ActionTypeEnum.DownloadedList)
             {
                 StopTimerScanner();
 
@@ -2209,7 +2207,7 @@ namespace go_nfc_bt.ViewModels
             SetupSiteNameUI();
             if (NavigationService.GetCurrentView() is TabbedView)
             {
-                if (SettingsPreference.DefaultReader == 5)
+                if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT)
                 {
                     await SetGoReaderDownloaded(BothStyleEnum.BT);
                 }
@@ -2228,7 +2226,7 @@ namespace go_nfc_bt.ViewModels
             {
                 Console.WriteLine("Reload started at GoreaderViewModel");
 
-                if (SettingsPreference.DefaultReader == 5 && SettingsPreference.LastAction == 0)
+                if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT && SettingsPreference.LastAction == (int)ActionTypeEnum.InRangeList)
                 {
                     Console.WriteLine("Re scan started from background to foreground");
                 }
@@ -2252,18 +2250,18 @@ namespace go_nfc_bt.ViewModels
                     IsBTScanLabelVisible = false;
                     IsSpinngEnable = false;
 
-                    SettingsPreference.LastAction = 1;
+                    SettingsPreference.LastAction = (int)ActionTypeEnum.DownloadedList;
                     await SettingView(false);
                     BothStyleEnum bothStyleEnum = BothStyleEnum.Both;
                     switch (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader)
                     {
-                        case 3:
+                        case (int)ActionTypeEnum.DownloadedBoth:
                             bothStyleEnum = BothStyleEnum.Both;
                             break;
-                        case 4:
+                        case (int)ActionTypeEnum.DonwloadedNFC:
                             bothStyleEnum = BothStyleEnum.NFC;
                             break;
-                        case 5:
+                        case (int)ActionTypeEnum.DonwloadedBT:
                             bothStyleEnum = BothStyleEnum.BT;
                             break;
 
@@ -2312,7 +2310,7 @@ namespace go_nfc_bt.ViewModels
 
                     GoReaderDownloaded.Remove(goReader);
 
-                    allDownloadedBluetooths.Remove(allDownloadedBluetooths.FirstOrDefault(z => z.Id == goReader.Id));
+                    allDownloadedDevices.Remove(allDownloadedDevices.FirstOrDefault(z => z.Id == goReader.Id));
 
                 });
             }
@@ -2409,7 +2407,7 @@ namespace go_nfc_bt.ViewModels
                     }
                     else
                     {
-                        if (SettingsPreference.DefaultReader == 5)
+                        if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT)
                         {
                             DialogService.ShowToast(Resources.ScanningfornearbyBluetoothdevicesisrestricted);
                         }
@@ -2475,36 +2473,36 @@ namespace go_nfc_bt.ViewModels
         private Task SearchDownloaded()
         {
             // In-range flags are captured before Clear, as in SetGoReaderDownloaded.
-            List<string> inRangeSerialNo = GoReaderDownloaded.Where(x => x.Type == 2 && x.InRange == true).Select(x => x.SerialNo).ToList();
+            List<string> inRangeSerialNo = GoReaderDownloaded.Where(x => x.Type == (int)DeviceTypeEnum.BT && x.InRange == true).Select(x => x.SerialNo).ToList();
 
 
             GoReaderDownloaded.Clear();
-            List<DeviceEntity> _device = new List<DeviceEntity>();
-            if (_device != null)
+            List<DeviceEntity> devices = new List<DeviceEntity>();
+            if (devices != null)
             {
                 if (string.IsNullOrEmpty(SearchText))
                 {
-                    if (SettingsPreference.DefaultReader == 5)
+                    if (SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedBT)
                     {
-                        _device = allDownloadedBluetooths.Where(x => x.Type == 2).ToList();
+                        devices = allDownloadedDevices.Where(x => x.Type == (int)DeviceTypeEnum.BT).ToList();
                     }
                     else
                     {
-                        _device = allDownloadedBluetooths.Where(x => x.Type == 1).ToList();
+                        devices = allDownloadedDevices.Where(x => x.Type == (int)DeviceTypeEnum.NFC).ToList();
 
                     }
                 }
                 else
                 {
-                    _device = allDownloadedBluetooths.Where(x => x.SerialNumber.ToUpper().Contains(SearchText.ToUpper())).ToList();
+                    devices = allDownloadedDevices.Where(x => x.SerialNumber.ToUpper().Contains(SearchText.ToUpper())).ToList();
                 }
                 // The list keeps the database order reversed; it is not sorted by LastReadTs.
-                _device.Reverse();
-                _device.ForEach(x =>
+                devices.Reverse();
+                devices.ForEach(x =>
                 {
                     bool inRange = inRangeSerialNo.Where(n => n == x.SerialNumber).Any();
 
-                    var sensorValue = allDownloadedBluetoothsSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
+                    var sensorValue = allDownloadedSensorValues.FirstOrDefault(z => z.DeviceReadId == LastReadId(x.Id));
                     GoReaderDownloaded.Add(new GoReaderModel()
                     {
                         Id = x.Id,
@@ -2513,19 +2511,19 @@ namespace go_nfc_bt.ViewModels
                         ShipmentID = x.IsShipmentEdited ? x.PartNumber : "",
                         Values = "",
                         IsVisible = true,
-                        IsValue = x.Type == 1,
-                        T = x.Type == 2 ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
-                        H = x.Type == 2 ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
-                        P = x.Type == 2 ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
-                        T_String = x.Type == 2 ? "T:" : "Max:",
-                        H_String = x.Type == 2 ? "H:" : "Min:",
-                        P_String = x.Type == 2 ? "P:" : "Avg:",
-                        BatteryImage = x.Type == 2 ? BatteryImageResource(x.BatteryPower) : "",
+                        IsValue = x.Type == (int)DeviceTypeEnum.NFC,
+                        T = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentTemp_Format : sensorValue?.MaximumTemp_Format,
+                        H = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentHumidity_Format : sensorValue?.MinimumTemp_Format,
+                        P = x.Type == (int)DeviceTypeEnum.BT ? x.CurrentProbe_Format : sensorValue?.AverageTemp_Format,
+                        T_String = x.Type == (int)DeviceTypeEnum.BT ? "T:" : "Max:",
+                        H_String = x.Type == (int)DeviceTypeEnum.BT ? "H:" : "Min:",
+                        P_String = x.Type == (int)DeviceTypeEnum.BT ? "P:" : "Avg:",
+                        BatteryImage = x.Type == (int)DeviceTypeEnum.BT ? BatteryImageResource(x.BatteryPower) : "",
                         UploadedImage = x.IsUpload ? uploadedImage : "",
                         StatusImage = StatusImage,
                         InRange = inRange,
                         FontSize = _fontSize,
-                        ICONImage = x.Type == 2 ? "bluetooth" : "nfc",
+                        ICONImage = x.Type == (int)DeviceTypeEnum.BT ? "bluetooth" : "nfc",
                         IsUpload = x.IsUpload,
                         battery_visible = false,
                         status_visible = false,
@@ -2539,38 +2537,38 @@ namespace go_nfc_bt.ViewModels
         }
 
         /// <summary>
-        /// flag true selects the in-range tab and false the previously downloaded tab. The colour
-        /// values are resource keys.
+        /// inRangeTab true selects the in-range tab and false the previously downloaded tab. The
+        /// colour values are resource keys.
         /// </summary>
-        public Task SettingView(bool flag)
+        public Task SettingView(bool inRangeTab)
         {
-            if (flag == true)
+            if (inRangeTab == true)
             {
                 // The NFC reader never shows an in-range list, since NFC reads come through the
                 // scan popup.
-                if (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader == 4)
+                if (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC)
                 {
                     InRangeList = false;
                 }
                 else
                 {
-                    InRangeList = flag;
+                    InRangeList = inRangeTab;
                 }
             }
             else
             {
-                InRangeList = flag;
+                InRangeList = inRangeTab;
             }
 
-            InRangeTextColor = flag == true ? "AppPrimaryTextColor" : "DarkGrayColor";
-            InRangeLineColor = flag == true ? "LineColor" : "TranColor";
-            InRangeTabFrame = flag;
+            InRangeTextColor = inRangeTab == true ? "AppPrimaryTextColor" : "DarkGrayColor";
+            InRangeLineColor = inRangeTab == true ? "LineColor" : "TranColor";
+            InRangeTabFrame = inRangeTab;
 
-            PreviouslyDownloadedTextColor = flag == false ? "AppPrimaryTextColor" : "DarkGrayColor";
-            DownloadedLineColor = flag == false ? "LineColor" : "TranColor";
-            DownloadedList = !flag;
+            PreviouslyDownloadedTextColor = inRangeTab == false ? "AppPrimaryTextColor" : "DarkGrayColor";
+            DownloadedLineColor = inRangeTab == false ? "LineColor" : "TranColor";
+            DownloadedList = !inRangeTab;
 
-            BothTabFrame = !flag;
+            BothTabFrame = !inRangeTab;
 
 
 
@@ -2722,8 +2720,8 @@ namespace go_nfc_bt.ViewModels
             var bluetoothDevice = deviceMap.FirstOrDefault(x => x.Key == device.SerialNumber);
             // History is matched by serial and Bluetooth type (2) only, so an NFC record with the
             // same serial does not count.
-            List<DeviceEntity> _readDevice = allDownloadedBluetooths.Where(x => x.SerialNumber == device.SerialNumber && x.Type == 2).ToList();
-            if (_readDevice.Any())
+            List<DeviceEntity> historyDevices = allDownloadedDevices.Where(x => x.SerialNumber == device.SerialNumber && x.Type == (int)DeviceTypeEnum.BT).ToList();
+            if (historyDevices.Any())
             {
                 // The logger is not advertising in this scan, so its stored data is opened instead
                 // of connecting.
@@ -2757,7 +2755,7 @@ namespace go_nfc_bt.ViewModels
                         attemptCount = 0;
                     }
 
-                    historyDevice = _readDevice.FirstOrDefault();
+                    historyDevice = historyDevices.FirstOrDefault();
 
                     // LastReadTs is set in UTC and ReadCount raised on the cached entity before
                     // the user picks an option. The change therefore stands even if the dialog is
@@ -2939,7 +2937,7 @@ namespace go_nfc_bt.ViewModels
                 }
                 else
                 {
-                    if (tappedDevice.Type == 2)
+                    if (tappedDevice.Type == (int)DeviceTypeEnum.BT)
                     {
                         await OperationOptions(tappedDevice);
                     }
@@ -2964,24 +2962,24 @@ namespace go_nfc_bt.ViewModels
         {
 
             // Path where you wish to save .csv file
-            string CsvFileFormat = Path.Combine(
+            string csvFilePath = Path.Combine(
                           Environment.GetFolderPath(
                                 Environment.SpecialFolder.MyDocuments),
                                  "_Attempt" + attemptCount + "_Raw.csv");
 
 
             // Deleting file if already exists
-            if (File.Exists(CsvFileFormat))
+            if (File.Exists(csvFilePath))
             {
-                File.Delete(CsvFileFormat);
+                File.Delete(csvFilePath);
             }
 
 
             // The expected record count is read from DeviceDataCompression.ActualRecord at write
             // time. Blank lines separate the header from the raw data.
-            string enterSTR = "\n" + Resources.LoggerName + tappedDevice.SerialNumber + "\n" + Resources.ExpectedRecords + Impl.Bluetooth.DeviceDataCompression.ActualRecord.ToString() + "\n\n\n\n" + csvContentRaw;
-            File.WriteAllText(CsvFileFormat, enterSTR);
-            return CsvFileFormat;
+            string fileText = "\n" + Resources.LoggerName + tappedDevice.SerialNumber + "\n" + Resources.ExpectedRecords + Impl.Bluetooth.DeviceDataCompression.ActualRecord.ToString() + "\n\n\n\n" + csvContentRaw;
+            File.WriteAllText(csvFilePath, fileText);
+            return csvFilePath;
         }
 
         public void closePopUp()
@@ -3000,7 +2998,7 @@ namespace go_nfc_bt.ViewModels
                 await PopupNavigation.Instance.PopAllAsync();
                 if (!cancelClicked)
                 {
-                    if (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader == 4)
+                    if (Cargo.MELMENO.Setting.SettingsPreference.DefaultReader == (int)ActionTypeEnum.DonwloadedNFC)
                     {
                         DialogService.ShowLoading(Resources.ReinitializingScan);
                     }
@@ -3176,7 +3174,7 @@ namespace go_nfc_bt.ViewModels
 
 
 
-            if (SettingsPreference.LastAction == 0)
+            if (SettingsPreference.LastAction == (int)ActionTypeEnum.InRangeList)
             {
                 if (Device.RuntimePlatform == Device.Android)
                 {
@@ -3360,7 +3358,7 @@ namespace go_nfc_bt.ViewModels
                     IsAvailableLabelTimer.Close();
                 }
 
-                if (Cargo.MELMENO.Setting.SettingsPreference.LastAction == 0)
+                if (Cargo.MELMENO.Setting.SettingsPreference.LastAction == (int)ActionTypeEnum.InRangeList)
                 {
                     IsAvailableLabelTimer = new System.Timers.Timer();
                     IsAvailableLabelTimer.Interval = BT_ScanInterval;
@@ -3402,14 +3400,14 @@ namespace go_nfc_bt.ViewModels
         /// Handler called when a logger advertisement is found by the scanner;
         /// updates the in-range and downloaded lists.
         /// </summary>
-        private async void Device_Discovered(object obj, DeviceEventArgs a)
+        private async void Device_Discovered(object sender, DeviceEventArgs e)
         {
 
             Console.WriteLine("Device discovered calleddd.......");
 
             // A sighting on the in-range tab cancels any pending BluetoonScanTimer restart. The
             // timer is stopped on the main thread.
-            if (Cargo.MELMENO.Setting.SettingsPreference.LastAction == 0)
+            if (Cargo.MELMENO.Setting.SettingsPreference.LastAction == (int)ActionTypeEnum.InRangeList)
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
@@ -3427,23 +3425,23 @@ namespace go_nfc_bt.ViewModels
 
 
 
-            IList<AdvertisementRecord> _scannedList = (IList<AdvertisementRecord>)a.Device.AdvertisementRecords;
+            IList<AdvertisementRecord> advertisementRecords = (IList<AdvertisementRecord>)e.Device.AdvertisementRecords;
             string currentShipment = "";
             int currentBattery = 0, currentSchemeaInfo = 0;
             // Readings start at the no-data sentinel, so a logger without a usable record shows as
             // having no data rather than zero.
             double currentTemp = Constants.noDataBogusValue, currentHumidity = Constants.noDataBogusValue, currentProbe = Constants.noDataBogusValue;
             // Holds the most recently discovered device. disconnectDevice disconnects this one.
-            connectToDevice = a.Device;
+            connectToDevice = e.Device;
 
             int _dataSize = 0;
 
-            for (int i = 0; i < _scannedList.Count(); i++)
+            for (int i = 0; i < advertisementRecords.Count(); i++)
             {
-                AdvertisementRecord _adRecord = (AdvertisementRecord)_scannedList[i];
+                AdvertisementRecord _adRecord = advertisementRecords[i];
                 // Only manufacturer-specific data records (AD type 0xFF) carry the logger
                 // readings. Every other record type is skipped.
-                if ((int)_adRecord.Type == 255)
+                if (_adRecord.Type == AdvertisementRecordType.ManufacturerSpecificData)
                 {
 
 
@@ -3463,9 +3461,8 @@ namespace go_nfc_bt.ViewModels
                         Array.Copy(_adRecord.Data, 16, _shipmentID, 0, 12);
 
                         var _shipID = _shipmentID.Where(b => b != 0x00).ToArray();
-                        var encoding = Encoding.UTF8;
 
-                        currentShipment = encoding.GetString(_shipID);
+                        currentShipment = Encoding.UTF8.GetString(_shipID);
                     }
                     Console.WriteLine(currentShipment);
 
@@ -3525,19 +3522,19 @@ namespace go_nfc_bt.ViewModels
                     // The serial number is the advertised name with every "Go" removed; for
                     // example, "Go123456" gives "123456". It keys deviceMap and is matched against
                     // SerialNo in both lists.
-                    string SerialNo = a.Device.Name.Replace("Go", "");
+                    string SerialNo = e.Device.Name.Replace("Go", "");
 
                     // Each serial is handled once per scan. Repeat advertisements are ignored
                     // until the next scan start clears deviceMap.
                     if (!deviceMap.Any(x => x.Key == SerialNo))
                     {
-                        deviceMap.Add(SerialNo, a.Device);
-                        var ODDevice = GoReaderDownloaded.Where(x => x.SerialNo == SerialNo).ToList();
+                        deviceMap.Add(SerialNo, e.Device);
+                        var downloadedDevices = GoReaderDownloaded.Where(x => x.SerialNo == SerialNo).ToList();
                         // A logger already in the downloaded list is only flagged in range and
                         // given the sort icon. It is not added to the in-range list.
-                        if (ODDevice.Any())
+                        if (downloadedDevices.Any())
                         {
-                            var updateDevice = ODDevice.FirstOrDefault();
+                            var updateDevice = downloadedDevices.FirstOrDefault();
                             updateDevice.InRange = true;
 
 
@@ -3559,8 +3556,8 @@ namespace go_nfc_bt.ViewModels
                             // A new logger goes both to allScannedBluetooths, which
                             // SelectedInRangeCommand searches by serial, and to the bound
                             // ScannedBluetooths list.
-                            DeviceEntity _device = new DeviceEntity() { SerialNumber = SerialNo, ShipmentName = currentShipment, BatteryPower = currentBattery.ToString(), Type = 2, CurrentTemp = currentTemp, CurrentProbe = currentProbe, CurrentHumidity = currentHumidity, SchemeaInfo = currentSchemeaInfo };
-                            var _isLightTheme = Application.Current.RequestedTheme;
+                            DeviceEntity _device = new DeviceEntity() { SerialNumber = SerialNo, ShipmentName = currentShipment, BatteryPower = currentBattery.ToString(), Type = (int)DeviceTypeEnum.BT, CurrentTemp = currentTemp, CurrentProbe = currentProbe, CurrentHumidity = currentHumidity, SchemeaInfo = currentSchemeaInfo };
+                            var requestedTheme = Application.Current.RequestedTheme;
                             allScannedBluetooths.Add(_device);
 
                             ScannedBluetooths.Add(new GoReaderModel()
@@ -3574,7 +3571,7 @@ namespace go_nfc_bt.ViewModels
                                 BatteryImage = BatteryImageResource(_device.BatteryPower),
                                 StatusImage = StatusImage,
                                 FontSize = _fontSize,
-                                ICONImage = _isLightTheme == OSAppTheme.Dark ? "bluetooth_white" : "bluetooth",
+                                ICONImage = requestedTheme == OSAppTheme.Dark ? "bluetooth_white" : "bluetooth",
                                 SchemaInfo = _device.SchemeaInfo
                             });
                         }
@@ -3585,18 +3582,18 @@ namespace go_nfc_bt.ViewModels
             {
                 // On Android the entry is added even when no manufacturer record was found,
                 // carrying the no-data readings.
-                string SerialNo = a.Device.Name.Replace("Go", "");
+                string SerialNo = e.Device.Name.Replace("Go", "");
 
                 if (!deviceMap.Any(x => x.Key == SerialNo))
                 {
 
-                    deviceMap.Add(SerialNo, a.Device);
-                    var ODDevice =  GoReaderDownloaded.Where(x => x.SerialNo == SerialNo).ToList();
+                    deviceMap.Add(SerialNo, e.Device);
+                    var downloadedDevices =  GoReaderDownloaded.Where(x => x.SerialNo == SerialNo).ToList();
                     
 
-                    if (ODDevice.Any())
+                    if (downloadedDevices.Any())
                     {
-                        var updateDevice = ODDevice.FirstOrDefault();
+                        var updateDevice = downloadedDevices.FirstOrDefault();
                         updateDevice.InRange = true;
                         updateDevice.ICONImage = "bluetooth_sort";
 
@@ -3612,9 +3609,9 @@ namespace go_nfc_bt.ViewModels
                     }
                     else
                     {
-                        DeviceEntity _device = new DeviceEntity() { SerialNumber = SerialNo, ShipmentName = currentShipment, BatteryPower = currentBattery.ToString(), Type = 2, CurrentTemp = currentTemp, CurrentProbe = currentProbe, CurrentHumidity = currentHumidity, SchemeaInfo = currentSchemeaInfo };
+                        DeviceEntity _device = new DeviceEntity() { SerialNumber = SerialNo, ShipmentName = currentShipment, BatteryPower = currentBattery.ToString(), Type = (int)DeviceTypeEnum.BT, CurrentTemp = currentTemp, CurrentProbe = currentProbe, CurrentHumidity = currentHumidity, SchemeaInfo = currentSchemeaInfo };
                         allScannedBluetooths.Add(_device);
-                        var _isLightTheme = Application.Current.RequestedTheme;
+                        var requestedTheme = Application.Current.RequestedTheme;
                         ScannedBluetooths.Add(new GoReaderModel()
                         {
                             SerialNo = _device.SerialNumber,
@@ -3626,7 +3623,7 @@ namespace go_nfc_bt.ViewModels
                             BatteryImage = BatteryImageResource(_device.BatteryPower),
                             StatusImage = StatusImage,
                             FontSize = _fontSize,
-                            ICONImage = _isLightTheme == OSAppTheme.Dark ? "bluetooth_white" : "bluetooth",
+                            ICONImage = requestedTheme == OSAppTheme.Dark ? "bluetooth_white" : "bluetooth",
                             SchemaInfo = _device.SchemeaInfo
                         });
                     }
