@@ -363,7 +363,7 @@ namespace go_nfc_bt.ViewModels
                                     // shows progress up to the previous packet. With an
                                     // ActualRecord of 0 the double division gives NaN or Infinity
                                     // rather than throwing.
-                                    var percentage = (Convert.ToDouble(DeviceDataCompression.TemperatureArray.Count) / DeviceDataCompression.ActualRecord) * 100;
+                                    var percentage = (DeviceDataCompression.TemperatureArray.Count / DeviceDataCompression.ActualRecord) * 100;
                                     PercentageValue = percentage;
                                     Percentage = percentage.ToString("0");
                                     var hex = BitConverter.ToString(bytes).Replace("-", "");
