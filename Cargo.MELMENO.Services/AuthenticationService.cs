@@ -37,8 +37,7 @@ namespace Cargo.MELMENO.Services {
         public async Task<List<Dictionary<string, object>>> GetSites(string username)
         {
             APIHelper api = new APIHelper();
-            var token = SettingsPreference.AuthToken;
-            return await api.GetAsyncCallForSites<List<Dictionary<string, object>>>(OversightAPI.userSiteBaseaddress,OversightAPI.userSiteURL_ByUserName+"?username="+Uri.EscapeDataString(username),token);
+            return await api.GetAsyncCallForSites<List<Dictionary<string, object>>>(OversightAPI.userSiteBaseaddress,OversightAPI.userSiteURL_ByUserName+"?username="+Uri.EscapeDataString(username),SettingsPreference.AuthToken);
         }
     }
 }
