@@ -1563,8 +1563,8 @@ namespace go_nfc_bt.ViewModels
                                     }
 
                                     // Bluetooth rows show the current T, H and P values. NFC rows
-                                    // show Max, Min and Avg from the first DeviceSensorValue with
-                                    // a matching DeviceReadId.
+                                    // show Max, Min and Avg from the DeviceSensorValue of the
+                                    // device's newest read.
                                     GoReaderDownloaded.Add(new GoReaderModel()
                                     {
                                         Id = x.Id,
@@ -1904,10 +1904,10 @@ namespace go_nfc_bt.ViewModels
 
                     // Scanning stops, the attempt counter resets, and the tapped stored entity is
                     // looked up by Id in the cache.
-                    DeviceEntity _readDevice = allDownloadedDevices.FirstOrDefault(x => x.Id == goReader.Id);
+                    DeviceEntity device = allDownloadedDevices.FirstOrDefault(x => x.Id == goReader.Id);
 
                     attemptCount = 0;
-                    await NavigationService.NavigateToAsync<TabbedViewModel>(_readDevice);
+                    await NavigationService.NavigateToAsync<TabbedViewModel>(device);
 
                 });
 
@@ -2842,14 +2842,14 @@ namespace go_nfc_bt.ViewModels
 
                 // The tuple is built before the main-thread hop, so the popup gets the adapter and
                 // device as they were at tap time. It carries no timestamp and has overwrite off.
-                var tuple = (adapter, bluetoothDevice.Value, device, (DateTime?)null, (bool?)false, false);
+                var navigationData = (adapter, bluetoothDevice.Value, device, (DateTime?)null, (bool?)false, false);
 
                 Device.BeginInvokeOnMainThread(async () =>
                 {
                     CrossNFCEx.IsBTDisConnected = false;
 
-                    var page = await NavigationService.NavigateToPopupAsync<ScanBluetoothViewModel>(tuple, true);
-                    await page.Loaded(tuple);
+                    var page = await NavigationService.NavigateToPopupAsync<ScanBluetoothViewModel>(navigationData, true);
+                    await page.Loaded(navigationData);
                 });
             }
 
@@ -3425,7 +3425,7 @@ namespace go_nfc_bt.ViewModels
 
 
 
-            IList<AdvertisementRecord> advertisementRecords = (IList<AdvertisementRecord>)e.Device.AdvertisementRecords;
+            IList<AdvertisementRecord> advertisementRecords = e.Device.AdvertisementRecords;
             string currentShipment = "";
             int currentBattery = 0, currentSchemeaInfo = 0;
             // Readings start at the no-data sentinel, so a logger without a usable record shows as
