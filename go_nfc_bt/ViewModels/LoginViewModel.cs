@@ -25,7 +25,7 @@ namespace go_nfc_bt.ViewModels
         bool _isShowSitePopup;
         bool _iShowLogin;
         string _headerTxt;
-        UserSiteResponse args_SelectSite;
+        UserSiteResponse pickedSite;
         UserSiteResponse _selectedSite;
         ValidatableObject<string> userName = new ValidatableObject<string>()
         {
@@ -110,12 +110,12 @@ namespace go_nfc_bt.ViewModels
         }
 
         public ICommand SelectionSiteCommand =>
-            new Command<object>(async (obj) =>
+            new Command<object>(async (args) =>
             {
-                SelectionChangedEventArgs e = obj as SelectionChangedEventArgs;
+                SelectionChangedEventArgs e = args as SelectionChangedEventArgs;
                 if (!string.IsNullOrEmpty(e.Value?.ToString()))
                 {
-                    args_SelectSite = e.Value as UserSiteResponse;
+                    pickedSite = e.Value as UserSiteResponse;
                 }
 
             });
@@ -171,31 +171,29 @@ namespace go_nfc_bt.ViewModels
                 System.Console.WriteLine("User name at loginview " + UserName.Value);
                 var list = await authenticationService.GetSites(UserName.Value);
                 DialogService.HideLoading();
-                ObservableCollection<UserSiteResponse> systemList = new ObservableCollection<UserSiteResponse>();
+                ObservableCollection<UserSiteResponse> sites = new ObservableCollection<UserSiteResponse>();
                 if (list.Count > 0)
                 {
                     if (list.Count > 1)
                     {
-                        UserSiteResponse dummy = new UserSiteResponse
+                        sites.Add(new UserSiteResponse
                         {
                             companyName = "Select a Site",
                             siteName = "Select a Site",
                             siteId = -1,
                             companyId = -1
-                        };
-                        systemList.Add(dummy);
+                        });
                         foreach (Dictionary<string, object> dictionary in list)
                         {
                             int siteId = Convert.ToInt32(dictionary["siteId"]);
                             int companyId = Convert.ToInt32(dictionary["companyId"]);
-                            UserSiteResponse site = new UserSiteResponse
+                            sites.Add(new UserSiteResponse
                             {
                                 companyName = (string)dictionary["companyName"],
                                 siteName = (string)dictionary["siteName"],
                                 siteId = siteId,
                                 companyId = companyId
-                            };
-                            systemList.Add(site);
+                            });
                         }
                     }
                     else if (list.Count == 1)
@@ -211,7 +209,7 @@ namespace go_nfc_bt.ViewModels
                             siteId = siteId,
                             companyId = companyId
                         };
-                        systemList.Add(site);
+                        sites.Add(site);
                         SelectedSite = site;
                     }
                     headerTxt = "Select Site";
@@ -223,7 +221,7 @@ namespace go_nfc_bt.ViewModels
                     await DialogService.ShowAlertAsync(Resources.Alert_, "Sites not found , Please enter valid username", Resources.DialogOk);
 
                 }
-                Sitelist = systemList;
+                Sitelist = sites;
                 System.Console.WriteLine("Before filtering count is" + Sitelist.Count.ToString());
                 RemoveSearchDuplicates(Sitelist);
                 updateUI();
@@ -235,12 +233,12 @@ namespace go_nfc_bt.ViewModels
             new Command(ClosePopup);
         async void ClosePopup()
         {
-            if (args_SelectSite != null)
+            if (pickedSite != null)
             {
-                SettingsPreference.SelectedSite = args_SelectSite.siteName;
-                SettingsPreference.companyName = args_SelectSite.companyName;
-                SettingsPreference.companyId = args_SelectSite.companyId;
-                SettingsPreference.SelectedSiteID = args_SelectSite.siteId;
+                SettingsPreference.SelectedSite = pickedSite.siteName;
+                SettingsPreference.companyName = pickedSite.companyName;
+                SettingsPreference.companyId = pickedSite.companyId;
+                SettingsPreference.SelectedSiteID = pickedSite.siteId;
             }
 
 
@@ -249,20 +247,20 @@ namespace go_nfc_bt.ViewModels
                 await DialogService.ShowAlertAsync(Resources.Alert_, "Please Select Site to complete Automatic Cloud Upload", Resources.DialogOk);
 
             }
-            else if (args_SelectSite == null)
+            else if (pickedSite == null)
             {
                 await DialogService.ShowAlertAsync(Resources.Alert_, "Please Select Site to complete Automatic Cloud Upload", Resources.DialogOk);
             }
-            else if (args_SelectSite.companyId == -1)
+            else if (pickedSite.companyId == -1)
             {
                 await DialogService.ShowAlertAsync(Resources.Alert_, "Please Select Site to complete Automatic Cloud Upload.", Resources.DialogOk);
             }
             else
             {
-                SettingsPreference.SelectedSite = args_SelectSite.siteName;
-                SettingsPreference.companyName = args_SelectSite.companyName;
-                SettingsPreference.companyId = args_SelectSite.companyId;
-                SettingsPreference.SelectedSiteID = args_SelectSite.siteId;
+                SettingsPreference.SelectedSite = pickedSite.siteName;
+                SettingsPreference.companyName = pickedSite.companyName;
+                SettingsPreference.companyId = pickedSite.companyId;
+                SettingsPreference.SelectedSiteID = pickedSite.siteId;
                 await NavigationService.NavigateBackAsync();
             }
         }
@@ -271,12 +269,12 @@ namespace go_nfc_bt.ViewModels
         {
             ObservableCollection<UserSiteResponse> results = new ObservableCollection<UserSiteResponse>();
 
-            foreach (UserSiteResponse c in sitelist)
+            foreach (UserSiteResponse site in sitelist)
             {
                 bool isExist = false;
-                foreach (UserSiteResponse c2 in results)
+                foreach (UserSiteResponse keptSite in results)
                 {
-                    if (c.companyId == c2.companyId && c.siteId == c2.siteId)
+                    if (site.companyId == keptSite.companyId && site.siteId == keptSite.siteId)
                     {
                         isExist = true;
                     }
@@ -284,7 +282,7 @@ namespace go_nfc_bt.ViewModels
 
                 if (isExist == false)
                 {
-                    results.Add(c);
+                    results.Add(site);
                 }
             }
 
