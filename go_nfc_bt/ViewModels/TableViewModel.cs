@@ -100,7 +100,7 @@ namespace go_nfc_bt.ViewModels
             var (deviceID, deviceReadId, serialNumber) = ((int, int, string))navigationData;
             this.deviceID = deviceID;
             SerialNumber = serialNumber;
-            SelectedTabIndex = 1;
+            SelectedTabIndex = (int)TemperatureTypeEnum.AmbientRange;
             DialogService.HideLoading();
             return Task.FromResult(true);
         }
@@ -117,7 +117,7 @@ namespace go_nfc_bt.ViewModels
             }
         }
 
-        int _selectedTabIndex = 1;
+        int _selectedTabIndex = (int)TemperatureTypeEnum.AmbientRange;
 
         public int SelectedTabIndex
         {
