@@ -49,7 +49,7 @@ namespace go_nfc_bt.ViewModels
             if (SettingsPreference.IsEulaAgree && SettingsPreference.PersonalInfoTransferredAgree && !IsFromSettingsPage)
             {
                 LogService.Log("TermsAndPrivacy", "InitializeAsync Called ", SettingsPreference.DeviceName, new{SettingsPreference.IsEulaAgree, SettingsPreference.PersonalInfoTransferredAgree, IsFromSettingsPage, _isChecked, DateTime.Now});
-                GoReaderViewModel();
+                GoToReader();
             }
             else
             {
@@ -151,7 +151,7 @@ namespace go_nfc_bt.ViewModels
                                                             SettingsPreference.IsEulaAgree = true;
                                                             SettingsPreference.PersonalInfoTransferredAgree = true;
                                                             LogService.Log("TermsAndPrivacy", "AgreeCommand Called ", SettingsPreference.DeviceName, new{SettingsPreference.IsEulaAgree, SettingsPreference.PersonalInfoTransferredAgree, IsFromSettingsPage, _isChecked, DateTime.Now});
-                                                            GoReaderViewModel();
+                                                            GoToReader();
                                                         }
                                                         else
                                                         {
@@ -175,7 +175,7 @@ namespace go_nfc_bt.ViewModels
         /// This is async void, so callers continue without waiting for navigation to finish, and
         /// its exceptions are not returned to them.
         /// </summary>
-        private async void GoReaderViewModel()
+        private async void GoToReader()
         {
             await this.NavigationService.InitializeAsync();
         }
@@ -200,13 +200,13 @@ namespace go_nfc_bt.ViewModels
         {
             // Only "zh-CN" maps to the china file; every other culture, such as "zh-TW" or
             // "fr-FR", loads the english one.
-            var CCulture = System.Globalization.CultureInfo.CurrentCulture.Name.ToLower() == "zh-cn" ? "china" : "english";
+            var language = System.Globalization.CultureInfo.CurrentCulture.Name.ToLower() == "zh-cn" ? "china" : "english";
             // The HTML files are embedded resources in the assembly that holds TermsViewModel.
             var assembly = typeof(go_nfc_bt.ViewModels.TermsViewModel).GetTypeInfo().Assembly;
             // For example, terms in English resolve to
             // "go_nfc_bt.Assets.TermsAndPrivacy.Terms_of_use_english.html"; the name must match
             // the embedded resource exactly.
-            string resourceName = @"go_nfc_bt.Assets.TermsAndPrivacy." + (isTerms ? "Terms_of_use" : "PrivacyNotice") + "_" + CCulture + ".html";
+            string resourceName = @"go_nfc_bt.Assets.TermsAndPrivacy." + (isTerms ? "Terms_of_use" : "PrivacyNotice") + "_" + language + ".html";
             // If no resource has this name, the stream is null and the StreamReader constructor
             // throws ArgumentNullException.
             Stream stream = assembly.GetManifestResourceStream(resourceName);

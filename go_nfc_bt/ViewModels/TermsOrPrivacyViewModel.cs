@@ -55,9 +55,9 @@ namespace go_nfc_bt.ViewModels
         {
             // Here only "en-US" maps to english; every other culture, including "en-GB", loads the
             // china file. TermsAndPrivacyViewModel maps cultures the other way round.
-            var CCulture = System.Globalization.CultureInfo.CurrentCulture.Name.ToLower() == "en-us" ? "english" : "china";
+            var language = System.Globalization.CultureInfo.CurrentCulture.Name.ToLower() == "en-us" ? "english" : "china";
             var assembly = typeof(go_nfc_bt.ViewModels.TermsViewModel).GetTypeInfo().Assembly;
-            string resourceName = @"go_nfc_bt.Assets.TermsAndPrivacy." + (isTerms ? "Terms_of_use" : "PrivacyNotice") + "_" + CCulture + ".html";
+            string resourceName = @"go_nfc_bt.Assets.TermsAndPrivacy." + (isTerms ? "Terms_of_use" : "PrivacyNotice") + "_" + language + ".html";
             Stream stream = assembly.GetManifestResourceStream(resourceName);
             string contentHtml = string.Empty;
 

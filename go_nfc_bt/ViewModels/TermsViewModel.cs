@@ -37,11 +37,11 @@ namespace go_nfc_bt.ViewModels
         private string GetTermsContent()
         {
             // Only "en-US" selects the english file; all other cultures get the china one.
-            var CCulture = System.Globalization.CultureInfo.CurrentCulture.Name.ToLower() == "en-us" ? "english" : "china";
+            var language = System.Globalization.CultureInfo.CurrentCulture.Name.ToLower() == "en-us" ? "english" : "china";
             var assembly = typeof(TermsViewModel).GetTypeInfo().Assembly;
             // If no resource has this name, the stream is null and StreamReader throws
             // ArgumentNullException.
-            Stream stream = assembly.GetManifestResourceStream("go_nfc_bt.Assets.TermsAndPrivacy.Terms_of_use_" + CCulture + ".html");
+            Stream stream = assembly.GetManifestResourceStream("go_nfc_bt.Assets.TermsAndPrivacy.Terms_of_use_" + language + ".html");
             string terms = string.Empty;
 
             using (var reader = new System.IO.StreamReader(stream))
