@@ -249,13 +249,13 @@ namespace go_nfc_bt.Views
             probeSeries.SetBinding(ChartSeries.IsVisibleProperty, "IsVisible_P");
             Chart.Series.Add(probeSeries);
 
-            yxais = new NumericalAxis
+            humidityAxis = new NumericalAxis
             {
                 OpposedPosition = true,
                 AxisLineStyle = new ChartLineStyle { StrokeWidth = 0 },
                 LabelStyle = new ChartAxisLabelStyle { LabelFormat = "#'% '" }
             };
-            yxais.SetBinding(ChartAxis.IsVisibleProperty, "IsVisible_YAXIS");
+            humidityAxis.SetBinding(ChartAxis.IsVisibleProperty, "IsVisible_YAXIS");
 
             humiditySeries = new FastLineSeries
             {
@@ -267,7 +267,7 @@ namespace go_nfc_bt.Views
                 LegendIcon = ChartLegendIcon.Circle,
                 EnableTooltip = true,
                 TooltipTemplate = humidityTemplate,
-                YAxis = yxais,
+                YAxis = humidityAxis,
                 ColorModel = new ChartColorModel { Palette = ChartColorPalette.Pineapple }
             };
             humiditySeries.SetBinding(ChartSeries.ItemsSourceProperty, "HumidityData");
@@ -291,7 +291,7 @@ namespace go_nfc_bt.Views
         private SfChart Chart;
         private ChartLegend chartLegend;
         private FastLineSeries ambientSeries, probeSeries, humiditySeries;
-        private NumericalAxis yxais;
+        private NumericalAxis humidityAxis;
 
         // Loaders in the shape SetContent uses. Ambient and probe take the XAML templates from the
         // page resources; humidity takes HumidityTemplateLoader below.

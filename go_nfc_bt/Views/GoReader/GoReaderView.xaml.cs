@@ -29,13 +29,11 @@ namespace go_nfc_bt.Views.GoReader
         /// </summary>
         public GoReaderView()
         {
-            // Must come first: it builds the XAML-defined controls, which are null until this call
-            // returns.
-            // Builds the XAML controls; named elements stay null until this runs.
+            // Must come first: it builds the page resources, the downloaded list's templates.
             InitializeComponent();
 
-            // Runs after InitializeComponent so the XAML-built header frame already exists when
-            // content is set.
+            // Runs after InitializeComponent so the XAML-built header and row templates exist
+            // when content is set.
             this.SetContent();
             // The row template in GoReaderView.xaml finds DownloadedList by name (x:Reference); the list is built in code.
             NameScope.GetNameScope(this)?.RegisterName(nameof(DownloadedList), DownloadedList);
