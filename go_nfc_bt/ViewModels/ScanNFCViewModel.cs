@@ -413,8 +413,8 @@ namespace go_nfc_bt.ViewModels
             // method does not ask again.
             if (!SettingsPreference.BLEPermission && Device.RuntimePlatform == Device.Android)
             {
-                var bluetoothLE = DependencyService.Get<IBLEPermission>();
-                var permissionStatus = await bluetoothLE.RequestAsync();
+                var blePermission = DependencyService.Get<IBLEPermission>();
+                var permissionStatus = await blePermission.RequestAsync();
                 if (permissionStatus == PermissionStatus.Granted)
                 {
                     SettingsPreference.BLEPermission = true;
@@ -424,7 +424,7 @@ namespace go_nfc_bt.ViewModels
                     SettingsPreference.BLEPermission = false;
                     // On any result other than Granted, the request is made a second time and its
                     // result is not used.
-                    var blestatus = await bluetoothLE.RequestAsync();
+                    var blestatus = await blePermission.RequestAsync();
                 }
             }
         }
@@ -634,13 +634,13 @@ namespace go_nfc_bt.ViewModels
                                     // session is torn down and the user is offered a rescan.
                                     if (readings.Count > 0)
                                     {
-                                        StringBuilder result = new StringBuilder(item.Key.Length * 2);
+                                        StringBuilder rawHex = new StringBuilder(item.Key.Length * 2);
 
                                         foreach (byte b in item.Key)
                                         {
                                             if (byteCount != 0)
                                             {
-                                                result.Append(",");
+                                                rawHex.Append(",");
                                             }
                                             // A line break goes before every 20th byte, including
                                             // the first. For example, 0A,0B,... gives a newline,
@@ -648,16 +648,16 @@ namespace go_nfc_bt.ViewModels
                                             // commas, then a newline before byte 21.
                                             if (byteCount % 20 == 0)
                                             {
-                                                result.Append(Environment.NewLine);
+                                                rawHex.Append(Environment.NewLine);
                                             }
                                             byteCount++;
-                                            result.AppendFormat("{0:x2}", b);
+                                            rawHex.AppendFormat("{0:x2}", b);
 
                                         }
 
                                         System.Console.WriteLine("Android readings.Count..." + readings.Count());
                                         System.Console.WriteLine("saving data to DB...");
-                                        device = await saveDeviceDataAsync(lableinfo, item.Key, result, readings.Count());
+                                        device = await saveDeviceDataAsync(lableinfo, item.Key, rawHex, readings.Count());
                                         System.Console.WriteLine("saved data in DB...");
 
                                         Global.Instance().androidScanStarted = true;
@@ -999,8 +999,7 @@ namespace go_nfc_bt.ViewModels
                 // then returns the input unchanged, which also covers base64 that is not valid.
                 byte[] subArray = new byte[subBytes.Length - 64];
                 Array.Copy(subBytes, 64, subArray, 0, subBytes.Length - 64);
-                tempBlobData = Convert.ToBase64String(subArray);
-                return tempBlobData;
+                return Convert.ToBase64String(subArray);
             }
             catch (Exception)
             {
