@@ -317,22 +317,22 @@ namespace go_nfc_bt.Impl.Bluetooth
 
                 // Shifting left 4 moves bit 3 to the top, so the shift right by 7 gives the
                 // direction flag.
-                string binaryvalue1 = Convert.ToString(tempData << 4, 2);
-                if (binaryvalue1.Length > 8)
+                string directionBits = Convert.ToString(tempData << 4, 2);
+                if (directionBits.Length > 8)
                 {
-                    binaryvalue1 = binaryvalue1.Substring(binaryvalue1.Length - 8);
+                    directionBits = directionBits.Substring(directionBits.Length - 8);
                 }
-                incrementOrDecrementFlag = Convert.ToByte(binaryvalue1, 2) >> 7;
+                incrementOrDecrementFlag = Convert.ToByte(directionBits, 2) >> 7;
             }
             else
             {
                 // Shifting left 1 drops bit 7, and the shift right by 5 then gives bits 4 to 6.
-                string binaryvalue1 = Convert.ToString(data << 1, 2);
-                if (binaryvalue1.Length > 8)
+                string binaryvalue = Convert.ToString(data << 1, 2);
+                if (binaryvalue.Length > 8)
                 {
-                    binaryvalue1 = binaryvalue1.Substring(binaryvalue1.Length - 8);
+                    binaryvalue = binaryvalue.Substring(binaryvalue.Length - 8);
                 }
-                difference = Convert.ToByte(binaryvalue1, 2) >> 5;
+                difference = Convert.ToByte(binaryvalue, 2) >> 5;
                 incrementOrDecrementFlag = (tempData) >> 7;
             }
 
@@ -365,8 +365,8 @@ namespace go_nfc_bt.Impl.Bluetooth
                 // Out-of-range readings are left out of the sum and of the count.
                 if (!IsTemperatureValueBogus(deviceReadings[i].AmbientTemperature, true))
                 {
-                    var temperatureInKelvin = universalGasConstant * (deviceReadings[i].AmbientTemperature + 273.15);
-                    exponentialSum = exponentialSum + (Math.Exp(-activationEnergy / (temperatureInKelvin)));
+                    var gasConstantTimesKelvin = universalGasConstant * (deviceReadings[i].AmbientTemperature + 273.15);
+                    exponentialSum = exponentialSum + (Math.Exp(-activationEnergy / (gasConstantTimesKelvin)));
                     readingsCount++;
                 }
             }
@@ -374,8 +374,7 @@ namespace go_nfc_bt.Impl.Bluetooth
             // The divisor is the count of readings in the sum. A list with none returns 0.
             if (readingsCount > 0)
             {
-                double value = Math.Log(exponentialSum / readingsCount);
-                meanKineticTemperature = ((activationEnergy / universalGasConstant) / -value) - 273.15;
+                meanKineticTemperature = ((activationEnergy / universalGasConstant) / -Math.Log(exponentialSum / readingsCount)) - 273.15;
             }
 
             return meanKineticTemperature;

@@ -883,19 +883,15 @@ namespace go_nfc_bt.Impl.Bluetooth
         {
             byte[] destProbe = new byte[diffProb];
             Array.Copy(RawData, initialByteProbe, destProbe, 0, diffProb);
-            float finalTemprature_Un_Rounded = DeviceDataCalculate.CalculateTemperatureFromPreviousTemperature(previousProbe, destProbe);
-
-            deviceReading.ProbeTemprature = finalTemprature_Un_Rounded;
+            deviceReading.ProbeTemprature = DeviceDataCalculate.CalculateTemperatureFromPreviousTemperature(previousProbe, destProbe);
         }
-        private static void SetProbeTemprature(byte[] RawDataProbe, int initialByteProbe, DeviceReading deviceReading)
+        private static void SetProbeTemprature(byte[] RawData, int initialByteProbe, DeviceReading deviceReading)
         {
-            if (checkFlag(RawDataProbe, initialByteProbe, 0, 2))
+            if (checkFlag(RawData, initialByteProbe, 0, 2))
             {
                 byte[] destProbe = new byte[2];
-                Array.Copy(RawDataProbe, initialByteProbe, destProbe, 0, 2);
-                float probeTemprature = DeviceDataCalculate.CalculateTemperature(destProbe);
-
-                deviceReading.ProbeTemprature = probeTemprature;
+                Array.Copy(RawData, initialByteProbe, destProbe, 0, 2);
+                deviceReading.ProbeTemprature = DeviceDataCalculate.CalculateTemperature(destProbe);
                 deviceReading.TempProbeFailFlag = 0;
             }
             else
@@ -1004,12 +1000,12 @@ namespace go_nfc_bt.Impl.Bluetooth
 
         private static bool checkFlag(byte[] RawData, int initialByte, int destinationIndex = 0, int length = 2)
         {
-            byte[] destProbe = new byte[length];
-            Array.Copy(RawData, initialByte, destProbe, destinationIndex, length);
+            byte[] destBytes = new byte[length];
+            Array.Copy(RawData, initialByte, destBytes, destinationIndex, length);
             // Bit 15 of the little-endian 16-bit word is a validity flag: clear means the value is
             // present. Example: bytes 0x34,0x92 give 0x9234, bit 15 set, so the slot is treated as
             // empty.
-            return (((destProbe[0] + (destProbe[1] << 8)) & 0x8000) >> 15) == 0;
+            return (((destBytes[0] + (destBytes[1] << 8)) & 0x8000) >> 15) == 0;
         }
 
         /// <summary>
