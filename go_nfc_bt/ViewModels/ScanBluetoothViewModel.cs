@@ -275,7 +275,6 @@ namespace go_nfc_bt.ViewModels
                             var byteArrayOfSerialNumber = await characteristics[4].ReadAsync();
                             DeviceDataCompression.writeCharacteristic_FFF5 = characteristics[4];
                             //SerialNumber
-                            string shipmetName = "";
                             // A reply shorter than 10 bytes leaves ShipmentName untouched. Every
                             // zero byte is dropped before UTF-8 decoding, not only trailing ones:
                             // 'A','B',0,0 gives "AB".
@@ -284,9 +283,8 @@ namespace go_nfc_bt.ViewModels
                                 var byteArrayOfSerialNumberCopy = new byte[byteArrayOfSerialNumber.Length];
                                 Array.Copy(byteArrayOfSerialNumber, 0, byteArrayOfSerialNumberCopy, 0, byteArrayOfSerialNumber.Length);
 
-                                var serial = byteArrayOfSerialNumberCopy.Where(b => b != 0x00).ToArray();
-                                shipmetName = System.Text.Encoding.UTF8.GetString(serial);
-                                DeviceDataCompression.Device.ShipmentName = shipmetName;
+                                var shipmentNameBytes = byteArrayOfSerialNumberCopy.Where(b => b != 0x00).ToArray();
+                                DeviceDataCompression.Device.ShipmentName = System.Text.Encoding.UTF8.GetString(shipmentNameBytes);
                             }
 
                             var byteArrayOfRecordAndTimePeriod = await characteristics[5].ReadAsync();
@@ -321,9 +319,9 @@ namespace go_nfc_bt.ViewModels
 
                                 }
 
-                                var byteArrayOfTimeStamp = new byte[4];
-                                Array.Copy(byteArrayOfRecordAndTimePeriod, 0, byteArrayOfTimeStamp, 0, 4);
-                                var TimePeriod = DeviceDataCalculate.CalculateTimePeriod(byteArrayOfTimeStamp);
+                                var byteArrayOfTimePeriod = new byte[4];
+                                Array.Copy(byteArrayOfRecordAndTimePeriod, 0, byteArrayOfTimePeriod, 0, 4);
+                                var TimePeriod = DeviceDataCalculate.CalculateTimePeriod(byteArrayOfTimePeriod);
                                 Console.WriteLine($"TimePeriod -> {TimePeriod}");
                                 // For example, 1000 records with a sampling period of 300 give
                                 // 300000.
